@@ -1,0 +1,5 @@
+public enum MusicClipNames
+{
+    None,
+    FrontendMusic
+}

@@ -1,0 +1,11 @@
+using System;
+using UnityEngine;
+
+namespace RoboRyanTron.SearchableEnum
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public class SearchableEnumAttribute : PropertyAttribute
+    {
+        public SearchableEnumAttribute() { }
+    }
+}

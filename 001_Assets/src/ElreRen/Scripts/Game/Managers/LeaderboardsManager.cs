@@ -1,0 +1,9 @@
+using Facebook.Unity;
+using UnityEngine;
+
+namespace Demo
+{
+    public class LeaderboardsManager : ZalnoviaSingleton<LeaderboardsManager>
+    {
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+using System;
+
+[AttributeUsage(AttributeTargets.Method)]
+public class GoogleDefaultColumnAttribute : Attribute
+{
+}

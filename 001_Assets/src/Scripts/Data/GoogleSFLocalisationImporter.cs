@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class GoogleSFLocalisationImporter : GoogleSheetImporterBase
+{
+	public string localisationSheetName = string.Empty;
+	public int numNonLangColumns = 3;
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+using ExtensionMethods;
+
+public class PackageGlob : MonoBehaviour
+{
+}

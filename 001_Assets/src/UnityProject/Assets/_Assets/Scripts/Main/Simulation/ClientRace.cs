@@ -1,0 +1,9 @@
+using QuaroLia.Messages;
+
+namespace QuaroLia
+{
+    public class ClientRaceEvents
+    {
+    }
+
+}

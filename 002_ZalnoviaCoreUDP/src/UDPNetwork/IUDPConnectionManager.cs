@@ -1,0 +1,34 @@
+namespace Zalnovia.Core.UDP
+{
+    public enum ProtocolIds : int
+    {
+        UDPBase = 0,
+        Prototype = 1,
+        F1 = 2,
+
+        INVALID = 255
+    };
+
+
+    public interface IUDPConnectionManager
+    {
+        void Init(int protocolPort, ProtocolIds protId, UDPMessageFactory messageFactory);
+        void Start();
+        void Stop();
+        //run for sending
+        void Send();
+        //run for receiving
+        void Receive();
+
+
+
+    }
+    public interface UDPMessageFactory
+    {
+        UDPMessageBase DeserializeMessage(int messageType, ByteArrayReader reader);
+    }
+
+
+
+
+}

@@ -1,0 +1,3 @@
+namespace Zalnovia.Core.UDP
+{
+}

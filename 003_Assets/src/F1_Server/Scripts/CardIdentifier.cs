@@ -1,0 +1,11 @@
+using System;
+
+namespace QuaroLia
+{
+    [Serializable()]
+    public class CardIdentifier
+    {
+        public string Guid;
+        public int Level = 1;
+    }
+}

@@ -1,0 +1,11 @@
+namespace QuaroLia
+{
+    using Newtonsoft.Json;
+
+    public enum AITrackWetness : byte
+    {
+        Dry,
+        Damp,
+        Wet,
+    }
+}

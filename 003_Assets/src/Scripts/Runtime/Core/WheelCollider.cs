@@ -1,0 +1,13 @@
+namespace QuaroLia
+{
+    using UnityEngineNetStandard;
+
+    public enum WheelSurface : byte
+    {
+        TrackDry,
+        TrackDamp,
+        TrackWet,
+        Gravel,
+        Grass,
+    }
+}
