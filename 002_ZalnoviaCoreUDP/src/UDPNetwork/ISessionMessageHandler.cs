@@ -1,0 +1,6 @@
+namespace Zalnovia.Core.UDP
+{
+    public interface ISessionMessageHandler : IBackendSessionMessageHandler, IFrontendSessionMessageHandler
+    {
+    }
+}
