@@ -35,21 +35,21 @@ namespace Zalnovia.Core.UDP
             uint[] acknowledged = sessionInfo.TrackReceive(currentTime, message.message.Header);
 
 
+            for (int i = 0; i < acknowledged.Length; i++)
+            {
+                if (messageHandles.ContainsKey(acknowledged[i]))
+                {
+                    messageHandles[acknowledged[i]].OnConfirmReceived();
+                    messageHandles.Remove(acknowledged[i]);
+                }
+            }
+
             if (message.message.Header.protocolId == 0)
             {
                 ProccessBaseCommand(message);
             }
             else
             {
-                for (int i = 0; i < acknowledged.Length; i++)
-                {
-                    if (messageHandles.ContainsKey(acknowledged[i]))
-                    {
-                        messageHandles[acknowledged[i]].OnConfirmReceived();
-                        messageHandles.Remove(acknowledged[i]);
-                    }
-                }
-
                 currentTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
                 if (message.message.GetUDPMessageType() == UDPMessageBase.UDPMessageBaseType.Unreliable)
                 {

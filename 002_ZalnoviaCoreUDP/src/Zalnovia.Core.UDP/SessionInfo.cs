@@ -183,7 +183,7 @@ namespace Zalnovia.Core.UDP
             }
 
             //1 = 2^0, used for acknowledgements
-            uint bitCount = 1;
+            uint bitCount = 0;
 
             if (sentMessages.ContainsKey(header.ackSequence))
             {

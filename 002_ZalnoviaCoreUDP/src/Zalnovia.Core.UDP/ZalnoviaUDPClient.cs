@@ -76,7 +76,7 @@ namespace Zalnovia.Core.UDP
             {
                 result = udpClient.EndReceive(ar, ref RemoteIpEndPoint);
             }
-            catch (ObjectDisposedException)
+            catch (Exception)
             {
             }
 
