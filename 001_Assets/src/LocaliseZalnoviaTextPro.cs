@@ -11,7 +11,7 @@ public class LocaliseZalnoviaTextPro : MonoBehaviour
     private void Start()
     {
         // Only attempt to localise if we HAVE a value
-        if(LocalisationKey.Value != LocalisationKeys.NONE)
+        if(LocalisationKey.Value != LocalisationKeys.None)
         {
             // First, find our component we want to actually set text on
             ZalnoviaTextPro component = GetComponent<ZalnoviaTextPro>();

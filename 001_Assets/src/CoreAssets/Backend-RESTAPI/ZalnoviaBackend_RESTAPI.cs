@@ -369,6 +369,77 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 	{
 	}
 
+	// The REST API keeps no connection open: IsConnected follows the network's reachability (ProcessRequests)
+	public void Connect()
+	{
+	}
+
+	public void Disconnect()
+	{
+	}
+
+	public void Reconnect()
+	{
+	}
+
+	// The game server signs players in by device id, Facebook or Google Play only
+	public void LogInWithGameCenter(string playerId, string playerName, string publicKeyUrl, string signature, long timestamp, string salt, bool allowSwitch = true)
+	{
+		OnSocialLoginFailed(0, "Game Center login is not supported by the REST API");
+	}
+
+	public void LogInWithCredentials(string username, string password)
+	{
+		OnSocialLoginFailed(0, "Credentials login is not supported by the REST API");
+	}
+
+	public void AssociateGameCenter(string playerId, string playerName, string publicKeyUrl, string signature, long timestamp, string salt, bool relogin)
+	{
+		BackendDebugLogError("[RESTAPI]: Game Center association is not supported by the REST API");
+	}
+
+	public void RegisterAccount(string username, string password, string displayName = null, Action<bool> callback = null)
+	{
+		BackendDebugLogError("[RESTAPI]: Account registration is not supported by the REST API");
+		callback?.Invoke(false);
+	}
+
+	public void RegisterForPushNotifications(string deviceToken, Action<bool> callback = null)
+	{
+		BackendDebugLogError("[RESTAPI]: Push notifications are not supported by the REST API");
+		callback?.Invoke(false);
+	}
+
+	public void UnregisterForPushNotifications(Action<bool> callback = null)
+	{
+		BackendDebugLogError("[RESTAPI]: Push notifications are not supported by the REST API");
+		callback?.Invoke(false);
+	}
+
+	// All the secure data the client holds is in its access token
+	public void GetSecurePlayerData(Action<ZalnoviaBackend.SecurePlayerData> callback)
+	{
+		callback(new ZalnoviaBackend.SecurePlayerData { UserId = UserId });
+	}
+
+	// Read-modify-write of the cloud save
+	public void UpdatePlayerData(IDictionary<string, object> upsert, IList<string> delete, Action<bool> callback = null)
+	{
+		GetPlayerData((string serializedData) =>
+		{
+			IDictionary<string, object> data = (string.IsNullOrEmpty(serializedData) ? null : MiniJSON.Decode(serializedData) as IDictionary<string, object>) ?? new Dictionary<string, object>();
+			foreach (KeyValuePair<string, object> pair in upsert ?? new Dictionary<string, object>())
+			{
+				data[pair.Key] = pair.Value;
+			}
+			foreach (string key in delete ?? new List<string>())
+			{
+				data.Remove(key);
+			}
+			SetPlayerData(MiniJSON.Encode(data), (response) => callback?.Invoke(true), (statusCode, errorMessage) => callback?.Invoke(false));
+		}, (statusCode, errorMessage) => callback?.Invoke(false));
+	}
+
 	// IBackend - Properties
 
 	public string Host

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks a class the Google sheet importer can fill from a whole spreadsheet (GoogleWorksheetImporter.spreadsheetClass).
+/// </summary>
+public interface IGoogleSheetRoot
+{
+}
