@@ -107,10 +107,11 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal bool m_isDone;
+        internal Func<bool> m_poll;
 
         public bool isDone
         {
-            get { return m_isDone; }
+            get { return m_isDone || (m_poll != null && m_poll()); }
         }
     }
 

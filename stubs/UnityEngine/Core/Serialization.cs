@@ -127,7 +127,7 @@ namespace UnityEngine
                     bool engine = IsEngineType(t);
                     foreach (FieldInfo f in t.GetFields(k_declared))
                     {
-                        if (f.IsLiteral || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType))
+                        if (f.IsLiteral || (f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType))
                         {
                             continue;
                         }
@@ -172,7 +172,7 @@ namespace UnityEngine
             {
                 return false;
             }
-            return t.IsSerializable || t.IsDefined(typeof(SerializableAttribute), false);
+            return (t.Attributes & TypeAttributes.Serializable) != 0;
         }
 
         private static bool IsSerializableElement(Type t)

@@ -1,0 +1,24 @@
+// Stands in for Unity's engine API (UnityEngine.JsonUtility): Unity's serialized fields written as JSON by Newtonsoft.Json.
+using System.IO;
+using Newtonsoft.Json;
+
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null)
+            {
+                return string.Empty;
+            }
+            StringWriter writer = new StringWriter();
+            using (JsonTextWriter json = new JsonTextWriter(writer))
+            {
+                json.Formatting = prettyPrint ? Formatting.Indented : Formatting.None;
+                Serialization.Serializer.Serialize(json, obj);
+            }
+            return writer.ToString();
+        }
+    }
+}
