@@ -76,7 +76,7 @@ public class UINotEnoughCurrencyPopup : ZalnoviaPopupBase<UINotEnoughCurrencyPop
     // Button event
     public void GoToStore()
     {
-        EStoreSection section = m_data.IsPremiumCurrency ? EStoreSection.EStoreSection_PremiumCurrency : EStoreSection.EStoreSection_Coins;
+        EStoreSection section = m_data.IsPremiumCurrency ? EStoreSection.PremiumCurrency : EStoreSection.SoftCurrency;
         Game.ScreenManager.CloseAllPopups();
         UIStoreScreen.Show(section);
     }

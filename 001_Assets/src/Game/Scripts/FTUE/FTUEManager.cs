@@ -638,8 +638,8 @@ public class FTUEManager : MonoBehaviour
 
 	private void EquipTestDrivers()
 	{
-		int driver1 = Game.SeriesList.FTUEPlayerLoadout.Driver1;
-		int driver2 = Game.SeriesList.FTUEPlayerLoadout.Driver2;
+		DriverCard driver1 = Game.SeriesList.FTUEPlayerLoadout.Driver1;
+		DriverCard driver2 = Game.SeriesList.FTUEPlayerLoadout.Driver2;
 
 		Game.PlayeLoadout.Driver1 = driver1;
 		Game.PlayeLoadout.Driver2 = driver2;

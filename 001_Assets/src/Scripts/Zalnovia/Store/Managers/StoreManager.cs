@@ -247,7 +247,7 @@ public class StoreManager : ZalnoviaSingleton<StoreManager>
         return m_allItems.FirstOrDefault(item => item.Id == id);
     }
 
-    public void PurchaseItem(StoreItem item, bool showNotEnoughCurrencyPopup, Action onSuccess = null, Action onFailure = null)
+    public void PurchaseItem(StoreItem item, bool showNotEnoughCurrencyPopup = true, Action onSuccess = null, Action onFailure = null)
     {
         // Ignore re-entry
         if (m_purchaseCoroutine != null)

@@ -1,0 +1,12 @@
+public enum BoostEffectType
+{
+    None,
+    Overtake,
+    Block,
+    Grip,
+    Speed,
+    Corners,
+    Wetness,
+    TyreUse,
+    FuelUse,
+}

@@ -1,0 +1,9 @@
+public enum ERaceWeekendRound
+{
+    None,
+    Qualifying1,
+    Qualifying2,
+    Qualifying3,
+    Opening,
+    AllOut,
+}
