@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Facebook.Unity;
 using QuaroLia;
 
 [CreateAssetMenuAttribute(menuName = "F1/Track Data")]

@@ -1,5 +1,4 @@
 using System;
-using Soomla.Store;
 using UnityEngine;
 
 public partial class IAPManager : ZalnoviaSingleton<IAPManager>
