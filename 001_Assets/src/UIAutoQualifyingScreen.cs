@@ -1,4 +1,3 @@
-using I2.Loc;
 using QuaroLia;
 using QuaroLia.Messages;
 using System.Collections;
@@ -9,7 +8,6 @@ using TMPro;
 using System.Linq;
 using ZalnoviaUI;
 using System;
-using SoomlaAnalytics;
 using MultiplayerClient;
 using Zalnovia.Core.UDP.Types;
 

@@ -1,4 +1,3 @@
-using I2.Loc;
 using QuaroLia;
 using QuaroLia.Utils;
 using ZalnoviaUI.ZalnoviaLeaderboard;
