@@ -1,0 +1,62 @@
+// Stands in for Unity's engine API: Animator, AnimatorStateInfo and RuntimeAnimatorController; no controller plays here, so hasBoundPlayables is false and parameters are only kept.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class RuntimeAnimatorController : Object
+    {
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string m_name;
+
+        public bool loop { get { return false; } }
+        public float normalizedTime { get { return 0f; } }
+
+        public bool IsName(string name)
+        {
+            return m_name != null && m_name == name;
+        }
+    }
+
+    public class Animator : Behaviour
+    {
+        private readonly Dictionary<string, object> m_parameters = new Dictionary<string, object>();
+        private readonly HashSet<string> m_triggers = new HashSet<string>();
+        private string m_stateName;
+
+        public RuntimeAnimatorController runtimeAnimatorController;
+        public float speed = 1f;
+        public bool keepAnimatorControllerStateOnDisable;
+
+        public bool hasBoundPlayables { get { return false; } }
+        public int layerCount { get { return 0; } }
+
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+        {
+            return new AnimatorStateInfo { m_name = m_stateName };
+        }
+
+        public bool IsInTransition(int layerIndex)
+        {
+            return false;
+        }
+
+        public void CrossFade(string stateName, float normalizedTransitionDuration)
+        {
+            m_stateName = stateName;
+        }
+
+        public void SetTrigger(string name) { m_triggers.Add(name); }
+        public void ResetTrigger(string name) { m_triggers.Remove(name); }
+        public void SetBool(string name, bool value) { m_parameters[name] = value; }
+        public void SetFloat(string name, float value) { m_parameters[name] = value; }
+        public void SetInteger(string name, int value) { m_parameters[name] = value; }
+
+        public bool GetBool(string name)
+        {
+            return m_parameters.TryGetValue(name, out object value) && value is bool b && b;
+        }
+    }
+}
