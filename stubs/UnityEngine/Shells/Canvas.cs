@@ -1,6 +1,7 @@
 // Stands in for Unity's engine API: UnityEngine.Canvas and CanvasGroup, which keep the values set on them and draw nothing.
 namespace UnityEngine
 {
+    [RequireComponent(typeof(RectTransform))]
     public class Canvas : Behaviour
     {
         public RenderMode renderMode;
