@@ -86,7 +86,7 @@ namespace UnityEngine
                 {
                     continue;
                 }
-                Component copy = (Component)Serialization.NewInstance(c.GetType());
+                Component copy = (Component)UnitySerializer.NewInstance(c.GetType());
                 copy.m_gameObject = go;
                 go.m_components.Add(copy);
                 if (c is Behaviour b)
@@ -112,7 +112,7 @@ namespace UnityEngine
         private static void CopyFields(object from, object to, Dictionary<Object, Object> map)
         {
             Dictionary<object, object> copies = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
-            foreach (FieldInfo f in Serialization.SerializedFields(from.GetType()))
+            foreach (FieldInfo f in UnitySerializer.SerializedFields(from.GetType()))
             {
                 f.SetValue(to, Copy(f.GetValue(from), map, copies, 0));
             }
@@ -185,16 +185,16 @@ namespace UnityEngine
             {
                 return value;
             }
-            if (type.IsValueType && Serialization.IsEngineType(type))
+            if (type.IsValueType && UnitySerializer.IsEngineType(type))
             {
                 return value;
             }
-            object copy = type.IsValueType ? value : Serialization.NewInstance(type);
+            object copy = type.IsValueType ? value : UnitySerializer.NewInstance(type);
             if (!type.IsValueType)
             {
                 copies[value] = copy;
             }
-            foreach (FieldInfo f in Serialization.SerializedFields(type))
+            foreach (FieldInfo f in UnitySerializer.SerializedFields(type))
             {
                 f.SetValue(copy, Copy(f.GetValue(value), map, copies, depth + 1));
             }

@@ -68,7 +68,7 @@ namespace UnityEngine.Events
             string typeName = (string)json["type"];
             if (typeName != null)
             {
-                Type type = Serialization.FindType(typeName);
+                Type type = UnitySerializer.FindType(typeName);
                 Component c = type != null ? go.GetComponent(type) : null;
                 if (c != null)
                 {
@@ -101,7 +101,7 @@ namespace UnityEngine.Events
                         Type parameterType = method.GetParameters()[0].ParameterType;
                         if (argument != null)
                         {
-                            call.m_argument = Serialization.ToObject(argument, parameterType);
+                            call.m_argument = UnitySerializer.ToObject(argument, parameterType);
                         }
                         else if (DynamicArgumentType != null && parameterType.IsAssignableFrom(DynamicArgumentType))
                         {
@@ -136,7 +136,7 @@ namespace UnityEngine.Events
 
         internal UnityEventBase CloneWith(Dictionary<Object, Object> map)
         {
-            UnityEventBase copy = (UnityEventBase)Serialization.NewInstance(GetType());
+            UnityEventBase copy = (UnityEventBase)UnitySerializer.NewInstance(GetType());
             if (copy.m_persistentCalls == null)
             {
                 copy.m_persistentCalls = new List<PersistentCall>();

@@ -104,7 +104,7 @@ namespace UnityEngine
             Component c = (Component)Activator.CreateInstance(type, true);
             c.m_gameObject = this;
             m_components.Add(c);
-            Serialization.FillDefaults(c);
+            UnitySerializer.FillDefaults(c);
             EngineHost.RegisterComponent(c);
             if (runLifecycle && !m_isAsset && activeInHierarchy)
             {

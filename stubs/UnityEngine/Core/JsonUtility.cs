@@ -16,7 +16,7 @@ namespace UnityEngine
             using (JsonTextWriter json = new JsonTextWriter(writer))
             {
                 json.Formatting = prettyPrint ? Formatting.Indented : Formatting.None;
-                Serialization.Serializer.Serialize(json, obj);
+                UnitySerializer.Serializer.Serialize(json, obj);
             }
             return writer.ToString();
         }

@@ -56,6 +56,17 @@ namespace UnityEngine
             return Values.TryGetValue(key, out JToken v) && (v.Type == JTokenType.Float || v.Type == JTokenType.Integer) ? (float)v : 0f;
         }
 
+        public static string GetString(string key, string defaultValue)
+        {
+            return Values.TryGetValue(key, out JToken v) && v.Type == JTokenType.String ? (string)v : defaultValue;
+        }
+
+        public static void SetString(string key, string value)
+        {
+            Values[key] = new JValue(value);
+            Save();
+        }
+
         public static void SetInt(string key, int value)
         {
             Values[key] = new JValue(value);

@@ -16,8 +16,8 @@ namespace UnityEngine
 
         public static ScriptableObject CreateInstance(Type type)
         {
-            ScriptableObject so = (ScriptableObject)Serialization.NewInstance(type);
-            Serialization.FillDefaults(so);
+            ScriptableObject so = (ScriptableObject)UnitySerializer.NewInstance(type);
+            UnitySerializer.FillDefaults(so);
             EngineHost.RegisterAsset(so);
             Messages.Call(so, "Awake");
             Messages.Call(so, "OnEnable");
@@ -181,7 +181,7 @@ namespace UnityEngine
             {
                 return null;
             }
-            Object placeholder = (Object)Serialization.NewInstance(type);
+            Object placeholder = (Object)UnitySerializer.NewInstance(type);
             placeholder.name = assetName;
             return Register(placeholder);
         }
@@ -198,7 +198,7 @@ namespace UnityEngine
             string typeName = (string)data["$type"];
             if (typeName != null)
             {
-                Type named = Serialization.FindType(typeName.Split(',')[0].Trim());
+                Type named = UnitySerializer.FindType(typeName.Split(',')[0].Trim());
                 if (named != null && type.IsAssignableFrom(named))
                 {
                     concrete = named;
@@ -209,11 +209,11 @@ namespace UnityEngine
                 Debug.LogError("Resources: " + assetName + " names no concrete " + type.Name);
                 return null;
             }
-            ScriptableObject so = (ScriptableObject)Serialization.NewInstance(concrete);
+            ScriptableObject so = (ScriptableObject)UnitySerializer.NewInstance(concrete);
             so.name = assetName;
-            Serialization.FillDefaults(so);
-            Serialization.Populate(so, data);
-            Serialization.FillDefaults(so);
+            UnitySerializer.FillDefaults(so);
+            UnitySerializer.Populate(so, data);
+            UnitySerializer.FillDefaults(so);
             EngineHost.RegisterAsset(so);
             Messages.Call(so, "Awake");
             Messages.Call(so, "OnEnable");

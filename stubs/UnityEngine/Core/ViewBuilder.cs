@@ -81,7 +81,7 @@ namespace UnityEngine
                 }
                 foreach ((Component component, JObject json) in m_pending)
                 {
-                    HashSet<string> keys = Serialization.Populate(component, json);
+                    HashSet<string> keys = UnitySerializer.Populate(component, json);
                     if (json["enabled"] != null && component is Behaviour b)
                     {
                         b.m_enabled = (bool)json["enabled"];
@@ -133,7 +133,7 @@ namespace UnityEngine
                 {
                     JObject json = (JObject)entry;
                     string typeName = (string)json["type"];
-                    Type type = Serialization.FindType(typeName);
+                    Type type = UnitySerializer.FindType(typeName);
                     if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
                     {
                         Debug.LogError("View component type '" + typeName + "' not found on " + name);
@@ -167,11 +167,11 @@ namespace UnityEngine
 
         private void AddBlankChildren(Component component, HashSet<string> keys, int depth)
         {
-            if (depth >= k_maxBlankDepth || Serialization.IsEngineType(component.GetType()))
+            if (depth >= k_maxBlankDepth || UnitySerializer.IsEngineType(component.GetType()))
             {
                 return;
             }
-            foreach (FieldInfo f in Serialization.SerializedFields(component.GetType()))
+            foreach (FieldInfo f in UnitySerializer.SerializedFields(component.GetType()))
             {
                 Type type = f.FieldType;
                 if (!typeof(Component).IsAssignableFrom(type) || type.IsAbstract || typeof(Transform).IsAssignableFrom(type) || (keys != null && keys.Contains(f.Name)))

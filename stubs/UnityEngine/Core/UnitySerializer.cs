@@ -11,7 +11,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    internal static class Serialization
+    internal static class UnitySerializer
     {
         private const BindingFlags k_declared = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
         private static readonly Assembly s_engine = typeof(Object).Assembly;
