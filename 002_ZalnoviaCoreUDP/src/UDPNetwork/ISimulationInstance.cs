@@ -11,7 +11,11 @@ namespace Zalnovia.Core.UDP
         ReadyToStop,
         Stopping,
         ReadyToQuit,
-        Abort
+        Abort,
+        Setup,
+        Active,
+        SetupFailed,
+        Closed
     }
 
     public interface ISimulationInstance

@@ -5,6 +5,8 @@ namespace Zalnovia.Core.UDP
         UDPBase = 0,
         Prototype = 1,
         F1 = 2,
+        QuaroLia = F1,
+        PID_USER_PACKET_ENUM = F1,
 
         INVALID = 255
     };

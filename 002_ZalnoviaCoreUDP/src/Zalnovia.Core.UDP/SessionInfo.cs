@@ -14,7 +14,8 @@ namespace Zalnovia.Core.UDP
         {
             Disconnected,
             Waiting,
-            Connected
+            Connected,
+            Established = Connected
         }
         /// <summary>
         /// Creates the container for meta information about the session.

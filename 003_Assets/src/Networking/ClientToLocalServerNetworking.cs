@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Zalnovia.Core.UDP;
-using Zalnovia.Core.UDP.SessionInfo;
+using static Zalnovia.Core.UDP.SessionInfo;
 
 namespace QuaroLia
 {

@@ -1,6 +1,6 @@
 using QuaroLia.Messages;
 using Zalnovia.Core.UDP;
-using Zalnovia.Core.UDP.SessionInfo;
+using static Zalnovia.Core.UDP.SessionInfo;
 using System;
 
 namespace QuaroLia

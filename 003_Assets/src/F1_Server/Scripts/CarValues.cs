@@ -63,6 +63,10 @@ namespace QuaroLia
         {
             return HMathf.Lerp(Output.x, Output.y, HMathf.Clamp(t, 0f, 1f));
         }
+        public float Get(float v)
+        {
+            return Sample(v);
+        }
     }
 
     [Serializable()]

@@ -2,9 +2,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Zalnovia.Net.Items;
 using UnityEngineNetStandard;
-using Tooltip = UnityEngineNetStandard.TooltipAttribute;
 
 namespace QuaroLia
 {

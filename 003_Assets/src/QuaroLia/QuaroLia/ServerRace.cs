@@ -362,7 +362,7 @@ namespace QuaroLia
             // Change the player cars to AI and tell clients
             foreach (var loopCar in Cars.GetTeam(playerId).Cars)
             {
-                loopCar.Type = ECarType.AIBot;
+                ((ServerCar)loopCar).Type = ECarType.AIBot;
             }
             Cars.GetTeam(playerId).m_readyToStartQualifying = true;
             Cars.GetTeam(playerId).m_readyToStartQualifyingCountdown = true;

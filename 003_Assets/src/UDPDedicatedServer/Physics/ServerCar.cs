@@ -460,7 +460,7 @@ namespace QuaroLia
         {
             GameRules rules = m_race.Rules;
 
-            if ( Type != ECarType.Player )
+            if ( Type != ECarType.None )
             {
                 m_driverFactors.LapTimeConsistency = rules.DriverLapTimeConsistencyRange.Get( Driver.Smoothness );
                 m_driverFactors.OvertakeSmoothness = rules.DriverSmoothnessScale.Get( Driver.Smoothness );

@@ -1,8 +1,6 @@
 using UnityEngine;
-using visnetsharp;
 
 using Newtonsoft.Json;
-using Zalnovia.Utils.PID;
 
 namespace QuaroLia
 {
