@@ -52,7 +52,7 @@ public class AITrack : MonoBehaviour
                     {
                         if (w >= 0 && w <= 1 && s >= 0 && s <= 1)
                         {
-                            wall.Line = wall.ClampLine(w);
+                            wall.Line = wall.ClampLine(w, ServerCar.kCarHalfWidth);
                             layout.spans[wallIndex] = wall;
                             break;
                         }

@@ -8,8 +8,6 @@ using TMPro;
 using System.Linq;
 using ZalnoviaUI;
 using System;
-using MultiplayerClient;
-using Zalnovia.Core.UDP.Types;
 
 public class UIAutoQualifyingScreen : ZalnoviaScreenBase
     {
@@ -121,11 +119,11 @@ public class UIAutoQualifyingScreen : ZalnoviaScreenBase
 
             UpdateButtonsState();
 
-            m_playerCar0 = Game.Race.Cars.GetLocalPlayerCar(index:0);
-            m_playerCar1 = Game.Race.Cars.GetLocalPlayerCar(index:1);
+            m_playerCar0 = Game.Race.Cars.GetLocalPlayerCar(driverIndex:0);
+            m_playerCar1 = Game.Race.Cars.GetLocalPlayerCar(driverIndex:1);
 
-            m_rivalCar0 = Game.Race.Cars.GetRivalCar(index:0);
-            m_rivalCar1 = Game.Race.Cars.GetRivalCar(index:1);
+            m_rivalCar0 = Game.Race.Cars.GetRivalCar(driverIndex:0);
+            m_rivalCar1 = Game.Race.Cars.GetRivalCar(driverIndex:1);
 
             RefreshDriverUI();
         }

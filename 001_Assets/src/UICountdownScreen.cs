@@ -1,5 +1,4 @@
 using QuaroLia;
-using QuaroLia.Utils;
 using ZalnoviaUI.ZalnoviaLeaderboard;
 using System;
 using UnityEngine;
@@ -7,9 +6,7 @@ using UnityEngine.UI;
 using static QuaroLia.ClientRace;
 using Random = UnityEngine.Random;
 using TMPro;
-using UnityWeather;
 using QuaroLia.Messages;
-using MultiplayerCommon;
 using ZalnoviaUI;
 
     public class UICountdownScreen : ZalnoviaScreenBase

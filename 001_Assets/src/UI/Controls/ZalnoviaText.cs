@@ -456,7 +456,7 @@ public class ZalnoviaText : Text
 		    }
             else
             {
-                Debug.LogWarning("[ZalnoviaText] - MISSING localised string key " + ZalnoviaUIUtils.GetComponentPath(this) + " - " + text, this);
+                Debug.LogWarning("[ZalnoviaText] - MISSING localised string key " + UIUtils.GetComponentPath(this) + " - " + text, this);
                 text = locKey;
             }
 

@@ -61,7 +61,7 @@ public class ZalnoviaTextPro : TextMeshProUGUI
             }
             else
             {
-                Debug.LogWarning("[ZalnoviaTextPro] - MISSING localised string key " + ZalnoviaUIUtils.GetComponentPath(this) + " - " + text);
+                Debug.LogWarning("[ZalnoviaTextPro] - MISSING localised string key " + UIUtils.GetComponentPath(this) + " - " + text);
             }
 
             text = newText;

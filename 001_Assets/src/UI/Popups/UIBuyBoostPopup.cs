@@ -9,9 +9,9 @@ public class UIBuyBoostPopup : ZalnoviaScreenBase<UIBuyBoostPopup.Data>
 		public string StoreItemId;
 		public bool SendToStoreIfNotEnoughCurrency;
 
-		public Data(string boostId, string storeItemId, bool sendToStore) : base(LocalisationKeys.None, LocalisationKeys.None)
+		public Data(string cardGuid, string storeItemId = null, bool sendToStore = true) : base(LocalisationKeys.None, LocalisationKeys.None)
 		{
-			this.BoostId = boostId;
+			this.BoostId = cardGuid;
 			this.StoreItemId = storeItemId;
 			this.SendToStoreIfNotEnoughCurrency = sendToStore;
 

@@ -8,7 +8,7 @@ public class UICardInfoPopup : ZalnoviaPopupBase<UICardInfoPopup.Data> {
 		public ComponentCard m_component;
 
 
-		public Data(LocalisationKeys title, LocalisationKeys body)
+		public Data(LocalisationKeys title = LocalisationKeys.None, LocalisationKeys body = LocalisationKeys.None)
 			: base(title, body)
 		{
 		}

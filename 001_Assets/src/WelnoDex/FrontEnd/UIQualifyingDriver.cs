@@ -163,7 +163,7 @@ public class UIQualifyingDriver : MonoBehaviour
 
 	public void ShowBoostsPopup()
 	{
-		EventRouter.Global.RouteEvent(WelnoDexEventCode.OpenPopup, PopupNames.EquipBoostPopup, m_car.DriverIndex);
+		EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenPopup, PopupNames.EquipBoostPopup, m_car.DriverIndex);
 	}
 
 	#endregion

@@ -32,7 +32,7 @@ public class CarFocusShot : MonoBehaviour
         this.m_animator.SetBool("IsOwnPlayer", isOwnPlayer);
 
         PaletteTinter[] tinters = this.GetComponentsInChildren<PaletteTinter>(true);
-        Palette.EItemType itemType = (isOwnPlayer ? Palette.EItemType.localDriver : Palette.EItemType.rival);
+        Palette.EItemType itemType = (isOwnPlayer ? Palette.EItemType.PlayerTeam : Palette.EItemType.RivalTeam);
         foreach (PaletteTinter tinter in tinters)
         {
             tinter.ItemType = itemType;

@@ -1,4 +1,3 @@
-using ZalnoviaPartners;
 using System.Collections;
 using System.Text.RegularExpressions;
 using UnityEngine;

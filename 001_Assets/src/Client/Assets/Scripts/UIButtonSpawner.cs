@@ -209,7 +209,7 @@ public class UIButtonSpawner : MonoBehaviour
         m_label = labels.Length > 0 ? labels[0] : null;
         m_priceLabel = labels.Length > 1 ? labels[1] : null;
 
-        if (m_localisationKey.Value != LocalisationKeys.NONE) {
+        if (m_localisationKey.Value != LocalisationKeys.None) {
             text = Game.Localise(m_localisationKey.Value);
             if (m_label != null) {
                 m_label.IsLocalised = false;

@@ -153,7 +153,7 @@ public class CarSprite : MonoBehaviour
         }
     }
 
-    public static void ShowAll(bool show, float yaw)
+    public static void ShowAll(bool show, float yaw = 0.0f)
     {
         if (onToggleAll != null)
         {

@@ -63,7 +63,7 @@ public class UIFTUEDialog : MonoBehaviour
         var list = new List<LocalisationKeysClass>();
         foreach (var text in m_text)
         {
-            if (text.Value == LocalisationKeys.k_EMPTY) continue;
+            if (text.Value == LocalisationKeys.None) continue;
             list.Add(text);
         }
         m_didFireFinalEvent = false;

@@ -33,7 +33,7 @@ public class UILeagueResultsDivisionScrollerItem : ZalnoviaScrollerItem
         if (metadata == null) return;
 
         var perkValue = UnityEngine.Mathf.RoundToInt((metadata.Carddropmultiplier - 1f) * 100f);
-        var perkStr = (perkValue <= 0) ? LocalisationKeys.k_LEAGUE_RESULTS_PERKS_PREFAB_NONE : LocalisationKeys.k_LEAGUE_RESULTS_PERKS_PREFAB;
+        var perkStr = (perkValue <= 0) ? LocalisationKeys.DIVISION_NO_PERKS : LocalisationKeys.DIVISION_PERKS;
 
         m_icon.sprite = Game.Palette.GetDivisionIcon(metadata.DIVISION);
         m_name.text = Leaderboard.GetDivisionName(metadata.DIVISION);

@@ -1,0 +1,6 @@
+/// <summary>
+/// Marks the UI framework components that the editor tooling may clone into a project and later deprecate.
+/// </summary>
+public interface ICloneAndDeprecate
+{
+}

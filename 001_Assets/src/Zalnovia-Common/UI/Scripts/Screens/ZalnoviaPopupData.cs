@@ -1,0 +1,34 @@
+/// <summary>
+/// Payload of a popup: its title and body, each a localisation key or a ready string.
+/// </summary>
+public class ZalnoviaPopupData : ZalnoviaScreenData
+{
+    public LocalisationKeys m_titleKey = LocalisationKeys.None;
+    public LocalisationKeys m_bodyKey = LocalisationKeys.None;
+    public string m_title;
+    public string m_body;
+
+    public ZalnoviaPopupData(LocalisationKeys title, LocalisationKeys body)
+    {
+        m_titleKey = title;
+        m_bodyKey = body;
+    }
+
+    public ZalnoviaPopupData(LocalisationKeys title, string body)
+    {
+        m_titleKey = title;
+        m_body = body;
+    }
+
+    public ZalnoviaPopupData(string title, LocalisationKeys body)
+    {
+        m_title = title;
+        m_bodyKey = body;
+    }
+
+    public ZalnoviaPopupData(string title, string body)
+    {
+        m_title = title;
+        m_body = body;
+    }
+}
