@@ -206,6 +206,19 @@ namespace UnityEngine
             Compact();
         }
 
+        /// <summary>The device pauses or resumes the app: OnApplicationPause and OnApplicationFocus reach every awake script.</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (MonoBehaviour mb in s_behaviours.ToArray())
+            {
+                if (!mb.m_destroyed && mb.m_awoken)
+                {
+                    Messages.Send(mb, "OnApplicationPause", paused);
+                    Messages.Send(mb, "OnApplicationFocus", !paused);
+                }
+            }
+        }
+
         /// <summary>Destroys every object, forgets loaded assets, coroutines and time, and reloads PlayerPrefs on next use.</summary>
         public static void Reset()
         {
@@ -289,7 +302,7 @@ namespace UnityEngine
                 }
                 foreach (Component c in go.m_components.ToArray())
                 {
-                    if (!c.m_destroyed && type.IsInstanceOfType(c) && (includeInactive || !(c is Behaviour b) || b.m_enabled))
+                    if (!c.m_destroyed && type.IsInstanceOfType(c))
                     {
                         yield return c;
                     }
@@ -364,11 +377,14 @@ namespace UnityEngine
         {
             foreach (Component c in go.m_components.ToArray())
             {
-                if (c is MonoBehaviour mb && mb.m_enableCalled)
+                if (c is MonoBehaviour mb)
                 {
-                    mb.m_enableCalled = false;
                     mb.StopAllCoroutines();
-                    Messages.Call(mb, "OnDisable");
+                    if (mb.m_enableCalled)
+                    {
+                        mb.m_enableCalled = false;
+                        Messages.Call(mb, "OnDisable");
+                    }
                 }
             }
             foreach (Transform child in go.m_transform.m_children.ToArray())

@@ -1,4 +1,5 @@
 // Stands in for Unity's engine API: its serializer rules (public and [SerializeField] fields, defaults for strings, lists and plain classes), read from JSON with Newtonsoft.Json.
+#pragma warning disable SYSLIB0050
 using System;
 using System.Collections;
 using System.Collections.Generic;
