@@ -101,6 +101,11 @@ namespace UnityEngine
                     AddComponent(required, runLifecycle);
                 }
             }
+            if (type.IsAbstract || !typeof(Component).IsAssignableFrom(type))
+            {
+                Debug.LogError("AddComponent: can't add " + type.Name + " to " + name);
+                return null;
+            }
             Component c = (Component)Activator.CreateInstance(type, true);
             c.m_gameObject = this;
             m_components.Add(c);
