@@ -96,6 +96,15 @@ namespace UnityEngine.UI
 
         public ToggleEvent onValueChanged = new ToggleEvent();
 
+        protected override void OnEnable()
+        {
+            base.OnEnable();
+            if (m_Group != null && !m_Group.m_toggles.Contains(this))
+            {
+                m_Group.m_toggles.Add(this);
+            }
+        }
+
         public ToggleGroup group
         {
             get { return m_Group; }
