@@ -22,7 +22,7 @@ public class AITrack : MonoBehaviour
     public TrackLayout layout;
 
     #region Mesh import
-    [Header("Mesh Import")]
+    [UnityEngine.Header("Mesh Import")]
     public MeshTrack MeshTrackTrack;
     public MeshTrack MeshTrackPitLane;
     #endregion
@@ -43,11 +43,11 @@ public class AITrack : MonoBehaviour
             for (int wallIndex = 0; wallIndex < layout.spans.Count; wallIndex++)
             {
                 Span wall = layout.GetSpan(wallIndex);
-                HVector3 splinePoint0 = (HVector3)RacingLineSpline.GetSplinePoint(0);
+                HVector3 splinePoint0 = HClass.Convert(RacingLineSpline.GetSplinePoint(0));
                 var splineInterval = RacingLineSpline.Dist / (float)layout.spans.Count;
                 for (float f = splineInterval; f < RacingLineSpline.Dist + splineInterval; f += splineInterval)
                 {
-                    HVector3 splinePoint1 = (HVector3)RacingLineSpline.GetSplinePoint(f);
+                    HVector3 splinePoint1 = HClass.Convert(RacingLineSpline.GetSplinePoint(f));
                     if (MathHelpers.IntersectLines(splinePoint0, splinePoint1, wall.Left, wall.Right, out float s, out float w))
                     {
                         if (w >= 0 && w <= 1 && s >= 0 && s <= 1)
@@ -153,14 +153,14 @@ public class AITrack : MonoBehaviour
         // Set track start end type
         for (int i = 0; i < points.Count; i++)
         {
-            if (points[i].Type != AITrackPoint.EType.Road)
+            if (points[i].Type != AITrackPoint.EType.Normal)
                 continue;
 
             var type = (i == 0)
-                ? AITrackPoint.EType.LineStart
+                ? AITrackPoint.EType.StartLine
                 : (i == points.Count - 1)
-                    ? AITrackPoint.EType.LineFinish
-                    : AITrackPoint.EType.Road;
+                    ? AITrackPoint.EType.Normal
+                    : AITrackPoint.EType.Normal;
 
             points[i].Type = type;
         }
@@ -169,18 +169,18 @@ public class AITrack : MonoBehaviour
         var openPitCount = 5;
         for (int i = 0; i < pitLanePoints.Count; i++)
         {
-            if (pitLanePoints[i].Type != AITrackPoint.EType.Road)
+            if (pitLanePoints[i].Type != AITrackPoint.EType.Normal)
                 continue;
 
             var type = AITrackPoint.EType.PitLane;
             if (i < openPitCount || i > (pitLanePoints.Count - openPitCount))
             {
-                type = AITrackPoint.EType.PitGarage;
+                type = AITrackPoint.EType.PitLaneFast;
             }
 
             if(i == pitLanePoints.Count - 1)
             {
-                type = AITrackPoint.EType.PitlaneExit;
+                type = AITrackPoint.EType.PitEnd;
             }
 
             pitLanePoints[i].Type = type;

@@ -329,7 +329,7 @@ public class CameraController : MonoBehaviour {
             return;
         }
 
-        if (Game.RaceMode < RaceMode.Practice) {
+        if (Game.RaceMode < RaceMode.Qualifying) {
             return;
         }
 

@@ -508,13 +508,13 @@ public class FTUEStepConfig
 		{
 			if (LocalFlag == EFTUELocalFlag.RaceSetup)
 			{
-				FakeServer.Race.ChangeMode(QuaroLia.RaceMode.Warmup);
+				FakeServer.Race.ChangeMode(QuaroLia.RaceMode.RaceCountdown);
 				FakeServer.Race.SetSpeed(0);
 			}
 			else if (LocalFlag == EFTUELocalFlag.RaceStarted)
 			{
-				FakeServer.Race.ChangeMode(QuaroLia.RaceMode.Paused);
-				FakeServer.Race.ChangeMode(QuaroLia.RaceMode.Warmup);
+				FakeServer.Race.ChangeMode(QuaroLia.RaceMode.None);
+				FakeServer.Race.ChangeMode(QuaroLia.RaceMode.RaceCountdown);
 				ZalnoviaScreenManager.OpenOverlay(OverlayNames.CountdownOverlay);
 				Game.Race.Track.CameraController.FTUEResumeCameras();
 				FakeServer.Race.SetSpeed(1f);

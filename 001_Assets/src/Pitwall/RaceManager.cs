@@ -183,7 +183,7 @@ public class RaceManager : MonoBehaviour
 	    {
 		    SelectedDriver = newSelectedDriver;
 
-		    if (Game.RaceMode == RaceMode.Race || Game.RaceMode == RaceMode.TimeTrial)
+		    if (Game.RaceMode == RaceMode.Race || Game.RaceMode == RaceMode.Qualifying)
 		    {
 			    // During the race, when switching drivers, switch the interior camera to the new driver
 			    var newPlayerCar = Game.Race.Cars.GetLocalPlayerCar(SelectedDriver);

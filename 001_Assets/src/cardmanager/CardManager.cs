@@ -276,17 +276,17 @@ public class CardManager : MonoBehaviour
 			//Handlerarity type/
 			switch (rarity)
 			{
-			case Rarity.COMMON:
+			case Rarity.Common:
 				{
 					m_commonComponents.Add(carCard);
 					break;
 				}
-			case Rarity.RARE:
+			case Rarity.Rare:
 				{
 					m_rareComponents.Add(carCard);
 					break;
 				}
-			case Rarity.EPIC:
+			case Rarity.Epic:
 				{
 					m_epicComponents.Add(carCard);
 					break;
@@ -334,17 +334,17 @@ public class CardManager : MonoBehaviour
 			//Handlerarity type.
 			switch (rarity)
 			{
-			case Rarity.COMMON:
+			case Rarity.Common:
 				{
 					m_commonDrivers.Add(driverCard);
 					break;
 				}
-			case Rarity.RARE:
+			case Rarity.Rare:
 				{
 					m_rareDrivers.Add(driverCard);
 					break;
 				}
-			case Rarity.EPIC:
+			case Rarity.Epic:
 				{
 					m_epicDrivers.Add(driverCard);
 					break;
@@ -499,7 +499,7 @@ public class CardManager : MonoBehaviour
 
 		switch (rarity)
 		{
-		case Rarity.COMMON:
+		case Rarity.Common:
 			{
 				//Components are currency only for prizes *atm.
 				if (typeof(T) == typeof(ComponentCard))
@@ -515,7 +515,7 @@ public class CardManager : MonoBehaviour
 
 				break;
 			}
-		case Rarity.RARE:
+		case Rarity.Rare:
 			{
 				//Components are currency only for prizes *atm.
 				if (typeof(T) == typeof(ComponentCard))
@@ -531,7 +531,7 @@ public class CardManager : MonoBehaviour
 
 				break;
 			}
-		case Rarity.EPIC:
+		case Rarity.Epic:
 			{
 				//Components are currency only for prizes *atm.
 				if (typeof(T) == typeof(ComponentCard))

@@ -16,7 +16,7 @@ public class UIDivisionScrollerItem : ZalnoviaScrollerItem
 		m_itemText.text = divData.DIVISION.ToString();
 		m_icon.sprite = m_rankSprites[index];
 		var mult = (int)(divData.Carddropmultiplier * 100f) - 100;
-		if(divData.DIVISION == Division.None)
+		if(divData.DIVISION == Division.Beginner)
 			m_cardDropLabel.text = "None";
 		else
 			m_cardDropLabel.text = string.Format("+{0}% driver cards in crates", mult);

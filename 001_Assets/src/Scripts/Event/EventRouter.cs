@@ -291,6 +291,32 @@ public class EventRouter
 		}
 	}
 
+	public RouterSubscription Subscribe(Handler0 handler, params System.Enum[] values)
+	{
+		_AddHandlerForValues(handler, values);
+		return new RouterSubscription(this, handler, values);
+	}
+	public RouterSubscription Subscribe(Handler1 handler, params System.Enum[] values)
+	{
+		_AddHandlerForValues(handler, values);
+		return new RouterSubscription(this, handler, values);
+	}
+	public RouterSubscription Subscribe(Handler2 handler, params System.Enum[] values)
+	{
+		_AddHandlerForValues(handler, values);
+		return new RouterSubscription(this, handler, values);
+	}
+	public RouterSubscription Subscribe(Handler2 handler, System.Type type)
+	{
+		_AddHandlerForType(handler, type);
+		return new RouterSubscription(this, handler, type);
+	}
+	public RouterSubscription Subscribe(HandlerString2 handler, params string[] strings)
+	{
+		_AddHandlerForStrings(handler, strings);
+		return new RouterSubscription(this, handler, strings);
+	}
+
 	#endregion
 
 	#region Route Events
@@ -324,6 +350,11 @@ public class EventRouter
 		{
 			Callhandlers(m_everythingHandler, eventType, parameter);
 		}
+	}
+
+	public void RouteEvent(System.Enum eventType, params object[] parameters)
+	{
+		RouteEvent(eventType, (object)parameters);
 	}
 
 	public void RoutePersistentEvent(System.Enum eventType, object parameter)

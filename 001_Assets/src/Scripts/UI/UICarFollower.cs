@@ -31,7 +31,7 @@ public class UICarFollower : MonoBehaviour
 			return;
 		}
 
-		m_animator.SetBool("Active", m_carToFollow.DrivingStyle == QuaroLia.EDrivingStyle.Clean);
+		m_animator.SetBool("Active", m_carToFollow.DrivingStyle == QuaroLia.EDrivingStyle.Attack);
 
 		if (!RaceManager.CameraController.CameraEnabled)
 			return;

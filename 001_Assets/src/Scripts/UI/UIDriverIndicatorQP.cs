@@ -84,8 +84,8 @@ public class UIDriverIndicator : MonoBehaviour
 			!m_car.gameObject.activeInHierarchy ||
 			RaceManager.CameraController == null ||
             (!RaceManager.CameraController.CameraEnabled && !m_isQualifing) ||
-			(Game.RaceMode == QuaroLia.RaceMode.Spectator && !m_car.IsVisible) ||
-			(Game.RaceMode == QuaroLia.RaceMode.SP && !m_car.IsVisible))
+			(Game.RaceMode == QuaroLia.RaceMode.Race && !m_car.IsVisible) ||
+			(Game.RaceMode == QuaroLia.RaceMode.Qualifying && !m_car.IsVisible))
         {
             m_lineRenderer.enabled = false;
             m_driverInfo.gameObject.SetActive(false);

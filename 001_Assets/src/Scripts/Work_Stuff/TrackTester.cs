@@ -98,7 +98,7 @@ public class TrackTester  : MonoBehaviour
     {
         if(m_testQualifying)
         {
-            FakeServer.Race.ChangeMode(RaceMode.QualifyingLive);
+            FakeServer.Race.ChangeMode(RaceMode.Qualifying);
             ZalnoviaScreenManager.GoToScreen(ScreenNames.QualifyingScreen);
         }
         else
@@ -114,7 +114,7 @@ public class TrackTester  : MonoBehaviour
             RaceManager.OnCountdownComplete();
 
             //Tell the server that the race has started
-            FakeServer.Race.ChangeMode(RaceMode.RaceLive);
+            FakeServer.Race.ChangeMode(RaceMode.Race);
 
             //Skip the countdown and go straight to the race
             RaceManager.CameraController.FakeStartRace();

@@ -116,12 +116,12 @@ public class UIPitControls : MonoBehaviour
 	{
 		float trackDistance = Game.Race.Track.Layout.TrackDistance;
 
-		float softLow = car.GetTyreRangeMeters(ETyreType.Soft, EDrivingStyle.Hard);
-		float softOvertake = car.GetTyreRangeMeters(ETyreType.Soft, EDrivingStyle.Overtake);
-		float hardLow = car.GetTyreRangeMeters(ETyreType.Hard, EDrivingStyle.Hard);
-		float hardOvertake = car.GetTyreRangeMeters(ETyreType.Hard, EDrivingStyle.Overtake);
-		float wetLow = car.GetTyreRangeMeters(ETyreType.Wet, EDrivingStyle.Hard);
-		float wetOvertake = car.GetTyreRangeMeters(ETyreType.Wet, EDrivingStyle.Overtake);
+		float softLow = car.GetTyreRangeMeters(ETyreType.Soft, EDrivingStyle.Conserve);
+		float softOvertake = car.GetTyreRangeMeters(ETyreType.Soft, EDrivingStyle.Attack);
+		float hardLow = car.GetTyreRangeMeters(ETyreType.Hard, EDrivingStyle.Conserve);
+		float hardOvertake = car.GetTyreRangeMeters(ETyreType.Hard, EDrivingStyle.Attack);
+		float wetLow = car.GetTyreRangeMeters(ETyreType.Wet, EDrivingStyle.Conserve);
+		float wetOvertake = car.GetTyreRangeMeters(ETyreType.Wet, EDrivingStyle.Attack);
 
 		ShowTyreRange(m_durabilitySoft, softLow, softOvertake, trackDistance);
 		ShowTyreRange(m_durabilityHard, hardLow, hardOvertake, trackDistance);

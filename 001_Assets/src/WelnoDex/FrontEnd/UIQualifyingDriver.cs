@@ -183,12 +183,12 @@ public class UIQualifyingDriver : MonoBehaviour
 	{
 		float trackDistance = Game.Race.Track.Layout.TrackDistance;
 
-		float softLow = m_car.GetTyreRangeMeters(ETyreType.Soft, EDrivingStyle.Hard);
-		float softOvertake = m_car.GetTyreRangeMeters(ETyreType.Soft, EDrivingStyle.Overtake);
-		float hardLow = m_car.GetTyreRangeMeters(ETyreType.Hard, EDrivingStyle.Hard);
-		float hardOvertake = m_car.GetTyreRangeMeters(ETyreType.Hard, EDrivingStyle.Overtake);
-		float wetLow = m_car.GetTyreRangeMeters(ETyreType.Wet, EDrivingStyle.Hard);
-		float wetOvertake = m_car.GetTyreRangeMeters(ETyreType.Wet, EDrivingStyle.Overtake);
+		float softLow = m_car.GetTyreRangeMeters(ETyreType.Soft, EDrivingStyle.Conserve);
+		float softOvertake = m_car.GetTyreRangeMeters(ETyreType.Soft, EDrivingStyle.Attack);
+		float hardLow = m_car.GetTyreRangeMeters(ETyreType.Hard, EDrivingStyle.Conserve);
+		float hardOvertake = m_car.GetTyreRangeMeters(ETyreType.Hard, EDrivingStyle.Attack);
+		float wetLow = m_car.GetTyreRangeMeters(ETyreType.Wet, EDrivingStyle.Conserve);
+		float wetOvertake = m_car.GetTyreRangeMeters(ETyreType.Wet, EDrivingStyle.Attack);
 
 		ShowTyreRange(m_softTyres.Durability, softLow, softOvertake, trackDistance);
 		ShowTyreRange(m_hardTyres.Durability, hardLow, hardOvertake, trackDistance);
@@ -283,7 +283,7 @@ public class UIQualifyingDriver : MonoBehaviour
 	{
 		if (m_car != null && m_car.DidQualify)
 		{
-			int rank = Game.RaceMode == RaceMode.QualifyOnly ? m_car.QualifyingRank : m_car.RaceRank;
+			int rank = Game.RaceMode == RaceMode.Qualifying ? m_car.QualifyingRank : m_car.RaceRank;
 			if (m_positionNumber != null)
 			{
 				m_positionNumber.text = rank.ToString();

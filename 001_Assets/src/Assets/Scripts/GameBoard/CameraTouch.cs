@@ -141,7 +141,7 @@ public class CameraTouch : MonoBehaviour
 
             if (RaceManager.CameraController.TouchDisabled)
                 return;
-            if (Game.RaceMode < QuaroLia.RaceMode.SPRINT || Game.RaceMode > QuaroLia.RaceMode.RACE)
+            if (Game.RaceMode < QuaroLia.RaceMode.Qualifying || Game.RaceMode > QuaroLia.RaceMode.Race)
                 return;
 
             if (Game.ScreenManager.IsAnyPopupOpen())

@@ -118,12 +118,12 @@ public class CarEffects : MonoBehaviour
 
     public void Update()
     {
-        if (Game.RaceMode == RaceMode.MENUS || Game.RaceMode == RaceMode.HUB)
+        if (Game.RaceMode == RaceMode.None)
         {
             return;
         }
 
-        if (Game.RaceMode != RaceMode.RACE && Game.RaceMode != RaceMode.SPRINT)
+        if (Game.RaceMode != RaceMode.Race && Game.RaceMode != RaceMode.RaceCountdown)
         {
             // If qualifying or swapping cars, turn off attack trail but keep qualifying trail visible
 
@@ -170,7 +170,7 @@ public class CarEffects : MonoBehaviour
 
         ToggleParticles(m_skidSmokeEffect, !InPitlane && m_skidTime > 0);
 
-        bool isDryRain = Game.Race.CurrentWeather() == WeatherType.DryRain;
+        bool isDryRain = Game.Race.CurrentWeather() == WeatherType.HeavyRain;
         ToggleParticles(m_rainWheelSprayEffectLight, !InPitlane && Game.Race.IsRaining && !isDryRain);
         ToggleParticles(m_rainWheelSprayEffectHeavy,  !InPitlane && Game.Race.IsRaining && isDryRain);                       
         ToggleParticles(m_engineSmokeEffect, !InPitlane && !m_car.Crashed && m_car.IsBrokenDown);

@@ -88,12 +88,12 @@ public class ClientTrack : MonoBehaviour {
     }
 
     private void Update() {
-        if(Game.RaceMode == F1RaceMode.UDPClient || Game.RaceMode == F1RaceMode.UDPReplay) {
+        if(Game.RaceMode == F1RaceMode.Race || Game.RaceMode == F1RaceMode.Qualifying) {
             float gloom = 0f;
             switch (Game.Race.CurrentWeather()) {
-                case WeatherType.Clear: break;
-                case WeatherType.LightCloud: gloom = 0.25f; break;
-                case WeatherType.OvercastCloud: gloom = 0.5f; break;
+                case WeatherType.Sunny: break;
+                case WeatherType.PartlyCloudy: gloom = 0.25f; break;
+                case WeatherType.Cloudy: gloom = 0.5f; break;
                 case WeatherType.LightRain: gloom = 0.75f; break;
                 case WeatherType.HeavyRain: gloom = 1f; break;
                 default: break;
@@ -142,9 +142,9 @@ public class ClientTrack : MonoBehaviour {
 
         // Spawn the safety car
         var safetyCarSetup = new TeamSetup {
-            TeamEnum = F1Team.SafetyCar,
+            TeamEnum = F1Team.Safety,
             TeamIndex = -1,
-            Type = F1ECarType.Safety,
+            Type = F1ECarType.SafetyCar,
         };
         cars.Add(SpawnCar(safetyCarSetup, rules, 0, false));
 
@@ -157,7 +157,7 @@ public class ClientTrack : MonoBehaviour {
                 }
                 cars.Add(car);
 
-                if(teams[i].TeamEnum == F1Team.SafetyCar) {
+                if(teams[i].TeamEnum == F1Team.Safety) {
                     break;
                 }
             }
@@ -167,7 +167,7 @@ public class ClientTrack : MonoBehaviour {
     }
 
     public ClientCar SpawnCar(F1TeamSetup teamSetup, QuaroLia.GameRules rules, int driverIndex, bool isLocalPlayer = false) {
-        bool isSafetyCar = teamSetup.TeamEnum == F1Team.SafetyCar;
+        bool isSafetyCar = teamSetup.TeamEnum == F1Team.Safety;
 
         var prefab = isSafetyCar ? Game.SafetyCarPrefab : Game.CarPrefab;
         ClientCar controller = Instantiate(prefab, Game.CarsSpawnParent);
@@ -181,12 +181,12 @@ public class ClientTrack : MonoBehaviour {
             if( driverGUID == "ffffffff-ffff-ffff-ffff-ffffffffffff" ) {
                 var maxStats = QuaroLia.CarStats.MaxLoadout();
                 var driverStats = maxStats.m_driver1;
-                driverCard = new DriverCard("5ba100ef-4929-4e49-8d10-759a92b4e212", "Max Driver", "Max", 1, 0, Rarity.Legendary, 0, "IconHelmet_24_002",
+                driverCard = new DriverCard("5ba100ef-4929-4e49-8d10-759a92b4e212", "Max Driver", "Max", 1, 0, Rarity.Epic, 0, "IconHelmet_24_002",
                     driverStats.Overtaking, driverStats.Blocking, driverStats.Smoothness, driverStats.FuelUse, driverStats.TyreUse, driverStats.WetnessAbility, 0);
             }
             else if( driverGUID == "eeeeeeee-eeee-eeee-eeee-eeeeeeeeeeee" ) {
                 var driverStats = QuaroLia.CarStats.MinLoadout().m_driver1;
-                driverCard = new DriverCard("5ba100ef-4929-4e49-8d10-759a92b4e212", "Min Driver", "Min", 1, 0, Rarity.Legendary, 0, "IconHelmet_24_001",
+                driverCard = new DriverCard("5ba100ef-4929-4e49-8d10-759a92b4e212", "Min Driver", "Min", 1, 0, Rarity.Epic, 0, "IconHelmet_24_001",
                     driverStats.Overtaking, driverStats.Blocking, driverStats.Smoothness, driverStats.FuelUse, driverStats.TyreUse, driverStats.WetnessAbility, 0);
             }
             else {

@@ -204,10 +204,10 @@ public class Palette : ScriptableObject
 			case EItemType.EpicCard:
 				return EpicCard;
 			case EItemType.PlayerTeam:
-				TeamBranding playerBranding = GetTeamBranding(Team.Team_1);
+				TeamBranding playerBranding = GetTeamBranding(Team.Player);
 				return playerBranding.Color;
 			case EItemType.RivalTeam:
-				return GetTeamBranding(Team.Team_2).Color;
+				return GetTeamBranding(Team.Rival).Color;
 			case EItemType.LowRating:
 				return LowRating;
 			case EItemType.MedRating:
@@ -304,7 +304,7 @@ public class Palette : ScriptableObject
 
 	private TeamBranding GetTeamBranding(Team team)
 	{
-		if (team == Team.Safetycar)
+		if (team == Team.Safety)
 			return SafetyCarBranding;
 
 		foreach (TeamBranding t in TeamBrandings)

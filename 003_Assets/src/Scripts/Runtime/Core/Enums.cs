@@ -108,7 +108,9 @@ namespace QuaroLia
 
         DebugMakeThisFinalLap,
         DebugEndMatch,
-        DebugCarBreakdown
+        DebugCarBreakdown,
+
+        AckMessage
     }
 
     public interface INetworkingClient
@@ -183,7 +185,8 @@ namespace QuaroLia
         TooMuchFuel,
         SafetyCarOut,
         LowTyres,
-        Breakdown
+        Breakdown,
+        YouFinishThisRaceInPole
     }
 
     public enum EFeedbackActionId : byte

@@ -32,7 +32,7 @@ public abstract class UpdateDuringRace : MonoBehaviour
 	{
 		while (true)
 		{
-			if (Game.RaceMode != QuaroLia.RaceMode.Undefined)
+			if (Game.RaceMode != QuaroLia.RaceMode.None)
 				refresh();
 
 			yield return new WaitForSecondsRealtime(updateInterval);

@@ -119,7 +119,7 @@ namespace QuaroLia
         public WeatherType GetWeather(int weatherIndex = 0)
         {
             if (m_latestWeatherUpdate == null || weatherIndex >= m_latestWeatherUpdate.Forecast.Length)
-                return WeatherType.Dry;
+                return WeatherType.Sunny;
 
             return m_latestWeatherUpdate.Forecast[weatherIndex];
         }
@@ -193,7 +193,7 @@ namespace QuaroLia
 
         public ClientRace(GameRules rules, RaceReady msg, global::F1TrackData trackData)
         {
-            RaceMode = RaceMode.MatchReady;
+            RaceMode = RaceMode.WaitingForConnection;
             Rules = rules;
             m_raceSetupInfo = msg;
             PlayerTeamIndex = msg.PlayerTeamIndex;
@@ -269,7 +269,7 @@ namespace QuaroLia
 
             var messageType = (F1MessageTypes)request.GetMessagePayloadType();
 
-            if (request.ShouldRetry() && messageType != F1MessageTypes.AckMessage && messageType != F1MessageTypes.CarFinishedSector)
+            if (request.ShouldRetry() && messageType != F1MessageTypes.AckMessage && messageType != F1MessageTypes.CarHasFinishedSector)
             {
                 Debug.LogFormat("<color=#ffff00>[Server]</color> {0}", (F1MessageTypes)request.GetMessagePayloadType());
             }
@@ -278,16 +278,16 @@ namespace QuaroLia
             {
                 switch (messageType)
                 {
-                    case F1MessageTypes.OpponentIsBot:
+                    case F1MessageTypes.PlayerSwappedForBot:
                         OpponentIsBot = true;
                         break;
                     case F1MessageTypes.QualifyingResults:
                         rpcQualifyingResults((QualifyingResults)request);
                         break;
-                    case F1MessageTypes.QualifyingCountdown:
+                    case F1MessageTypes.QualifyingFinishCountdown:
                         rpcQualifyingCountdown((QualifyingFinishCountdown)request);
                         break;
-                    case F1MessageTypes.RaceCountDown:
+                    case F1MessageTypes.RaceCountdown:
                         rpcRaceCountdown((RaceCountDown)request);
                         break;
                     case F1MessageTypes.RaceStarted:
@@ -302,7 +302,7 @@ namespace QuaroLia
                     case F1MessageTypes.TyresChanged:
                         rpcTyresChanged((TyresChanged)request);
                         break;
-                    case F1MessageTypes.CarFinishedSector:
+                    case F1MessageTypes.CarHasFinishedSector:
                         rpcCarHasFinishedSector((CarFinishedSector)request);
                         break;
                     case F1MessageTypes.CarRemoved:
@@ -320,7 +320,7 @@ namespace QuaroLia
                     case F1MessageTypes.RaceFinished:
                         rpcRaceFinished((RaceFinished)request);
                         break;
-                    case F1MessageTypes.WeatherUpdate:
+                    case F1MessageTypes.ScheduleWeatherChange:
                         rpcScheduleWeatherChange((WeatherUpdate)request);
                         break;
                     case F1MessageTypes.DrivingStyleChanged:
@@ -376,7 +376,7 @@ namespace QuaroLia
             }
             FakeServer.Race.OverrideGridPositions(gridPositions);
 
-            FakeServer.Race.ChangeMode(RaceMode.RaceWaitForBoth);
+            FakeServer.Race.ChangeMode(RaceMode.RaceCountdown);
             FakeServer.Race.SetSpeed(0f);
             Game.Race.Track.CameraController.FTUEFocusShot();
         }
@@ -410,7 +410,7 @@ namespace QuaroLia
 
             ZalnoviaSingleton<AnalyticsCollector>.Get.QualifyingComplete();
 
-            RaceMode = RaceMode.QualifyingWaitForBoth;
+            RaceMode = RaceMode.QualifyingEndCountdown;
             Cars.GetTeam(PlayerTeamIndex).m_readyToStartQualifyingCountdown = true;
             SendNetworkedMessage(new QualifyingPlayerFinishedAnim());
         }
@@ -478,7 +478,7 @@ namespace QuaroLia
 
         public void CmdForfeitRace()
         {
-            RaceResult = RaceResult.Lose;
+            RaceResult = RaceResult.RivalWon;
             SendNetworkedMessage(new ForfeitRace());
         }
 
@@ -568,11 +568,11 @@ namespace QuaroLia
 
         private void rpcRaceCountdown(RaceCountDown request)
         {
-            if (RaceMode == RaceMode.Qualifying || RaceMode == RaceMode.QualifyingWaitForBoth)
+            if (RaceMode == RaceMode.Qualifying || RaceMode == RaceMode.QualifyingEndCountdown)
             {
                 OnQualifyingFinished?.Invoke();
 
-                RaceMode = RaceMode.RaceWaitForBoth;
+                RaceMode = RaceMode.RaceCountdown;
             }
             if (request.Count == 0)
                 RaceManager.OnCountdownComplete();
@@ -604,9 +604,9 @@ namespace QuaroLia
             global::EllaRiaManager<global::Save>.Current.m_racesFinished++;
 
             if (request.Winner == PlayerTeamIndex)
-                RaceResult = RaceResult.Win;
+                RaceResult = RaceResult.PlayerWon;
             else
-                RaceResult = RaceResult.Lose;
+                RaceResult = RaceResult.RivalWon;
 
             ZalnoviaSingleton<AnalyticsCollector>.Get.RaceComplete(RaceResult);
 
@@ -626,7 +626,7 @@ namespace QuaroLia
             else if (RaceMode == RaceMode.Race)
             {
                 if (car.CurrentLap > LapCount)
-                    car.SetDrivingStyle(EDrivingStyle.Standard);
+                    car.SetDrivingStyle(EDrivingStyle.Neutral);
 
                 sectorFinishCommentary(car, finishedLap);
             }
@@ -648,18 +648,18 @@ namespace QuaroLia
                     HighestLap = car.CurrentLap;
                     if (HighestLap == TrackData.NumberOfLaps)
                     {
-                        Game.Commentary.PlayCommentary(ECommentId.LapFinalCommentary);
+                        Game.Commentary.PlayCommentary(ECommentId.FinalLap);
                     }
                     else if (HighestLap > 1 && HighestLap < TrackData.NumberOfLaps)
                     {
-                        Game.Commentary.PlayCommentary(ECommentId.LapCountCommentary, HighestLap.ToString());
+                        Game.Commentary.PlayCommentary(ECommentId.LapStarts, HighestLap.ToString());
                     }
                 }
                 else if (car.IsLocalPlayer)
                 {
                     if (newBestLap)
                     {
-                        Game.Commentary.PlayCommentary(ECommentId.OurNewBestLap, getCommentaryName(car), car.BestLapTime.ToLapTimeString());
+                        Game.Commentary.PlayCommentary(ECommentId.NewBestLap, getCommentaryName(car), car.BestLapTime.ToLapTimeString());
                     }
                 }
             }
@@ -674,7 +674,7 @@ namespace QuaroLia
 
                     if (car.CurrentLap > 1)
                     {
-                        Game.Commentary.PlayCommentary(ECommentId.OurNewBestSector, getCommentaryName(car), (currentSectorIndex + 1).ToString(), sectorTime.ToLapTimeString());
+                        Game.Commentary.PlayCommentary(ECommentId.NewSectorRecord, getCommentaryName(car), (currentSectorIndex + 1).ToString(), sectorTime.ToLapTimeString());
                     }
                 }
             }
@@ -694,12 +694,12 @@ namespace QuaroLia
                 {
                     // If race has started and we haven't received RaceStarted,
                     // then Invoke RaceStarted callbacks manually
-                    if (RaceMode == RaceMode.Qualifying || RaceMode == RaceMode.QualifyingWaitForBoth)
+                    if (RaceMode == RaceMode.Qualifying || RaceMode == RaceMode.QualifyingEndCountdown)
                     {
                         OnQualifyingFinished?.Invoke();
                         OnRaceStarted?.Invoke();
                     }
-                    else if (RaceMode == RaceMode.RaceWaitForBoth)
+                    else if (RaceMode == RaceMode.RaceCountdown)
                     {
                         OnRaceStarted?.Invoke();
                     }
@@ -736,7 +736,7 @@ namespace QuaroLia
             {
                 Cars.UpdateQualifyRanks();
             }
-            else if (RaceMode == RaceMode.RaceWaitForBoth)
+            else if (RaceMode == RaceMode.RaceCountdown)
             {
                 Cars.UpdateRaceRank();
             }
@@ -754,7 +754,7 @@ namespace QuaroLia
                 {
                     var car = Game.Race.Cars.GetCarAtRaceRank(1);
                     if (car != null)
-                        Game.Commentary.PlayCommentary(ECommentId.StartOfRace, getCommentaryName(car), TrackData.GrandPrixName);
+                        Game.Commentary.PlayCommentary(ECommentId.RaceStart, getCommentaryName(car), TrackData.GrandPrixName);
                 }
 
                 if (IsSafetyCarOnTrack != m_wasSafetyCarOnTrack)
@@ -800,12 +800,12 @@ namespace QuaroLia
                 {
                     if (car.NextPitTyres != ETyreType.None && car.NextPitTyres != car.CurrentTyres)
                     {
-                        Game.Commentary.PlayCommentary(ECommentId.RivalPitPlannedTyreLeaving,
+                        Game.Commentary.PlayCommentary(ECommentId.PitStopWithTyreChange,
                             Game.RivalName, getCommentaryName(car), car.RaceRankString, car.NextPitTyres.ToString());
                     }
                     else
                     {
-                        Game.Commentary.PlayCommentary(ECommentId.RivalUnplannedPit, Game.RivalName, getCommentaryName(car), car.RaceRankString);
+                        Game.Commentary.PlayCommentary(ECommentId.PitStop, Game.RivalName, getCommentaryName(car), car.RaceRankString);
                     }
                 }
             }
@@ -838,7 +838,7 @@ namespace QuaroLia
             var car = Cars.GetCar(msg.index);
             car.Retired = true;
             car.Crashed = true;
-            Game.Commentary.PlayCommentary(ECommentId.RivalRetiredFromCrash, getCommentaryName(car), (car.CurrentSectorInLap + 1).ToString());
+            Game.Commentary.PlayCommentary(ECommentId.CrashedOut, getCommentaryName(car), (car.CurrentSectorInLap + 1).ToString());
             OnCarHasBrokenDown?.Invoke(car);
         }
 
@@ -873,7 +873,7 @@ namespace QuaroLia
 
                 if (car.IsLocalPlayer)
                 {
-                    Game.Commentary.PlayFeedback(EFeedbackId.OurCarBrokeDown, car.DriverIndex);
+                    Game.Commentary.PlayFeedback(EFeedbackId.Breakdown, car.DriverIndex);
                 }
             }
         }
@@ -884,7 +884,7 @@ namespace QuaroLia
             car.Retired = true;
             if (car.IsPlayerOrRival)
             {
-                Game.Commentary.PlayCommentary(ECommentId.RetirementOutOfFuel, getCommentaryName(car));
+                Game.Commentary.PlayCommentary(ECommentId.OutOfFuel, getCommentaryName(car));
             }
             OnCarHasBrokenDown?.Invoke(car);
         }
@@ -906,11 +906,11 @@ namespace QuaroLia
         {
             if (IsRaining)
             {
-                Game.Commentary.PlayCommentary(ECommentId.StartOfRaceRainCommentary, Game.Race.TrackData.GrandPrixName);
+                Game.Commentary.PlayCommentary(ECommentId.Weather_FirstLap_Raining, Game.Race.TrackData.GrandPrixName);
             }
             else if (!IsRainForecast)
             {
-                Game.Commentary.PlayCommentary(ECommentId.StartOfRaceNoRain, Game.Race.TrackData.GrandPrixName);
+                Game.Commentary.PlayCommentary(ECommentId.Weather_FirstLap_Sunny, Game.Race.TrackData.GrandPrixName);
             }
         }
 
@@ -937,13 +937,13 @@ namespace QuaroLia
             switch (actionId)
             {
                 case EFeedbackActionId.SlowDown:
-                    if (car.DrivingStyle == EDrivingStyle.FastMode)
+                    if (car.DrivingStyle == EDrivingStyle.Attack)
                     {
-                        Game.Race.CmdSetDrivingStyle(driverIndex, EDrivingStyle.Save);
+                        Game.Race.CmdSetDrivingStyle(driverIndex, EDrivingStyle.Neutral);
                     }
-                    else if (car.DrivingStyle == EDrivingStyle.Save)
+                    else if (car.DrivingStyle == EDrivingStyle.Neutral)
                     {
-                        Game.Race.CmdSetDrivingStyle(driverIndex, EDrivingStyle.Standard);
+                        Game.Race.CmdSetDrivingStyle(driverIndex, EDrivingStyle.Conserve);
                     }
                     else
                     {
@@ -951,24 +951,24 @@ namespace QuaroLia
                     }
                     break;
                 case EFeedbackActionId.SpeedUp:
-                    if (car.DrivingStyle == EDrivingStyle.Save)
+                    if (car.DrivingStyle == EDrivingStyle.Neutral)
                     {
-                        Game.Race.CmdSetDrivingStyle(driverIndex, EDrivingStyle.FastMode);
+                        Game.Race.CmdSetDrivingStyle(driverIndex, EDrivingStyle.Attack);
                     }
-                    else if (car.DrivingStyle == EDrivingStyle.Standard)
+                    else if (car.DrivingStyle == EDrivingStyle.Conserve)
                     {
-                        Game.Race.CmdSetDrivingStyle(driverIndex, EDrivingStyle.Save);
+                        Game.Race.CmdSetDrivingStyle(driverIndex, EDrivingStyle.Neutral);
                     }
                     else
                     {
                         Debug.LogError("Received feedback action SpeedUp, but current driving style is " + car.DrivingStyle);
                     }
                     break;
-                case EFeedbackActionId.OpenPitMenu:
+                case EFeedbackActionId.PitStop:
                     EventRouter.Global.RouteEvent(F1EventCode.OpenPitOptions, driverIndex);
                     break;
-                case EFeedbackActionId.Pit:
-                    Game.Race.CmdSetPitState(driverIndex, ETyreType.Intermediate);
+                case EFeedbackActionId.PitStopWet:
+                    Game.Race.CmdSetPitState(driverIndex, ETyreType.Wet);
                     break;
             }
         }
@@ -1052,7 +1052,7 @@ namespace QuaroLia
 
                     if (wasOvertake)
                     {
-                        Game.Commentary.PlayCommentary(ECommentId.PlayerOvertake, getCommentaryName(car), carB, carBehind.DriverName, carC);
+                        Game.Commentary.PlayCommentary(ECommentId.Overtake, getCommentaryName(car), carB, carBehind.DriverName, carC);
                     }
                 }
             }

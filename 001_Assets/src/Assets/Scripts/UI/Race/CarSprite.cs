@@ -111,7 +111,7 @@ public class CarSprite : MonoBehaviour
     private void setSpriteOrder()
     {
         // no op
-        if (Game.RaceMode == RaceMode.Unknown) { return; }
+        if (Game.RaceMode == RaceMode.None) { return; }
         
         int numCars = Game.Race.Track.NumCars;
         int CarOrder = (numCars - m_clientCar.RaceRank) * 2;

@@ -22,7 +22,7 @@ public class UIDrivingStyleControls : MonoBehaviour
     private ZalnoviaAnimatedUI m_animator;
     private bool Usable
     {
-        get { return Game.RaceMode == QuaroLia.RaceMode.Race || Game.RaceMode == QuaroLia.RaceMode.FTUEPaceSingle; }
+        get { return Game.RaceMode == QuaroLia.RaceMode.Race; }
     }
 
     private void Awake()
@@ -63,19 +63,19 @@ public class UIDrivingStyleControls : MonoBehaviour
 
         // Set toggle animator bool.
         var drivingStyle = localPlayerCar.DrivingStyle;
-        m_animator.SetBool("High", drivingStyle == QuaroLia.EDrivingStyle.Overtake);
-        m_animator.SetBool("Normal", drivingStyle == QuaroLia.EDrivingStyle.Normal);
+        m_animator.SetBool("High", drivingStyle == QuaroLia.EDrivingStyle.Attack);
+        m_animator.SetBool("Normal", drivingStyle == QuaroLia.EDrivingStyle.Neutral);
         m_animator.SetBool("Low", drivingStyle == QuaroLia.EDrivingStyle.Conserve);
     }
 
     public void SetDrivingStyle_Attack()
     {
-        UpdateDrivingStyle(QuaroLia.EDrivingStyle.Overtake);
+        UpdateDrivingStyle(QuaroLia.EDrivingStyle.Attack);
     }
 
     public void SetDrivingStyle_Neutral()
     {
-        UpdateDrivingStyle(QuaroLia.EDrivingStyle.Normal);
+        UpdateDrivingStyle(QuaroLia.EDrivingStyle.Neutral);
     }
 
     public void SetDrivingStyle_Conserve()

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 
-using SearchableEnum = RoboRyanTron.SearchableEnum.SearchableEnum;
+using SearchableEnum = RoboRyanTron.SearchableEnum.SearchableEnumAttribute;
 
 /// <summary>
 /// Manages FTUE dialog boxes, e.g. textboxes that the driver/engineer says.

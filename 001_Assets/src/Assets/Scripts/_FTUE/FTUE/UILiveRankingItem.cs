@@ -69,7 +69,7 @@ public class UILiveRankingItem : ZalnoviaScrollerItem
             return;
         }
 
-        if (Game.RaceMode < QuaroLia.RaceMode.FTUEPaceSingle)
+        if (Game.RaceMode < QuaroLia.RaceMode.Qualifying)
         {
             ResetValues();
             return;
@@ -78,7 +78,7 @@ public class UILiveRankingItem : ZalnoviaScrollerItem
         int pos = index + 1;
         var car = Game.Race.Cars.GetCarAtRaceRank(pos);
         ClientCar lead = null;
-        if (Game.RaceMode == QuaroLia.RaceMode.Qualify)
+        if (Game.RaceMode == QuaroLia.RaceMode.Qualifying)
         {
             lead = Game.Race.Cars.GetCarAtQualifyingRank(1);
         }

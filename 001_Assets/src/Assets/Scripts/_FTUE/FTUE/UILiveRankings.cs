@@ -25,7 +25,7 @@ public class UILiveRankings : UpdateDuringRace
 
     protected override void refresh()
     {
-        if (Game.RaceMode == QuaroLia.RaceMode.__Null)
+        if (Game.RaceMode == QuaroLia.RaceMode.None)
         {
             return;
         }

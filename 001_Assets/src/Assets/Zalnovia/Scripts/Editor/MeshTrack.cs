@@ -212,23 +212,23 @@ public class MeshTrack : MonoBehaviour {
     public List<AITrackPoint> ConvertToAITrackPoints() {
         List<AITrackPoint> listResult = new List<AITrackPoint>(MeshTrackPoints.Count);
         List<AITrackPoint.EType> garageTypeCodes = new List<AITrackPoint.EType> {
-            AITrackPoint.EType.Garage0,
-            AITrackPoint.EType.Garage1,
-            AITrackPoint.EType.Garage2,
-            AITrackPoint.EType.Garage3,
-            AITrackPoint.EType.Garage4,
-            AITrackPoint.EType.Garage5,
-            AITrackPoint.EType.Garage6,
-            AITrackPoint.EType.Garage7,
-            AITrackPoint.EType.Garage8,
-            AITrackPoint.EType.Garage9,
-            AITrackPoint.EType.StartLineRight,
-            AITrackPoint.EType.StartLineLeft
+            AITrackPoint.EType.PitPlayer1,
+            AITrackPoint.EType.PitPlayer2,
+            AITrackPoint.EType.PitTeam1,
+            AITrackPoint.EType.PitTeam2,
+            AITrackPoint.EType.PitTeam3,
+            AITrackPoint.EType.PitTeam4,
+            AITrackPoint.EType.PitTeam5,
+            AITrackPoint.EType.PitTeam6,
+            AITrackPoint.EType.PitTeam7,
+            AITrackPoint.EType.PitTeam8,
+            AITrackPoint.EType.Grid1,
+            AITrackPoint.EType.Grid2
         };
 
         foreach (TrackPoint trackPoint in MeshTrackPoints) {
             AITrackPoint point = new AITrackPoint {
-                Type = AITrackPoint.EType.None,
+                Type = AITrackPoint.EType.Normal,
 
                 PositionLeft = TrackMeshFilter.transform.TransformPoint(trackPoint.GetPoint(ETrackPointType.Left, this.LeftOffset)).Convert(),
                 PositionRight = TrackMeshFilter.transform.TransformPoint(trackPoint.GetPoint(ETrackPointType.Right, this.RightOffset)).Convert(),

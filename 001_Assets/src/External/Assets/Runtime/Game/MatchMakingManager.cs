@@ -267,7 +267,7 @@ public class MatchMakingManager : MonoBehaviour
     {
         m_matchRequest.m_networkingClient.Start();
 
-        while (m_matchRequest.m_matchmakingAwaiter.m_state == MatchmakingAwaiter.MatchmakingState.InQueue)
+        while (m_matchRequest.m_matchmakingAwaiter.m_state == MatchmakingAwaiter.MatchmakingState.Waiting)
         {
             m_matchRequest.m_matchmakingAwaiter.Update();
             yield return null;
@@ -409,7 +409,7 @@ public class MatchMakingManager : MonoBehaviour
             {
                 // if we were connected to a UDP server and now we're not detect it and manually end the match so 
                 // all the data gets cleared up
-                if (connection.timeLastReceived > 0 && Game.RaceMode != RaceMode.FTUE)
+                if (connection.timeLastReceived > 0 && Game.RaceMode != RaceMode.None)
                 {
                     // connection died
                     HandleDisconnection();
@@ -424,7 +424,7 @@ public class MatchMakingManager : MonoBehaviour
 
     private void monitorConnectionQuality(SessionInfo sessionInfo)
     {
-        DebugStats debugStats = sessionInfo.debugStats;
+        NetworkStats debugStats = sessionInfo.debugStats;
         if (debugStats != null)
         {
             float averagePacketLoss = 0;

@@ -8,7 +8,7 @@ using UnityEngineNetStandard;
 public partial class ClientCar : MonoBehaviour, ICar {
 
     [SerializeField] private MeshRenderer m_bodyMesh = null;
-    [Header("Wheels"), SerializeField] private Transform m_wheelFrontRight = null;
+    [UnityEngine.Header("Wheels"), SerializeField] private Transform m_wheelFrontRight = null;
     [SerializeField] private Transform m_wheelFrontLeft = null;
     [SerializeField] private Transform m_wheelRearRight = null;
     [SerializeField] private Transform m_wheelRearLeft = null;
@@ -35,7 +35,7 @@ public partial class ClientCar : MonoBehaviour, ICar {
     public System.Action DriverIndexUpdated;
 
     private DriverCard m_driver;
-    private DriverStats m_driverStats;
+    private QuaroLia.DriverStats m_driverStats;
 
     private short m_nextNextSpan;
     private float m_drivingStyleTime;
@@ -318,7 +318,7 @@ public partial class ClientCar : MonoBehaviour, ICar {
             m_wheelRearLeft
         };
 
-        m_wheelSurfaces = new WheelSurface[4].Populate( WheelSurface.Track );
+        m_wheelSurfaces = new WheelSurface[4].Populate( WheelSurface.TrackDry );
     }
 
     public void Reset() {
@@ -345,7 +345,7 @@ public partial class ClientCar : MonoBehaviour, ICar {
         CurrentSectorInLap = layout.NumSectors - 1;
 
         CurrentTyres = ETyreType.Soft;
-        DrivingStyle = EDrivingStyle.Standard;
+        DrivingStyle = EDrivingStyle.Neutral;
 
         Retired = false;
         Crashed = false;
@@ -451,20 +451,20 @@ public partial class ClientCar : MonoBehaviour, ICar {
 
         m_secondsSinceLastTick = 0;
 
-        if ( Game.RaceMode != RaceMode.RaceSummary && Game.RaceMode != RaceMode.Qualifying ) {
+        if ( Game.RaceMode != RaceMode.Finished && Game.RaceMode != RaceMode.Qualifying ) {
             UpdatePositionAndAlignToTrack( m_serverPosition, m_serverYaw );
         }
 
         // if it's a safety car on track, change the driving style, it's the suggested way
-        if ( Game.Race.IsSafetyCarOnTrack && DrivingStyle == EDrivingStyle.Aggressive ) {
-            DrivingStyle = EDrivingStyle.Standard;
+        if ( Game.Race.IsSafetyCarOnTrack && DrivingStyle == EDrivingStyle.Attack ) {
+            DrivingStyle = EDrivingStyle.Neutral;
         }
 
         if ( FinishedRace ) {
-            DrivingStyle = EDrivingStyle.Eco;
+            DrivingStyle = EDrivingStyle.Conserve;
         }
 
-        if ( Game.RaceMode == RaceMode.RaceSummary ) {
+        if ( Game.RaceMode == RaceMode.Finished ) {
             UpdateDriverFeedback();
         }
     }
@@ -566,7 +566,7 @@ public partial class ClientCar : MonoBehaviour, ICar {
                         
                         HVector3 pos = default( HVector3 );
                         HQuaternion rot = default( HQuaternion );
-                        m_layout.GetWorldCoordinatesFromTrackCoordinates( smoothedTrackDist, SpanLine, ref pos, ref rot );
+                        m_layout.GetWorldCoordinatesFromTrackCoordinates( smoothedTrackDist, SpanLine, out pos, out rot );
                         prevSmoothPos = Vector3dTo2d( HClass.Convert( pos ) );
 
                         finalPosition = prevSmoothPos;
@@ -620,15 +620,15 @@ public partial class ClientCar : MonoBehaviour, ICar {
         }
 
         if ( HasTooLittleFuel() ) {
-            Game.Commentary.PlayFeedback( EFeedbackId.FuelMoreConservative, DriverIndex );
+            Game.Commentary.PlayFeedback( EFeedbackId.LowFuel, DriverIndex );
         }
 
         if ( HasTooMuchFuel() ) {
-            Game.Commentary.PlayFeedback( EFeedbackId.FuelLessConservative, DriverIndex );
+            Game.Commentary.PlayFeedback( EFeedbackId.TooMuchFuel, DriverIndex );
         }
 
         if ( NeedsToChangeToWetTyres() ) {
-            Game.Commentary.PlayFeedback( EFeedbackId.TyresWet, DriverIndex );
+            Game.Commentary.PlayFeedback( EFeedbackId.RainWarning, DriverIndex );
         }
     }
 
@@ -641,7 +641,7 @@ public partial class ClientCar : MonoBehaviour, ICar {
             return false;
         }
 
-        if ( DrivingStyle == EDrivingStyle.Aggressive || m_drivingStyleTime < 5f) {
+        if ( DrivingStyle == EDrivingStyle.Attack || m_drivingStyleTime < 5f) {
             return false;
         }
 
@@ -660,20 +660,20 @@ public partial class ClientCar : MonoBehaviour, ICar {
             return false;
         }
          
-        if ( DrivingStyle == EDrivingStyle.Eco || m_drivingStyleTime < 5f) {
+        if ( DrivingStyle == EDrivingStyle.Conserve || m_drivingStyleTime < 5f) {
             return false;
         }
 
         int remainingFuelRace = RemainingRaceDistance;
 
-        if ( DrivingStyle == EDrivingStyle.Aggressive ) {
+        if ( DrivingStyle == EDrivingStyle.Attack ) {
 
-            bool hasEnoughToGetToRaceEnd = GetRemainingFuelDistance( EDrivingStyle.Aggressive ) > remainingFuelRace;    // aggro vs race distance
-            bool hasEnoughToGetToRaceEndBetter = GetRemainingFuelDistance( EDrivingStyle.Standard ) * 0.8f > remainingFuelRace;    // standard vs race distance
+            bool hasEnoughToGetToRaceEnd = GetRemainingFuelDistance( EDrivingStyle.Attack ) > remainingFuelRace;    // aggro vs race distance
+            bool hasEnoughToGetToRaceEndBetter = GetRemainingFuelDistance( EDrivingStyle.Neutral ) * 0.8f > remainingFuelRace;    // standard vs race distance
 
             return !hasEnoughToGetToRaceEnd && !hasEnoughToGetToRaceEndBetter;
-        } else if( DrivingStyle == EDrivingStyle.Standard ) {
-            bool hasEnoughToGetToRaceEnd = GetRemainingFuelDistance( EDrivingStyle.Standard ) > remainingFuelRace;    // standard vs race distance
+        } else if( DrivingStyle == EDrivingStyle.Neutral ) {
+            bool hasEnoughToGetToRaceEnd = GetRemainingFuelDistance( EDrivingStyle.Neutral ) > remainingFuelRace;    // standard vs race distance
             return !hasEnoughToGetToRaceEnd;
         }
 
@@ -746,6 +746,13 @@ public partial class ClientCar : MonoBehaviour, ICar {
         } else {
             transform.rotation = finalRotation;
         }
+    }
+
+    private void getTrackOrientation( out Vector3 normal, out Vector3 forward, out float height ) {
+        m_layout.GetWorldCoordinatesFromTrackCoordinates( TrackDistance, SpanLine, out HVector3 pos, out HQuaternion rot );
+        normal = HClass.Convert( rot ) * Vector3.up;
+        forward = transform.forward - normal * Vector3.Dot( transform.forward, normal );
+        height = pos.y;
     }
 
     public float GetSpanDataForPointOnCar( Vector2 worldPos2d, out int span0, out int span1 ) {

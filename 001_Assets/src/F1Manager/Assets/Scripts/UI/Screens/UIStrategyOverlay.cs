@@ -36,13 +36,13 @@ public class UIStrategyOverlay : ZalnoviaScreenBase
         m_drivingStyleToggles[0].group.SetAllTogglesOff();
         switch (drivingStyle)
         {
-            case EDrivingStyle.Push:
+            case EDrivingStyle.Attack:
                 m_drivingStyleToggles[0].isOn = true;
                 break;
-            case EDrivingStyle.Standard:
+            case EDrivingStyle.Neutral:
                 m_drivingStyleToggles[1].isOn = true;
                 break;
-            case EDrivingStyle.Cosset:
+            case EDrivingStyle.Conserve:
                 m_drivingStyleToggles[2].isOn = true;
                 break;
             default:
@@ -91,15 +91,15 @@ public class UIStrategyOverlay : ZalnoviaScreenBase
         m_tyreToggles[0].group.SetAllTogglesOff();
         switch (tyreType)
         {
-            case ETyreType.Soft:
+            case ETyreType.None:
                 break;
-            case ETyreType.Medium:
+            case ETyreType.Soft:
                 m_tyreToggles[0].isOn = true;
                 break;
             case ETyreType.Hard:
                 m_tyreToggles[1].isOn = true;
                 break;
-            case ETyreType.Intermediate:
+            case ETyreType.Wet:
                 m_tyreToggles[2].isOn = true;
                 break;
             default:

@@ -149,7 +149,7 @@ public class Commentary : MonoBehaviour {
     }
 
     bool CanPlayFeedback(EFeedbackId feedbackId, int driverIndex) {
-        if (Game.RaceMode != QuaroLia.RaceMode.UDPClient)
+        if (Game.RaceMode != QuaroLia.RaceMode.Race)
         {
             return false;
         }
@@ -235,8 +235,8 @@ public class Commentary : MonoBehaviour {
         }
 
         //inhibit replaying this feedback
-        if (driverFeedback.Reappearance == EFeedbackReappearanceType.DontRespawnOnAnyConditions
-            || driverFeedback.Reappearance == EFeedbackReappearanceType.DontReappear1)
+        if (driverFeedback.Reappearance == EFeedbackReappearanceType.Never
+            || driverFeedback.Reappearance == EFeedbackReappearanceType.OnlyIfConfirmed)
         {
             feedbacksToNotPlay.Add(driverFeedback.FeedbackId);
         }
@@ -253,8 +253,8 @@ public class Commentary : MonoBehaviour {
         }
 
         //inhibit replaying this feedback
-        if (driverFeedback.Reappearance == EFeedbackReappearanceType.DontRespawnOnAnyConditions
-            || driverFeedback.Reappearance == EFeedbackReappearanceType.DontReappear2)
+        if (driverFeedback.Reappearance == EFeedbackReappearanceType.Never
+            || driverFeedback.Reappearance == EFeedbackReappearanceType.OnlyIfDismissed)
         {
             feedbacksToNotPlay.Add(driverFeedback.FeedbackId);
         }
@@ -271,7 +271,7 @@ public class Commentary : MonoBehaviour {
     #region Commentary
 
     public void PlayCommentary(ECommentId commentId, params string[] strings) {
-        if (Game.RaceMode != QuaroLia.RaceMode.UDPClient) {
+        if (Game.RaceMode != QuaroLia.RaceMode.Race) {
             return;
         }
 

@@ -90,8 +90,8 @@ public class UICardsScreenComponentsOverlay : ZalnoviaScreenBase
 
         CheckAndMoveComponentType(m_equippedBrakes, m_brakes, CarComponentType.BRAKES);
         CheckAndMoveComponentType(m_equippedGearbox, m_gearbox, CarComponentType.GEARBOX);
-        CheckAndMoveComponentType(m_equippedRearWing, m_rearWing, CarComponentType.REAR_WING);
-        CheckAndMoveComponentType(m_equippedFrontWing, m_frontWing, CarComponentType.FRONT_WING);
+        CheckAndMoveComponentType(m_equippedRearWing, m_rearWing, CarComponentType.REARWING);
+        CheckAndMoveComponentType(m_equippedFrontWing, m_frontWing, CarComponentType.FRONTWING);
         CheckAndMoveComponentType(m_equippedSuspension, m_suspension, CarComponentType.SUSPENSION);
         CheckAndMoveComponentType(m_equippedEngine, m_engine, CarComponentType.ENGINE);
     }

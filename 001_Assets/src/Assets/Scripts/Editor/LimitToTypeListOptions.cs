@@ -1,0 +1,5 @@
+public enum LimitToTypeListOptions
+{
+    SpecifiedOnly,
+    SpecifiedAndDerived
+}

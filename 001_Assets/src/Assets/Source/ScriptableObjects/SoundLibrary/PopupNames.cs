@@ -1,0 +1,21 @@
+public enum PopupNames
+{
+    None,
+    YesNoPopup,
+    LoadingPopup,
+    NotEnoughCurrencyPopup,
+    CardStatsPopup,
+    LevelUpPopup,
+    BuyBoostPopup,
+    EquipBoostPopup,
+    CrateInfoPopup,
+    OpenCratePopup,
+    RankingPopup,
+    RaceForfeitPopup,
+    RaceWeekendRulesPopup,
+    RaceWeekendJoinPopup,
+    RaceWeekendJoinConfirmPopup,
+    RateTheGamePopup,
+    WTEPopup,
+    RaceWeekendPrizeInfoPopup
+}

@@ -1,0 +1,19 @@
+public enum ScreenNames
+{
+    None,
+    SplashScreen,
+    BootScreen,
+    HomeScreen,
+    GameModeScreen,
+    SeriesScreen,
+    CardsScreen,
+    StoreScreen,
+    MatchmakingScreen,
+    TrackLoadingScreen,
+    QualifyingScreen,
+    RaceScreen,
+    RaceFinishedScreen,
+    RaceWinningsScreen,
+    RaceWeekendScreen,
+    LeagueDivisionResultsScreen
+}

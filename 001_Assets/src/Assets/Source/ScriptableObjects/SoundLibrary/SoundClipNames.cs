@@ -1,0 +1,6 @@
+public enum SoundClipNames
+{
+    None,
+    RaceCountdownBeep,
+    RaceCountdownFinalBeep
+}

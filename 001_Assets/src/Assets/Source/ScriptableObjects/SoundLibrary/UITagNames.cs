@@ -1,0 +1,5 @@
+public enum UITagNames
+{
+    None,
+    Custom
+}

@@ -1,0 +1,12 @@
+public enum ZalnoviaAudioEventCode
+{
+    PlayOneShotSound,
+    PlayMusic,
+    StopMusic,
+    PlayAmbient,
+    StopAmbient,
+    SetMusicVolume,
+    SetSFXVolume,
+    Mute,
+    Unmute
+}

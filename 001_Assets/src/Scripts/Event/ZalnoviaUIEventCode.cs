@@ -1,0 +1,19 @@
+public enum ZalnoviaUIEventCode
+{
+    GoToScreen,
+    Back,
+    RaycastAndBack,
+    OpenPopup,
+    ClosePopup,
+    OpenOverlay,
+    CloseOverlay,
+    CloseUnusedOverlays,
+    Prewarm,
+    ScreenCreated,
+    ScreenOpened,
+    OnWillTransitionIn,
+    OnHasTransitionedIn,
+    RefreshContent,
+    FindUITag,
+    ToggleHUDWidget
+}

@@ -1,0 +1,10 @@
+public enum CommentaryWidgetStyle
+{
+    Neutral,
+    Positive,
+    Negative,
+    PBSector,
+    SafetyIn,
+    SafetyOut,
+    FinalLap
+}
