@@ -296,6 +296,18 @@ namespace UnityEngine
                 foreach (FieldInfo f in SerializedFields(type))
                 {
                     AddProperty(properties, names, f, memberSerialization);
+                    foreach (UnityEngine.Serialization.FormerlySerializedAsAttribute old in f.GetCustomAttributes<UnityEngine.Serialization.FormerlySerializedAsAttribute>())
+                    {
+                        if (names.Add(old.oldName))
+                        {
+                            JsonProperty alias = CreateProperty(f, memberSerialization);
+                            alias.PropertyName = old.oldName;
+                            alias.Readable = false;
+                            alias.Writable = true;
+                            alias.Ignored = false;
+                            properties.Add(alias);
+                        }
+                    }
                 }
                 for (Type t = type; t != null && !IsCore(t); t = t.BaseType)
                 {
