@@ -206,6 +206,20 @@ namespace UnityEngine
             Compact();
         }
 
+        /// <summary>The live root objects of the open scenes (and those kept with DontDestroyOnLoad), inactive ones included, in sibling order.</summary>
+        public static GameObject[] RootObjects()
+        {
+            List<GameObject> roots = new List<GameObject>();
+            foreach (Transform t in s_roots)
+            {
+                if (!t.m_gameObject.m_destroyed)
+                {
+                    roots.Add(t.m_gameObject);
+                }
+            }
+            return roots.ToArray();
+        }
+
         /// <summary>The device pauses or resumes the app: OnApplicationPause and OnApplicationFocus reach every awake script.</summary>
         public static void Pause(bool paused)
         {

@@ -46,7 +46,7 @@ namespace UnityEngine
             {
                 throw new NullReferenceException("routine is null");
             }
-            if (m_gameObject == null || m_destroyed || !m_gameObject.activeInHierarchy)
+            if (m_gameObject == null || m_destroyed || m_gameObject.m_isAsset || !m_gameObject.activeInHierarchy)
             {
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + name + "' is inactive!");
                 return null;
