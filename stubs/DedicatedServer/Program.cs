@@ -21,10 +21,71 @@ namespace DedicatedServer
                     runner.Run();
                     runner.GetAverageTimes();
                     return 0;
+                case "":
+                case "--port":
+                case "--server-id":
+                case "--match-key":
+                case "--session":
+                case "--secrets":
+                    return Host(args);
                 default:
-                    Console.Error.WriteLine("usage: DedicatedServer [fullmatch | qualifying [laps]]");
+                    Console.Error.WriteLine("usage: DedicatedServer [fullmatch | qualifying [laps] | --port N --server-id ID (--match-key KEY | --session N --secrets S0,S1)]");
                     return 2;
             }
+        }
+
+        // Hosts matches over UDP on 127.0.0.1. With a match key (the backend stand-in's), any session id the backend hands out is
+        // hosted on demand, its secrets and service token derived from the key, and its start and end reported to the backend.
+        // With explicit secrets, the one match of that session id is hosted, unreported, and the host exits when it is over.
+        private static int Host(string[] args)
+        {
+            int port = int.Parse(Setting(args, "--port", "ZALNOVIA_RACE_PORT") ?? "10500");
+            string serverId = Setting(args, "--server-id", Zalnovia.Backend.MatchKeys.k_serverIdVariable) ?? Zalnovia.Backend.MatchKeys.k_defaultServerId;
+            string matchKey = Setting(args, "--match-key", Zalnovia.Backend.MatchKeys.k_matchKeyVariable);
+            string secrets = Setting(args, "--secrets", "ZALNOVIA_RACE_SECRETS");
+            byte session = byte.Parse(Setting(args, "--session", "ZALNOVIA_RACE_SESSION") ?? "1");
+            if (matchKey == null && secrets == null)
+            {
+                Console.Error.WriteLine("Give the players' secrets (--secrets S0,S1 or ZALNOVIA_RACE_SECRETS) or the backend's match key (--match-key KEY or ZALNOVIA_MATCH_KEY)");
+                return 2;
+            }
+
+            Func<byte, ServerRace> createRace;
+            if (secrets != null)
+            {
+                createRace = id => id == session ? CreateRace(CreateMatch(0), id, secrets.Split(','), null) : null;
+            }
+            else
+            {
+                createRace = id => CreateRace(CreateMatch(0), id,
+                    new[] { Zalnovia.Backend.MatchKeys.PlayerSecret(matchKey, id, 0), Zalnovia.Backend.MatchKeys.PlayerSecret(matchKey, id, 1) },
+                    Zalnovia.Backend.MatchKeys.ServiceToken(matchKey, id));
+            }
+            using (RaceHost host = new RaceHost(port, serverId, createRace))
+            {
+                Console.WriteLine("Race server listening on udp://127.0.0.1:{0} (server id {1})", host.Port, serverId);
+                host.Run(secrets != null ? 1 : 0);
+            }
+            return 0;
+        }
+
+        // A race instance for session id: live (reported to the backend) when it has a service token
+        public static ServerRace CreateRace(F1ServerRaceInitializationObject init, byte sessionId, string[] secrets, string serviceToken)
+        {
+            init.secrets = secrets;
+            init.LiveMatch = serviceToken != null;
+            ServerRace race = new ServerRace(init);
+            race.ServiceToken = serviceToken;
+            race.SetId(sessionId);
+            race.Init();
+            race.Start();
+            return race;
+        }
+
+        private static string Setting(string[] args, string name, string variable)
+        {
+            int index = Array.IndexOf(args, name);
+            return index >= 0 && index + 1 < args.Length ? args[index + 1] : Environment.GetEnvironmentVariable(variable);
         }
 
         // A match on the shipped track: the weakest and the strongest loadout as the two players' teams, AI teams in between.

@@ -18,7 +18,7 @@ namespace QuaroLia
                 throw new ArgumentNullException("Trying to construct ClientToServerNetworking with a null SessionInfo");
             if (info.remoteAddress == null)
                 throw new ArgumentNullException("Trying to construct ClientToServerNetworking with a null SessionInfo.remoteAddress");
-            m_handler.Init(info.remoteAddress.Port, info.requiredProtocolId, new F1UDPMessageFactory());
+            m_handler.Init(0, info.requiredProtocolId, new F1UDPMessageFactory());
         }
 
         void onRedirect()
