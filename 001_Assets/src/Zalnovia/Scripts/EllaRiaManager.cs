@@ -159,7 +159,6 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
     /// </summary>
     private void OnDestroy()
     {
-        m_saveThread.Abort ();
         SaveLocal ();
     }
 
@@ -172,7 +171,6 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
     {
         if (!pauseStatus)
             return;
-        m_saveThread.Abort ();
         SaveLocal ();
     }
 
@@ -265,6 +263,7 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
 		m_asyncInProgress = false;
 
 		m_saveThread = new Thread(SaveThread);
+		m_saveThread.IsBackground = true;
 		m_saveThread.Start();
 
 		LocalSavePath = Application.persistentDataPath;
