@@ -12,6 +12,10 @@ namespace UnityEngine
             {
                 return string.Empty;
             }
+            if (obj is Object)
+            {
+                return UnitySerializer.ToJObject(obj).ToString(prettyPrint ? Formatting.Indented : Formatting.None);
+            }
             StringWriter writer = new StringWriter();
             using (JsonTextWriter json = new JsonTextWriter(writer))
             {

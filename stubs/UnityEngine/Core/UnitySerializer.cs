@@ -258,6 +258,22 @@ namespace UnityEngine
             return keys;
         }
 
+        /// <summary>An object's serialized fields as JSON; engine objects inside it are written as their names.</summary>
+        internal static JObject ToJObject(object value)
+        {
+            JObject json = new JObject();
+            JsonObjectContract contract = (JsonObjectContract)Serializer.ContractResolver.ResolveContract(value.GetType());
+            foreach (JsonProperty property in contract.Properties)
+            {
+                if (property.Readable && !property.Ignored)
+                {
+                    object v = property.ValueProvider.GetValue(value);
+                    json[property.PropertyName] = v == null ? JValue.CreateNull() : JToken.FromObject(v, Serializer);
+                }
+            }
+            return json;
+        }
+
         internal static object ToObject(JToken token, Type type)
         {
             if (token == null || token.Type == JTokenType.Null)
