@@ -874,6 +874,7 @@ public class Game : ZalnoviaSingleton<Game>
         Create_ZalnoviaAds();
         Create_ZalnoviaAnalytics();
         Create_SaveSystem();
+        ProcessCommandLineArgs();
 
         // Platform zalnovia initialised
         EventRouter.Global.RoutePersistentEvent(BootCodes.BOOT_PlatformInitialized);
