@@ -31,10 +31,12 @@ namespace Tests.Client
         private readonly List<Received> m_received = new List<Received>();
         private readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "restapi-tests-" + Guid.NewGuid().ToString("N"));
         private Func<Received, (int status, string body)> m_answer;
+        private readonly string m_previousDataPath = EngineHost.PersistentDataPath;
         private GameObject m_owner;
 
         public RestApiTests()
         {
+            EngineHost.Reset();
             EngineHost.PersistentDataPath = m_dataPath;
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -55,6 +57,7 @@ namespace Tests.Client
                 UnityEngine.Object.DestroyImmediate(m_owner);
             }
             m_listener.Close();
+            EngineHost.PersistentDataPath = m_previousDataPath;
             try { Directory.Delete(m_dataPath, true); } catch (IOException) { }
         }
 
@@ -114,6 +117,7 @@ namespace Tests.Client
             DateTime end = DateTime.UtcNow.AddSeconds(10);
             while (!condition())
             {
+                Assert.Empty(EngineHost.Exceptions);
                 Assert.True(DateTime.UtcNow < end, "timed out");
                 EngineHost.RunFrame(0.02f);
                 Thread.Sleep(1);
