@@ -193,7 +193,7 @@ namespace QuaroLia
 
         public ClientRace(GameRules rules, RaceReady msg, global::F1TrackData trackData)
         {
-            RaceMode = RaceMode.WaitingForConnection;
+            RaceMode = RaceMode.Matchmaking;
             Rules = rules;
             m_raceSetupInfo = msg;
             PlayerTeamIndex = msg.PlayerTeamIndex;
