@@ -68,7 +68,7 @@ namespace UnityEngine.Events
             string typeName = (string)json["type"];
             if (typeName != null)
             {
-                Type type = UnitySerializer.FindType(typeName);
+                Type type = UnitySerializer.FindType(typeName, typeof(Component));
                 Component c = type != null ? go.GetComponent(type) : null;
                 if (c != null)
                 {

@@ -198,7 +198,7 @@ namespace UnityEngine
             string typeName = (string)data["$type"];
             if (typeName != null)
             {
-                Type named = UnitySerializer.FindType(typeName.Split(',')[0].Trim());
+                Type named = UnitySerializer.FindType(typeName.Split(',')[0].Trim(), typeof(ScriptableObject));
                 if (named != null && type.IsAssignableFrom(named))
                 {
                     concrete = named;

@@ -57,7 +57,7 @@ namespace UnityEngine
             }
         }
 
-        internal static Type FindType(string name)
+        internal static Type FindType(string name, Type baseType)
         {
             if (string.IsNullOrEmpty(name))
             {
@@ -65,51 +65,91 @@ namespace UnityEngine
             }
             lock (s_types)
             {
-                if (s_types.TryGetValue(name, out Type cached))
+                string key = baseType.FullName + "|" + name;
+                if (s_types.TryGetValue(key, out Type cached))
                 {
                     return cached;
                 }
-                Type found = null;
-                Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+                Type found = Search(name, baseType);
+                if (found == null)
+                {
+                    LoadReferencedAssemblies();
+                    found = Search(name, baseType);
+                }
+                s_types[key] = found;
+                return found;
+            }
+        }
+
+        private static void LoadReferencedAssemblies()
+        {
+            HashSet<string> seen = new HashSet<string>();
+            Queue<Assembly> queue = new Queue<Assembly>(AppDomain.CurrentDomain.GetAssemblies());
+            foreach (Assembly a in queue)
+            {
+                seen.Add(a.GetName().Name);
+            }
+            while (queue.Count > 0)
+            {
+                foreach (AssemblyName reference in queue.Dequeue().GetReferencedAssemblies())
+                {
+                    if (!seen.Add(reference.Name))
+                    {
+                        continue;
+                    }
+                    try
+                    {
+                        queue.Enqueue(Assembly.Load(reference));
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
+            }
+        }
+
+        private static Type Search(string name, Type baseType)
+        {
+            Type found = null;
+            Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            foreach (Assembly a in assemblies)
+            {
+                found = a.GetType(name, false);
+                if (found != null && baseType.IsAssignableFrom(found))
+                {
+                    break;
+                }
+                found = null;
+            }
+            if (found == null)
+            {
+                string shortName = name.Replace('+', '.');
                 foreach (Assembly a in assemblies)
                 {
-                    found = a.GetType(name, false);
+                    Type[] types;
+                    try
+                    {
+                        types = a.GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        types = e.Types;
+                    }
+                    foreach (Type t in types)
+                    {
+                        if (t != null && baseType.IsAssignableFrom(t) && (t.Name == name || (t.FullName != null && t.FullName.Replace('+', '.') == shortName)))
+                        {
+                            found = t;
+                            break;
+                        }
+                    }
                     if (found != null)
                     {
                         break;
                     }
                 }
-                if (found == null)
-                {
-                    string shortName = name.Replace('+', '.');
-                    foreach (Assembly a in assemblies)
-                    {
-                        Type[] types;
-                        try
-                        {
-                            types = a.GetTypes();
-                        }
-                        catch (ReflectionTypeLoadException e)
-                        {
-                            types = e.Types;
-                        }
-                        foreach (Type t in types)
-                        {
-                            if (t != null && (t.Name == name || (t.FullName != null && t.FullName.Replace('+', '.') == shortName)))
-                            {
-                                found = t;
-                                break;
-                            }
-                        }
-                        if (found != null)
-                        {
-                            break;
-                        }
-                    }
-                }
-                s_types[name] = found;
-                return found;
             }
+            return found;
         }
 
         /// <summary>The fields Unity would serialize: public or [SerializeField], not static, readonly or [NonSerialized], of a serializable type; base classes included.</summary>

@@ -133,7 +133,7 @@ namespace UnityEngine
                 {
                     JObject json = (JObject)entry;
                     string typeName = (string)json["type"];
-                    Type type = UnitySerializer.FindType(typeName);
+                    Type type = UnitySerializer.FindType(typeName, typeof(Component));
                     if (type == null || !typeof(Component).IsAssignableFrom(type) || type.IsAbstract)
                     {
                         Debug.LogError("View component type '" + typeName + "' not found on " + name);
