@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (AndroidJavaObject, AndroidJavaClass, AndroidJNIHelper): the device's plain stand-in, answering the Java calls the client makes (build values, a stable device id per data folder, locale, memory).
+// Stands in for Unity's engine API: AndroidJavaObject, AndroidJavaClass, AndroidJNIHelper; the device's plain stand-in, answering the Java calls the client makes (build values, a stable device id per data folder, locale, memory).
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Application): an Android player with its build values, data folders that are settings, OpenURL printed, Quit recorded.
+// Stands in for Unity's engine API: UnityEngine.Application; an Android player with its build values, data folders that are settings, OpenURL printed, Quit recorded.
 using System;
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (Object.Instantiate): copies a GameObject tree with its components, or a ScriptableObject, with references inside the copy pointing at the copy.
+// Stands in for Unity's engine API: Object.Instantiate; copies a GameObject tree with its components, or a ScriptableObject, with references inside the copy pointing at the copy.
 using System;
 using System.Collections;
 using System.Collections.Generic;

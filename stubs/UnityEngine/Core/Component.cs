@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Component, Behaviour): a component's object and transform, the GetComponent family, enabled state.
+// Stands in for Unity's engine API: UnityEngine.Component, Behaviour; a component's object and transform, the GetComponent family, enabled state.
 namespace UnityEngine
 {
     public class Component : Object

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Coroutine and the yield instructions): coroutines stepped by EngineHost's frame loop.
+// Stands in for Unity's engine API: UnityEngine.Coroutine and the yield instructions; coroutines stepped by EngineHost's frame loop.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Debug): log lines go to standard output/error with their level.
+// Stands in for Unity's engine API: UnityEngine.Debug; log lines go to standard output/error with their level.
 using System;
 
 namespace UnityEngine

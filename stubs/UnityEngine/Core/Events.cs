@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Events): UnityEvent with runtime listeners and the persistent calls that views set.
+// Stands in for Unity's engine API: UnityEngine.Events; UnityEvent with runtime listeners and the persistent calls that views set.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Serialization.FormerlySerializedAsAttribute): a field's old name, still read from views and data.
+// Stands in for Unity's engine API: UnityEngine.Serialization.FormerlySerializedAsAttribute; a field's old name, still read from views and data.
 using System;
 
 namespace UnityEngine.Serialization

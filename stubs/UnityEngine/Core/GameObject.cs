@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.GameObject): components, activation, the GetComponent family, AddComponent with [RequireComponent], BroadcastMessage.
+// Stands in for Unity's engine API: UnityEngine.GameObject; components, activation, the GetComponent family, AddComponent with [RequireComponent], BroadcastMessage.
 using System;
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.JsonUtility): Unity's serialized fields written as JSON by Newtonsoft.Json.
+// Stands in for Unity's engine API: UnityEngine.JsonUtility; Unity's serialized fields written as JSON by Newtonsoft.Json.
 using System.IO;
 using Newtonsoft.Json;
 

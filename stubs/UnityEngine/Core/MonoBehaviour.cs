@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.MonoBehaviour): Invoke and coroutines, run by the frame loop in EngineHost.
+// Stands in for Unity's engine API: UnityEngine.MonoBehaviour; Invoke and coroutines, run by the frame loop in EngineHost.
 using System;
 using System.Collections;
 using System.Reflection;

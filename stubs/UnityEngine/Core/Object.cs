@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Object): the null rule for destroyed objects, names, Destroy, Instantiate, DontDestroyOnLoad, FindObjectOfType(s).
+// Stands in for Unity's engine API: UnityEngine.Object; the null rule for destroyed objects, names, Destroy, Instantiate, DontDestroyOnLoad, FindObjectOfType(s).
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.PlayerPrefs): keys kept in playerprefs.json under Application.persistentDataPath.
+// Stands in for Unity's engine API: UnityEngine.PlayerPrefs; keys kept in playerprefs.json under Application.persistentDataPath.
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;

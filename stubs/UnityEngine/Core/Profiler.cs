@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Profiling.Profiler): memory figures from the .NET runtime.
+// Stands in for Unity's engine API: UnityEngine.Profiling.Profiler; memory figures from the .NET runtime.
 using System;
 
 namespace UnityEngine.Profiling

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.RectTransform): anchors, pivot, size and the rect worked out from the parent's rect; nothing is laid out or drawn.
+// Stands in for Unity's engine API: UnityEngine.RectTransform; anchors, pivot, size and the rect worked out from the parent's rect; nothing is laid out or drawn.
 namespace UnityEngine
 {
     public class RectTransform : Transform

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Resources, TextAsset, ScriptableObject): data assets and views read from JSON under EngineHost.ResourcesFolder; art and audio are blank placeholders named after their path.
+// Stands in for Unity's engine API: UnityEngine.Resources, TextAsset, ScriptableObject; data assets and views read from JSON under EngineHost.ResourcesFolder; art and audio are blank placeholders named after their path.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.SceneManagement): scenes are views under Resources "Scenes/NAME"; loading builds and wakes their objects.
+// Stands in for Unity's engine API: UnityEngine.SceneManagement; scenes are views under Resources "Scenes/NAME"; loading builds and wakes their objects.
 using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement

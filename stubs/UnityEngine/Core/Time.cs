@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Time): the clock that EngineHost's frame loop advances.
+// Stands in for Unity's engine API: UnityEngine.Time; the clock that EngineHost's frame loop advances.
 namespace UnityEngine
 {
     public static class Time

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.Transform): the hierarchy (parent, children, sibling index, Find) and positions, rotations and scales that add up through parents.
+// Stands in for Unity's engine API: UnityEngine.Transform; the hierarchy (parent, children, sibling index, Find) and positions, rotations and scales that add up through parents.
 using System.Collections;
 using System.Collections.Generic;
 

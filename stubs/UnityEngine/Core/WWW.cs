@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API (UnityEngine.WWW, WWWForm, Networking.UnityWebRequest): real HTTP through HttpClient; isDone turns true once the answer is in.
+// Stands in for Unity's engine API: UnityEngine.WWW, WWWForm, Networking.UnityWebRequest; real HTTP through HttpClient; isDone turns true once the answer is in.
 using System;
 using System.Collections.Generic;
 using System.IO;
