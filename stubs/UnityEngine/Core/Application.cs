@@ -35,7 +35,7 @@ namespace UnityEngine
 
         public static string streamingAssetsPath
         {
-            get { return Path.Combine(EngineHost.ResourcesFolder, "..", "StreamingAssets").Replace('\\', '/'); }
+            get { return Path.GetFullPath(Path.Combine(EngineHost.ResourcesFolder, "..", "StreamingAssets")).Replace('\\', '/'); }
         }
 
         public static string version
