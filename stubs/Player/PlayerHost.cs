@@ -56,6 +56,7 @@ namespace Zalnovia.Player
         {
             PlayerHost host = new PlayerHost();
             EngineHost.Reset();
+            EventRouter.Global = new EventRouter();
             EngineHost.PersistentDataPath = dataFolder;
             host.DataFolder = EngineHost.PersistentDataPath;
             EngineHost.RealTimeFrames = false;

@@ -1,0 +1,53 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+using Zalnovia.Player;
+
+namespace Tests.Client
+{
+    public class BootTests : IDisposable
+    {
+        private readonly string m_dataFolder = Path.Combine(Path.GetTempPath(), "boot-" + Guid.NewGuid().ToString("N"));
+
+        public void Dispose()
+        {
+            EngineHost.Reset();
+            Directory.Delete(m_dataFolder, true);
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ReturningPlayerWithTutorialDoneBootsToHomeScreen()
+        {
+            EngineHost.Reset();
+            EngineHost.PersistentDataPath = m_dataFolder;
+            EllaRiaManager<Save>.Create<SaveManager>();
+            EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
+            Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
+            SaveManager.Save();
+
+            using (PlayerHost host = PlayerHost.Start(m_dataFolder, FreePort(), null, false))
+            {
+                Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
+
+                Assert.Equal(ScreenNames.HomeScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+                Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.PlayerBar));
+                Assert.True(Game.ScreenManager.IsOverlayOpen(OverlayNames.BottomBar));
+                Assert.True(ZalnoviaSingleton<ZalnoviaBackend>.Get.IsLoggedIn);
+                Assert.True(ZalnoviaSingleton<StoreManager>.Get.IsReady);
+                Assert.Empty(EngineHost.Exceptions);
+            }
+        }
+    }
+}
