@@ -47,7 +47,7 @@ public class ZalnoviaButton : Button, ICloneAndDeprecate
 
     public override void OnPointerClick(PointerEventData eventData)
     {
-        if (!interactable)
+        if (!IsActive() || !IsInteractable())
         {
             PlaySound(m_disabledSound.Value);
             return;
