@@ -27,7 +27,7 @@ namespace Zalnovia.Player
         public const string k_dataVariable = "UNITY_PERSISTENT_DATA_PATH";
         public const string k_racePortVariable = "ZALNOVIA_RACE_PORT";
         public const float k_frameTime = 1f / 30f;
-        private const float k_settleSeconds = 0.5f;
+        private const float k_settleSeconds = 1f;
         private const float k_pressGapSeconds = 0.3f;
         private const float k_idleTimeout = 20f;
         private const double k_fastSpeedUp = 10.0;
@@ -190,7 +190,7 @@ namespace Zalnovia.Player
             }
         }
 
-        /// <summary>Runs frames until no screen is loading and what is open has not changed for half a second.</summary>
+        /// <summary>Runs frames until no screen is loading and what is open has not changed for a second.</summary>
         public void RunUntilIdle(float maxSeconds)
         {
             float end = Time.unscaledTime + maxSeconds;
@@ -347,7 +347,7 @@ namespace Zalnovia.Player
             StringBuilder text = new StringBuilder();
             List<ZalnoviaScreenBase> open = OpenScreens();
             ZalnoviaScreenBase current = ZalnoviaSingleton<Game>.Exists && Game.ScreenManager != null ? Game.ScreenManager.CurrentScreen : null;
-            text.AppendLine("== screen: " + (current != null ? current.ScreenName + " (" + current.GetType().Name + ")" : "none"));
+            text.AppendLine("== screen: " + (current != null && current.IsOpen ? current.ScreenName + " (" + current.GetType().Name + ")" : "none open"));
             if (open.Count == 0)
             {
                 text.AppendLine("   nothing open");
