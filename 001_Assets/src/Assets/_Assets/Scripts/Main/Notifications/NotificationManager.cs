@@ -55,7 +55,7 @@ public class NotificationManager : MonoBehaviour
         CrateRecord unlockingCrateRecord = ZalnoviaSingleton<CrateManager>.Get.GetUnlockingCrateRecord();
         if (unlockingCrateRecord != null)
         {
-            int seconds = (int)unlockingCrateRecord.UnlockDuration.Seconds;
+            int seconds = (int)unlockingCrateRecord.UnlockDuration.TotalSeconds;
             m_crateUnlocked.m_sTitle = String.Format("{0} crate unlocked!", unlockingCrateRecord.Type.ToString());
             m_crateUnlocked.m_sBody = "Tap to collect";
             m_crateUnlocked.m_nBadgeNumber = 0;
