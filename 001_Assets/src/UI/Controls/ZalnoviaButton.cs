@@ -29,16 +29,6 @@ public class ZalnoviaButton : Button, ICloneAndDeprecate
         set { m_actionType.Value = value; }
     }
 
-    public ScreenNames TargetScreen
-    {
-        get { return m_targetScreen.Value; }
-    }
-
-    public PopupNames TargetPopup
-    {
-        get { return m_targetPopup.Value; }
-    }
-
     protected override void Awake()
     {
         base.Awake();

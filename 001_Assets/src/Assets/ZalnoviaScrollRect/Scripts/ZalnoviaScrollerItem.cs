@@ -39,7 +39,10 @@ public class ZalnoviaScrollerItem : MonoBehaviour
         set
         {
             m_viewIndex = value;
-            OnIndexChanged(m_index);
+            if (m_index >= 0)
+            {
+                OnIndexChanged(m_index);
+            }
         }
     }
 

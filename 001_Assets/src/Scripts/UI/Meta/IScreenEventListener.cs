@@ -7,10 +7,6 @@ public interface IScreenEventListener
 {
     void Confirm(GameObject source);
     void Cancel(GameObject source);
-    void Prev(GameObject source);
-    void Next(GameObject source);
-    void Select(int index, GameObject source);
-    void Deselect(int index, GameObject source);
     void GoToScreen(ScreenNames target, GameObject source);
     void OpenPopup(PopupNames target, GameObject source);
     void OnBackButton();

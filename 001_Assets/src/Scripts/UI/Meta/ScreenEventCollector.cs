@@ -48,22 +48,6 @@ public class ScreenEventCollector : MonoBehaviour
         }
     }
 
-    public void Prev(GameObject source)
-    {
-        if (ScreenListener != null)
-        {
-            ScreenListener.Prev(source);
-        }
-    }
-
-    public void Next(GameObject source)
-    {
-        if (ScreenListener != null)
-        {
-            ScreenListener.Next(source);
-        }
-    }
-
     public void Back()
     {
         if (ScreenListener != null)
