@@ -32,6 +32,7 @@ namespace Tests.Client
         private readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "restapi-tests-" + Guid.NewGuid().ToString("N"));
         private Func<Received, (int status, string body)> m_answer;
         private readonly string m_previousDataPath = EngineHost.PersistentDataPath;
+        private readonly EventRouter m_previousRouter = EventRouter.Global;
         private GameObject m_owner;
 
         public RestApiTests()
@@ -52,10 +53,8 @@ namespace Tests.Client
 
         public void Dispose()
         {
-            if (m_owner != null)
-            {
-                UnityEngine.Object.DestroyImmediate(m_owner);
-            }
+            EngineHost.Reset();
+            EventRouter.Global = m_previousRouter;
             m_listener.Close();
             EngineHost.PersistentDataPath = m_previousDataPath;
             try { Directory.Delete(m_dataPath, true); } catch (IOException) { }
@@ -203,6 +202,37 @@ namespace Tests.Client
             Assert.Equal(1, upgradeRequired);
             Assert.False(answered);
             Assert.Single(m_received);
+        }
+
+        [Fact]
+        public void ASavedFacebookLoginAnswersNotSignedInAndTheDeviceIdLoginGoesOn()
+        {
+            string registrationToken = MakeToken("user-2");
+            string accessToken = MakeToken("user-2");
+            m_answer = request => request.Path == "/reg/factory"
+                ? (200, "{\"registrationToken\":\"" + registrationToken + "\"}")
+                : (200, "{\"accessToken\":\"" + accessToken + "\",\"serverTime\":\"2026-01-01T00:00:00.000Z\"}");
+            EventRouter.Global = new EventRouter();
+            ZalnoviaSingleton<ZalnoviaCore>.Create();
+            ZalnoviaSingleton<ZalnoviaPlayerPrefs>.Create();
+            ZalnoviaSingleton<ZalnoviaBackend>.Create();
+            ZalnoviaPlayerPrefs.SetInt("LoginMethod", (int)LoginManager.LoginMethod.Facebook);
+
+            m_owner = new GameObject("Login");
+            LoginManager login = m_owner.AddComponent<LoginManager>();
+            typeof(LoginManager).GetField("m_prodHost", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(login, Host);
+            IDictionary<string, object> loginResponse = null;
+            login.ServerLoginSuccess += response => loginResponse = response;
+            EventRouter.Global.RoutePersistentEvent(BootCodes.BOOT_PlatformInitialized);
+            login.StartLogin();
+            RunUntil(() => loginResponse != null);
+
+            Assert.Equal(new[] { "/reg/factory", "/api/game/login_v2" }, m_received.ConvertAll(r => r.Path));
+            Assert.Null(JObject.Parse(m_received[1].Body)["socialType"]);
+            Assert.Equal("Bearer " + registrationToken, m_received[1].Headers["Authorization"]);
+            Assert.Equal(LoginManager.LoginMethod.DeviceId, login.ServerLoginMethod);
+            Assert.True(ZalnoviaSingleton<ZalnoviaBackend>.Get.IsLoggedIn);
+            Assert.Equal("user-2", ZalnoviaSingleton<ZalnoviaBackend>.Get.UserId);
         }
     }
 }
