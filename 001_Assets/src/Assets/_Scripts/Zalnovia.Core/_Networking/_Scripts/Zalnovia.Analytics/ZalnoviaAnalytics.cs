@@ -1,4 +1,4 @@
-// Stands in for the analytics providers (Fuse, GameAnalytics, Crashlytics, attribution): events are recorded and printed, A/B attributes are the defaults the game passes.
+// Stands in for the analytics providers (Fuse, GameAnalytics, Crashlytics, attribution): each event is printed with the providers it goes to; the A/B attributes are the defaults the game passes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,24 +17,11 @@ public class ZalnoviaAnalytics : ZalnoviaSingleton<ZalnoviaAnalytics>
         k_MaskAll = ~0,
     }
 
-    public struct Event
-    {
-        public string Name;
-        public Dictionary<string, string> Payload;
-        public EAnalyticsProvider Providers;
-    }
-
     public EAnalyticsProvider m_eDefaultEventProviders = EAnalyticsProvider.k_eAll;
 
     public event Action ABTestDataReceived;
 
-    private static readonly List<Event> s_events = new List<Event>();
     private bool m_abTestDataPending;
-
-    public static IList<Event> Events
-    {
-        get { return s_events; }
-    }
 
     public static void StartSession()
     {
@@ -147,8 +134,6 @@ public class ZalnoviaAnalytics : ZalnoviaSingleton<ZalnoviaAnalytics>
             eProviders = ZalnoviaSingleton<ZalnoviaAnalytics>.Get.m_eDefaultEventProviders;
         }
 
-        s_events.Add(new Event { Name = sEvent, Payload = payload, Providers = eProviders });
-
         StringBuilder line = new StringBuilder("[Analytics] ").Append(sEvent);
         if (payload != null)
         {
@@ -157,6 +142,6 @@ public class ZalnoviaAnalytics : ZalnoviaSingleton<ZalnoviaAnalytics>
                 line.Append(' ').Append(pair.Key).Append('=').Append(pair.Value);
             }
         }
-        Debug.Log(line.ToString());
+        Debug.Log(line.Append(" -> ").Append(eProviders).ToString());
     }
 }
