@@ -156,7 +156,7 @@ namespace Zalnovia.Core.UDP
                         udpClient.BeginReceive(new AsyncCallback(ReceiveCallback), this);
                         //When there is a received message callback, this method is called.
                     }
-                    catch (SocketException)
+                    catch (Exception)
                     {
                     }
                 }
