@@ -17,5 +17,6 @@ public enum PopupNames
     RaceWeekendJoinConfirmPopup,
     RateTheGamePopup,
     WTEPopup,
-    RaceWeekendPrizeInfoPopup
+    RaceWeekendPrizeInfoPopup,
+    RaceWeekendEntryFeePopup
 }

@@ -15,5 +15,9 @@ public enum ScreenNames
     RaceFinishedScreen,
     RaceWinningsScreen,
     RaceWeekendScreen,
-    LeagueDivisionResultsScreen
+    LeagueDivisionResultsScreen,
+    LeaderboardScreen,
+    LeaderboardPositionUpdatedScreen,
+    LeagueEndedScreen,
+    RaceWeekendDifficultyScreen
 }
