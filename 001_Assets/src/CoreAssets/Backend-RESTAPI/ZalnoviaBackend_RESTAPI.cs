@@ -425,8 +425,9 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 	// Read-modify-write of the cloud save
 	public void UpdatePlayerData(IDictionary<string, object> upsert, IList<string> delete, Action<bool> callback = null)
 	{
-		GetPlayerData((string serializedData) =>
+		GetPlayerData((IDictionary<string, object> saved) =>
 		{
+			string serializedData = saved.ContainsKey("data") ? saved["data"] as string : null;
 			IDictionary<string, object> data = (string.IsNullOrEmpty(serializedData) ? null : MiniJSON.Decode(serializedData) as IDictionary<string, object>) ?? new Dictionary<string, object>();
 			foreach (KeyValuePair<string, object> pair in upsert ?? new Dictionary<string, object>())
 			{
