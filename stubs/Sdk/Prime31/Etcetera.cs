@@ -1,4 +1,4 @@
-// Stands in for Prime31's Etcetera plugin (EtceteraAndroid, EtceteraAndroidManager): the device's plain stand-in prints what an alert or web view would show, an alert reports cancelled.
+// Stands in for Prime31's Etcetera plugin (EtceteraAndroid, EtceteraAndroidManager): the device's plain stand-in prints what an alert or web view would show, an alert reports cancelled on the next frame, as a device's dialog answers later.
 using System;
 using System.IO;
 
@@ -28,7 +28,7 @@ namespace Prime31
         public static void showAlert(string title, string message, string positiveButton, string negativeButton)
         {
             Console.Out.WriteLine("[Alert] " + title + ": " + message + " [" + positiveButton + (string.IsNullOrEmpty(negativeButton) ? string.Empty : "|" + negativeButton) + "]");
-            EtceteraAndroidManager.RaiseAlertCancelled();
+            UnityEngine.Purchasing.NextFrameDispatcher.Post(EtceteraAndroidManager.RaiseAlertCancelled);
         }
 
         public static void showWebView(string url)

@@ -177,7 +177,7 @@ namespace UnityEngine.Purchasing
                 products.Add(new Product(definition));
             }
             StoreController controller = new StoreController(listener, new ProductCollection(products.ToArray()));
-            PurchasingDispatcher.Post(() => listener.OnInitialized(controller, controller));
+            NextFrameDispatcher.Post(() => listener.OnInitialized(controller, controller));
         }
 
         /// <summary>For a test only: the next purchase of this product is paid.</summary>
@@ -215,16 +215,16 @@ namespace UnityEngine.Purchasing
             Product product = products.WithID(productId);
             if (product == null)
             {
-                PurchasingDispatcher.Post(() => m_listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable));
+                NextFrameDispatcher.Post(() => m_listener.OnPurchaseFailed(null, PurchaseFailureReason.ProductUnavailable));
             }
             else if (UnityPurchasing.TakeApproval(productId))
             {
                 product.transactionID = Guid.NewGuid().ToString("N");
-                PurchasingDispatcher.Post(() => m_listener.ProcessPurchase(new PurchaseEventArgs(product)));
+                NextFrameDispatcher.Post(() => m_listener.ProcessPurchase(new PurchaseEventArgs(product)));
             }
             else
             {
-                PurchasingDispatcher.Post(() => m_listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled));
+                NextFrameDispatcher.Post(() => m_listener.OnPurchaseFailed(product, PurchaseFailureReason.UserCancelled));
             }
         }
 
@@ -238,10 +238,10 @@ namespace UnityEngine.Purchasing
         }
     }
 
-    internal sealed class PurchasingDispatcher : MonoBehaviour
+    internal sealed class NextFrameDispatcher : MonoBehaviour
     {
         private static readonly Queue<Action> s_pending = new Queue<Action>();
-        private static PurchasingDispatcher s_instance;
+        private static NextFrameDispatcher s_instance;
 
         internal static void Post(Action action)
         {
@@ -251,9 +251,9 @@ namespace UnityEngine.Purchasing
             }
             if (s_instance == null)
             {
-                GameObject go = new GameObject("UnityPurchasing");
+                GameObject go = new GameObject("SdkNextFrame");
                 DontDestroyOnLoad(go);
-                s_instance = go.AddComponent<PurchasingDispatcher>();
+                s_instance = go.AddComponent<NextFrameDispatcher>();
             }
         }
 
