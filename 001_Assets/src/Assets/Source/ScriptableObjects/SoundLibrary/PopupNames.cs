@@ -18,5 +18,6 @@ public enum PopupNames
     RateTheGamePopup,
     WTEPopup,
     RaceWeekendPrizeInfoPopup,
-    RaceWeekendEntryFeePopup
+    RaceWeekendEntryFeePopup,
+    PlayerProfilePopup
 }
