@@ -74,8 +74,8 @@ public class UIRaceWeekendDifficultyScreen : ZalnoviaScreenBase {
 		for (int i = 0; i < raceWeekend.Difficulties.Length; i++) {
 			RaceWeekendData.Difficulty diff = raceWeekend.Difficulties[i];
 			GameObject tab = Instantiate(m_tabTemplate, m_tabsParent);
-			ZalnoviaButton button = tab.GetComponentInChildren<ZalnoviaButton>();
-			ZalnoviaText text = tab.GetComponentInChildren<ZalnoviaText>();
+			ZalnoviaButton button = tab.GetComponentInChildren<ZalnoviaButton>(true);
+			ZalnoviaText text = tab.GetComponentInChildren<ZalnoviaText>(true);
 			GameObject selectedHighlight = tab.transform.Find("Active Highlight").gameObject;
 
 			int difficultyIndex = i;
