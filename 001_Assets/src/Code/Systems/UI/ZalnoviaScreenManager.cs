@@ -193,6 +193,7 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 		SubscribeTo(ZalnoviaUIEventCode.CloseUnusedOverlays, OnCloseUnusedOverlays);
 		SubscribeTo(ZalnoviaUIEventCode.Prewarm, OnPrewarm);
 		SubscribeTo(ZalnoviaUIEventCode.RefreshContent, OnRefreshContent);
+		SubscribeTo(ZalnoviaUIEventCode.FindUITag, OnFindUITag);
 
 		base.Subscribe();
 	}
@@ -607,6 +608,27 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 					if (m_overlays[i].Instance.IsOpen)
 					{
 						m_overlays[i].Instance.Close();
+					}
+				}
+			}
+		}
+	}
+
+	// The UI tags are the names of the elements in the screens this manager holds: each match answers the searcher, which keeps the best
+	private void OnFindUITag(Enum enumType, object parameter)
+	{
+		object[] request = (object[])parameter;
+		string tag = (string)request[0];
+		ITagSearcher searcher = (ITagSearcher)request[1];
+		foreach (ScreenResource resource in m_dict.Values)
+		{
+			if (resource.Instance != null)
+			{
+				foreach (RectTransform element in resource.Instance.GetComponentsInChildren<RectTransform>(true))
+				{
+					if (element.name == tag)
+					{
+						searcher.OnFoundTarget(element, tag);
 					}
 				}
 			}

@@ -130,6 +130,7 @@ public class Game : ZalnoviaSingleton<Game>
     private bool m_validClientVersion = true;
 
     private bool m_doesRequireCoppaCompliance = false;
+    private bool m_skipTutorial;
 
     private int m_numSessionsBeforeFirstInterstitial = 3;
 
@@ -506,6 +507,12 @@ public class Game : ZalnoviaSingleton<Game>
 
         m_bootProgress.NextStep();
 
+        // -skiptutorial: skipped once the player is logged in, so that the backend records the skipped races too
+        if (m_skipTutorial && FTUE.IsFTUEInProgress)
+        {
+            FTUE.Skip();
+        }
+
         Application.backgroundLoadingPriority = ThreadPriority.Normal;
         
         var numSeconds = Time.time - startupTime;
@@ -841,6 +848,7 @@ public class Game : ZalnoviaSingleton<Game>
                 var save = EllaRiaManager<Save>.Current;
                 if (save != null)
                 {
+                    m_skipTutorial = true;
                     ZalnoviaCore.Log("[Game_Platform] - Tutorial skipped.");
                 }
             }
