@@ -104,10 +104,15 @@ namespace Zalnovia.Player
             m_raceThread.Start();
         }
 
-        /// <summary>Builds the boot scene and points its hosts at this machine's backend before its first frame.</summary>
+        /// <summary>Builds the boot scene and points its hosts at this machine's backend before its first frame (and again when the game reloads it).</summary>
         public void LoadBootScene()
         {
+            UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => PointHostsAtBackend();
             EngineHost.LoadScene(k_bootScene);
+        }
+
+        private void PointHostsAtBackend()
+        {
             FieldInfo hostField = typeof(LoginManager).GetField("m_prodHost", BindingFlags.Instance | BindingFlags.NonPublic);
             foreach (LoginManager login in UnityEngine.Object.FindObjectsOfType(typeof(LoginManager)))
             {
@@ -244,6 +249,8 @@ namespace Zalnovia.Player
                 throw new StepFailedException(xpath + (first.activeInHierarchy ? " is not clickable" : " is not active"));
             }
             m_lastPressTime = Time.unscaledTime;
+            EngineHost.PressPointer(target);
+            Frame();
             PointerEventData pointer = new PointerEventData(EventSystem.current);
             foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
             {

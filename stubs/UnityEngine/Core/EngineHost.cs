@@ -254,6 +254,7 @@ namespace UnityEngine
             s_fixedStepCount = 0;
             QuitRequested = false;
             Time.Reset();
+            Input.s_pointerTarget = null;
             Resources.ClearCache();
             SceneManager.Reset();
             PlayerPrefs.Unload();
@@ -264,6 +265,13 @@ namespace UnityEngine
             Debug.LogException(e);
             Exceptions.Add(e);
             ExceptionThrown?.Invoke(e);
+        }
+
+        /// <summary>The player's finger goes down on target in the next frame: Input.GetMouseButtonDown(0) is true in that frame and EventSystem.RaycastAll hits target.</summary>
+        public static void PressPointer(GameObject target)
+        {
+            Input.s_pointerTarget = target;
+            Input.s_pointerDownFrame = Time.frameCount + 1;
         }
 
         internal static void AtEndOfFrame(Action action)

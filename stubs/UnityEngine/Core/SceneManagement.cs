@@ -41,6 +41,8 @@ namespace UnityEngine.SceneManagement
         private static string s_active;
         private static string s_loading;
 
+        public static event UnityEngine.Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
+
         internal static string LoadingSceneName
         {
             get { return s_loading ?? s_active; }
@@ -150,6 +152,7 @@ namespace UnityEngine.SceneManagement
             {
                 s_loading = previous;
             }
+            sceneLoaded?.Invoke(new Scene(sceneName), mode);
             return true;
         }
 
@@ -158,6 +161,7 @@ namespace UnityEngine.SceneManagement
             s_loaded.Clear();
             s_active = null;
             s_loading = null;
+            sceneLoaded = null;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API: UnityEngine.EventSystems (UIBehaviour, EventSystem, event data, handler interfaces, EventTrigger); nothing is drawn, so a raycast finds nothing.
+// Stands in for Unity's engine API: UnityEngine.EventSystems (UIBehaviour, EventSystem, event data, handler interfaces, EventTrigger); nothing is drawn, so a raycast finds only the object a host pointer press (EngineHost.PressPointer) is on.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -89,6 +89,10 @@ namespace UnityEngine.EventSystems
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            if (Input.IsPointerDown)
+            {
+                raycastResults.Add(new RaycastResult { gameObject = Input.s_pointerTarget });
+            }
         }
     }
 

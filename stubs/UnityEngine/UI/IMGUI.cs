@@ -105,6 +105,11 @@ namespace UnityEngine
         {
         }
 
+        public static string TextArea(string text, params GUILayoutOption[] options)
+        {
+            return text;
+        }
+
         public static void Space(float pixels)
         {
         }

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API: UnityEngine.Input and Touch; this machine has no touch screen, keys or mouse presses: nothing is ever down.
+// Stands in for Unity's engine API: UnityEngine.Input and Touch; this machine has no touch screen or keys: nothing is down but the host's pointer presses (EngineHost.PressPointer).
 namespace UnityEngine
 {
     public struct Touch
@@ -11,6 +11,14 @@ namespace UnityEngine
 
     public static class Input
     {
+        internal static GameObject s_pointerTarget;
+        internal static int s_pointerDownFrame;
+
+        internal static bool IsPointerDown
+        {
+            get { return s_pointerTarget != null && s_pointerDownFrame == Time.frameCount; }
+        }
+
         public static int touchCount { get { return 0; } }
         public static Touch[] touches { get { return new Touch[0]; } }
         public static bool touchPressureSupported { get { return false; } }
@@ -26,7 +34,7 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
         public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
+        public static bool GetMouseButtonDown(int button) { return button == 0 && IsPointerDown; }
         public static bool GetMouseButtonUp(int button) { return false; }
     }
 }

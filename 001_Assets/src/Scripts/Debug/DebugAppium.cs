@@ -50,15 +50,20 @@ public class DebugAppium : MonoBehaviour
 				if (GUILayout.Button("Stop Recording"))
 				{
 					m_recordWhenDebugPanelClosed = false;
+					ZalnoviaAppium.StopRecording();
 				}
 			}
 
 			if (GUILayout.Button("Clear"))
 			{
+				ZalnoviaAppium.Clear();
 			}
 
 			if (GUILayout.Button("Save"))
 			{
+				string path = System.IO.Path.Combine(Application.persistentDataPath, "AppiumTest.feature");
+				System.IO.File.WriteAllText(path, ZalnoviaAppium.TestScript);
+				ZalnoviaCore.Log("DebugAppium: saved the test script to " + path);
 			}
 		}
 		GUILayout.EndHorizontal();
@@ -67,7 +72,7 @@ public class DebugAppium : MonoBehaviour
 		{
 			bool wordWrap = GUI.skin.textArea.wordWrap;
 			GUI.skin.textArea.wordWrap = false;
-
+			GUILayout.TextArea(ZalnoviaAppium.TestScript);
 			GUI.skin.textArea.wordWrap = wordWrap;
 		}
 		GUILayout.EndScrollView();
@@ -76,6 +81,17 @@ public class DebugAppium : MonoBehaviour
 
 	private void OnDebugPanelVisibilityChanged(bool isVisible)
 	{
+		if (m_recordWhenDebugPanelClosed)
+		{
+			if (isVisible)
+			{
+				ZalnoviaAppium.StopRecording();
+			}
+			else
+			{
+				ZalnoviaAppium.StartRecording();
+			}
+		}
 	}
 
 	void OnScreenOpened(System.Enum evt, object parameter)
@@ -85,6 +101,11 @@ public class DebugAppium : MonoBehaviour
 		if (screen == null)
 		{
 			return;
+		}
+
+		if (ZalnoviaSingleton<ZalnoviaAppium>.Exists && ZalnoviaAppium.IsRecording)
+		{
+			ZalnoviaAppium.AddComment(screen.ScreenName + " opened");
 		}
 	}
 }

@@ -102,9 +102,13 @@ public class DebugGame : MonoBehaviour
 				Game.Showroom.Enable();
 		});
 
-		Rect safeArea = Game.ScreenManager.SafeArea;
-		GUILayout.Label($"Screen Size: {Screen.width},{Screen.height}");
-		GUILayout.Label($"Safe Area: {safeArea.x},{safeArea.y} - {safeArea.width},{safeArea.height}");
+		// Restart Game destroys the Game at once: its screen manager is gone until the boot scene is back
+		if (ZalnoviaSingleton<Game>.Exists)
+		{
+			Rect safeArea = Game.ScreenManager.SafeArea;
+			GUILayout.Label($"Screen Size: {Screen.width},{Screen.height}");
+			GUILayout.Label($"Safe Area: {safeArea.x},{safeArea.y} - {safeArea.width},{safeArea.height}");
+		}
 
 		GUILayout.EndVertical();
 	}

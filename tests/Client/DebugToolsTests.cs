@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using UnityEngine;
+using Xunit;
+using Zalnovia.Player;
+
+namespace Tests.Client
+{
+    // The debug panel's sections through the Player: its IMGUI buttons are pressed as a script's debug steps press them.
+    public class DebugToolsTests : IDisposable
+    {
+        private const string k_raceButton = "/ZalnoviaUI/HomeScreen(Clone)/Canvas/RaceButton";
+
+        private readonly string m_dataFolder = Path.Combine(Path.GetTempPath(), "debugtools-" + Guid.NewGuid().ToString("N"));
+        private readonly PlayerHost m_host;
+        private readonly string m_lastStep;
+
+        public DebugToolsTests()
+        {
+            EngineHost.Reset();
+            EngineHost.PersistentDataPath = m_dataFolder;
+            EllaRiaManager<Save>.Create<SaveManager>();
+            EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
+            m_lastStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
+            Save.Current.m_currentFTUEStep = m_lastStep;
+            SaveManager.Save();
+
+            m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());
+            Assert.Equal(ScreenNames.HomeScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+        }
+
+        public void Dispose()
+        {
+            DebugPanel.Close();
+            m_host.Dispose();
+            EngineHost.Reset();
+            try { Directory.Delete(m_dataFolder, true); } catch (IOException) { }
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void ClearingTheSaveThroughTheDebugPanelGivesANewSaveOnTheNextBoot()
+        {
+            Game before = Game.Get;
+            m_host.PressDebug("Debug");
+            m_host.PressDebug("Clear Save");
+
+            // The game restarts itself a second later: the boot scene is built again, logs in anew (the tokens are gone) and boots the fresh save
+            Assert.True(m_host.RunUntil(() => before == null && UnityEngine.Object.FindObjectOfType<Game>() != null
+                && ZalnoviaSingleton<ZalnoviaBackend>.Get.IsLoggedIn && PlayerHost.HasBooted, 60f), PlayerHost.DescribeScreen());
+            m_host.RunUntilIdle(10f);
+            Assert.False(DebugPanel.IsOpen);
+            Assert.True(Game.FTUE.IsFTUEInProgress);
+            Assert.NotEqual(m_lastStep, Save.Current.m_currentFTUEStep);
+            Assert.Empty(EngineHost.Exceptions);
+
+            // What is on disk is that new save
+            Assert.True(EllaRiaManager<Save>.LoadlLocal(Game.k_saveName));
+            Assert.NotEqual(m_lastStep, Save.Current.m_currentFTUEStep);
+        }
+
+        [Fact]
+        public void APressRecordedFromTheDebugPanelAppearsInTheAppiumScript()
+        {
+            m_host.PressDebug("Debug");
+            m_host.PressDebug("Start Recording");
+            m_host.PressDebug("Close");
+            m_host.Press(k_raceButton);
+            m_host.RunUntilIdle(10f);
+
+            // Opening the panel again stops the recording; Save writes the script where the Player can play it
+            m_host.PressDebug("Debug");
+            Assert.False(ZalnoviaAppium.IsRecording);
+            m_host.PressDebug("Save");
+
+            string script = ZalnoviaAppium.TestScript;
+            Assert.StartsWith("Feature: SmokeTest", script);
+            Assert.Contains("\tWhen I press the button with path \"" + k_raceButton + "\"", script);
+            AppiumScript saved = AppiumScript.Load(Path.Combine(m_dataFolder, "AppiumTest.feature"));
+            Assert.Equal(k_raceButton, Assert.Single(saved.Steps).Path);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+    }
+}
