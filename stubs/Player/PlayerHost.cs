@@ -371,6 +371,14 @@ namespace Zalnovia.Player
                 text.AppendLine(" [tutorial] " + Name(tutorial.gameObject) + " (" + tutorial.GetType().Name + ")");
                 DescribeTree(tutorial.transform, text);
             }
+            if (DebugPanel.IsOpen)
+            {
+                text.AppendLine(" [debug panel]");
+                foreach (string drawn in GUILayout.Drawn)
+                {
+                    text.AppendLine("     " + drawn.Replace("\n", "\\n").Replace("\t", string.Empty));
+                }
+            }
             return text.ToString();
         }
 

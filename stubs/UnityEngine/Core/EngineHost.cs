@@ -195,6 +195,7 @@ namespace UnityEngine
                     Messages.Run(a);
                 }
             }
+            GUILayout.EndPass();
 
             ResumeCoroutines(Coroutine.Wait.EndOfFrame);
             foreach (Action action in s_endOfFrameActions.ToArray())

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API: IMGUI (GUI, GUILayout, GUIStyle, GUISkin); layout and drawing do nothing, and GUILayout.Button answers true once for each press the host asks for with GUILayout.PressNext.
+// Stands in for Unity's engine API: IMGUI (GUI, GUILayout, GUIStyle, GUISkin); layout does nothing, what a pass draws is kept as text (GUILayout.Drawn), and GUILayout.Button answers true once for each press the host asks for with GUILayout.PressNext.
 using System;
 using System.Collections.Generic;
 
@@ -55,16 +55,37 @@ namespace UnityEngine
 
         public static void Label(Rect position, string text)
         {
+            GUILayout.Draw(text);
         }
 
         public static void Label(Rect position, string text, GUIStyle style)
         {
+            GUILayout.Draw(text);
         }
     }
 
     public static class GUILayout
     {
         private static readonly List<string> s_pendingPresses = new List<string>();
+        private static readonly List<string> s_drawing = new List<string>();
+        private static string[] s_drawn = new string[0];
+
+        /// <summary>What the last OnGUI pass drew, in order: labels and text areas by their text, buttons as [LABEL].</summary>
+        public static string[] Drawn
+        {
+            get { return s_drawn; }
+        }
+
+        internal static void Draw(string text)
+        {
+            s_drawing.Add(text);
+        }
+
+        internal static void EndPass()
+        {
+            s_drawn = s_drawing.ToArray();
+            s_drawing.Clear();
+        }
 
         public class HorizontalScope : IDisposable
         {
@@ -95,6 +116,7 @@ namespace UnityEngine
 
         public static bool Button(string text, params GUILayoutOption[] options)
         {
+            Draw("[" + text + "]" + (GUI.enabled ? string.Empty : " (disabled)"));
             lock (s_pendingPresses)
             {
                 return GUI.enabled && s_pendingPresses.Remove(text);
@@ -103,10 +125,12 @@ namespace UnityEngine
 
         public static void Label(string text, params GUILayoutOption[] options)
         {
+            Draw(text);
         }
 
         public static string TextArea(string text, params GUILayoutOption[] options)
         {
+            Draw(text);
             return text;
         }
 
