@@ -14,5 +14,8 @@ public enum OverlayNames
     RaceDebugOverlay,
     TrackLoadingHeaderOverlay,
     TrackOverviewOverlay,
-    CountdownOverlay
+    CountdownOverlay,
+    FTUESwitchDriversOverlay,
+    FTUEAutoQualifyIntroOverlay,
+    FTUEAutoQualifyRivalOverlay
 }
