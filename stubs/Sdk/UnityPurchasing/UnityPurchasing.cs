@@ -259,15 +259,17 @@ namespace UnityEngine.Purchasing
 
         private void Update()
         {
-            while (true)
+            int count;
+            lock (s_pending)
+            {
+                count = s_pending.Count;
+            }
+            // What an action posts runs in the next frame
+            for (int i = 0; i < count; i++)
             {
                 Action action;
                 lock (s_pending)
                 {
-                    if (s_pending.Count == 0)
-                    {
-                        return;
-                    }
                     action = s_pending.Dequeue();
                 }
                 action();
