@@ -98,6 +98,36 @@ namespace Tests.Client
         }
 
         [Fact]
+        public void BackFromTheTrainingRaceEquipsTheDefaultCardsAndTheTestDriversAndAddsTheTutorialCrate()
+        {
+            EngineHost.Reset();
+            EngineHost.PersistentDataPath = m_dataFolder;
+            EllaRiaManager<Save>.Create<SaveManager>();
+            EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
+            Save.Current.m_currentFTUEStep = "BackFromTrainingRace";
+            SaveManager.Save();
+
+            using (PlayerHost host = Boot())
+            {
+                Assert.Equal(ScreenNames.HomeScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+                Assert.Equal("BackFromTrainingRace", Game.FTUE.CurrentStepId);
+                Assert.False(Game.FTUE.IsFirstTimeUser);
+
+                Assert.Equal(Game.SeriesList.FTUEPlayerLoadout.Driver1.GUID, Game.PlayeLoadout.Driver1.GUID);
+                Assert.Equal(Game.SeriesList.FTUEPlayerLoadout.Driver2.GUID, Game.PlayeLoadout.Driver2.GUID);
+                string[] defaults = Game.CardManager.GetDefaults();
+                for (int i = 0; i < defaults.Length - 2; i++)
+                {
+                    Assert.True(Game.PlayeLoadout.IsEquipped(Game.CardManager.GetComponentCard(defaults[i], 1)), defaults[i]);
+                    Assert.True(Game.CardManager.GetCardRecordAmount(defaults[i]) > 0, defaults[i]);
+                }
+                CrateManager crates = ZalnoviaSingleton<CrateManager>.Get;
+                Assert.Contains(new[] { 0, 1, 2, 3 }, slot => crates.GetCrateRecordInSlot(slot) != null && crates.GetCrateRecordInSlot(slot).IsFTUECrate);
+                Assert.Empty(EngineHost.Exceptions);
+            }
+        }
+
+        [Fact]
         public void InputBlockerFindsTheTaggedControlInAnOpenScreen()
         {
             using (PlayerHost host = Boot())
