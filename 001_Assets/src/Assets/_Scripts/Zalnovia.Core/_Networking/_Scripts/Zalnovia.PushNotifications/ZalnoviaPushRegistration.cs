@@ -127,18 +127,22 @@ public class ZalnoviaPushRegistration : ZalnoviaSingleton<ZalnoviaPushRegistrati
 
 		static void OnRegistered(string registrationId)
 		{
+			ms_mgr.OnDeviceRegistered(registrationId, System.Text.Encoding.UTF8.GetBytes(registrationId));
 		}
 
 		static void OnRegisterFailed(string err)
 		{
+			ms_mgr.OnDeviceRegistrationFail();
 		}
 
 		static void OnUnregistered()
 		{
+			ms_mgr.OnDeviceUnregistered();
 		}
 
 		static void OnUnregisterFailed(string err)
 		{
+			ms_mgr.OnDeviceUnregistrationFail();
 		}
 	}
 }

@@ -40,6 +40,7 @@ public class ZalnoviaMediaPlayer : MonoBehaviour, IPointerClickHandler
 
     void Awake()
     {
+        mediaPlayer = new DeviceMediaPlayer();
     }
 
     public void Play(string path, bool loop = false, bool muteAudio = false)
