@@ -7,6 +7,8 @@ public class UIPlayerBar : ZalnoviaScreenBase
 	[SerializeField] private ZalnoviaTextPro m_teamNameLabel;
 	[SerializeField] private ZalnoviaTextPro m_flagCountLabel;
 	[SerializeField] private ZalnoviaImage m_profilePicture;
+	[SerializeField] private ZalnoviaTextPro m_softCurrencyLabel;
+	[SerializeField] private ZalnoviaTextPro m_premiumCurrencyLabel;
 
 	public override void RefreshContent(object payload)
 	{
@@ -28,5 +30,7 @@ public class UIPlayerBar : ZalnoviaScreenBase
 		m_teamNameLabel.text = m_playerProfile.Current.UserName;
 		m_flagCountLabel.text = m_playerProfile.Current.FlagCount.ToString();
 		m_profilePicture.sprite = m_playerProfile.ProfilePic;
+		m_softCurrencyLabel.text = EllaRiaManager<Save>.Current.SoftCurrency.ToString("N0");
+		m_premiumCurrencyLabel.text = EllaRiaManager<Save>.Current.PremiumCurrency.ToString("N0");
 	}
 }

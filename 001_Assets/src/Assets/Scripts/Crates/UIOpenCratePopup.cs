@@ -134,7 +134,7 @@ public class  UIOpenCratePopup : ZalnoviaPopupBase<UIOpenCratePopup.Data>
         m_animatedUI.ResetTrigger("NextPrize");
         m_animatedUI.SetTrigger("NextPrize");
 
-        while (!m_animator.GetCurrentAnimatorStateInfo(0).IsName("OpenIdle"))
+        while (m_animator.hasBoundPlayables && !m_animator.GetCurrentAnimatorStateInfo(0).IsName("OpenIdle"))
         {
             yield return new WaitForSecondsRealtime(0.1f);
         }

@@ -50,7 +50,7 @@ public class Save : EllaRiaRoot
 
     public bool CanAfford(StoreItem item)
     {
-        return item.Price <= (item.IsPriceHardCurrency ? PremiumCurrency : SoftCurrency);
+        return item.IsIAP || item.Price <= (item.IsPriceHardCurrency ? PremiumCurrency : SoftCurrency);
     }
 
     public bool CanAfford(Card card)
