@@ -21,6 +21,7 @@ namespace Tests.Client
         public ProfileTests()
         {
             EngineHost.Reset();
+            ResetButtonTimers();
             EngineHost.PersistentDataPath = m_dataFolder;
             EllaRiaManager<Save>.Create<SaveManager>();
             EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
@@ -33,6 +34,15 @@ namespace Tests.Client
             EngineHost.InternetReachable = true;
             EngineHost.Reset();
             try { Directory.Delete(m_dataFolder, true); } catch (IOException) { }
+        }
+
+        // The button-press timers are kept in unscaled time, which starts again with each game the process boots
+        internal static void ResetButtonTimers()
+        {
+            foreach (string field in new[] { "m_nextButtonPress", "m_nextFrameTimer" })
+            {
+                typeof(GestureController).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
+            }
         }
 
         internal static int FreePort()
@@ -104,6 +114,20 @@ namespace Tests.Client
                 Assert.Equal("GAME_MODE_TOURNAMENT", text.text);
                 Assert.Equal(Color.magenta, text.color);
                 Assert.Equal("GAME_MODE_TOURNAMENT", Game.Localise(LocalisationKeys.GAME_MODE_TOURNAMENT));
+
+                ZalnoviaTextPro pro = new GameObject("ProLabel").AddComponent<ZalnoviaTextPro>();
+                pro.LocalisationKey = LocalisationKeys.GAME_MODE_TOURNAMENT;
+                Assert.Equal("GAME_MODE_TOURNAMENT", pro.text);
+                pro.LocalisationKey = LocalisationKeys.HOME_WTE_BUTTON;
+                Assert.Equal("WORLD TOUR", pro.text);
+
+                LocalisedString localised = new LocalisedString("unlocalised");
+                typeof(LocalisedString).GetField("m_isLocalised", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(localised, true);
+                LocalisationKeysClass key = (LocalisationKeysClass)typeof(LocalisedString).GetField("m_localisationKey", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(localised);
+                key.Value = LocalisationKeys.POPUP_FREE_CRATE_NOT_READY_TEXT;
+                Assert.Equal("Your next free crate is ready in 3 hours.", localised.GetValue("3"));
+                key.Value = LocalisationKeys.GAME_MODE_TOURNAMENT;
+                Assert.Equal("GAME_MODE_TOURNAMENT", localised.Value);
                 Assert.Equal("{0} CRATE", Game.Localise(LocalisationKeys.CRATE_TYPE_LABEL));
             }
         }
@@ -117,6 +141,10 @@ namespace Tests.Client
                 AudioSource music = UnityEngine.Object.FindObjectOfType<ZalnoviaAudioManager>().transform.Find("Music").GetComponent<AudioSource>();
                 Assert.Equal("Music_Frontend", music.clip.name);
                 Assert.True(music.isPlaying);
+
+                EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.PlayOneShotSound, SoundClipNames.RaceCountdownBeep);
+                host.RunFor(0.2f);
+                Assert.Contains(UnityEngine.Object.FindObjectOfType<AudioChannel>().GetComponentsInChildren<AudioSource>(), s => s.isPlaying && s.clip.name == "Sfx_CountdownBeep");
 
                 EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.SetMusicVolume, -20f);
                 EventRouter.Global.RouteEvent(ZalnoviaAudioEventCode.SetSFXVolume, -35f);
