@@ -148,6 +148,8 @@ namespace UnityEngine
                 case "android.os.Environment.getExternalStorageDirectory":
                     AndroidJavaObject directory = new AndroidJavaObject("java.io.File");
                     directory.Value = Path.Combine(Application.persistentDataPath, "sdcard");
+                    // The device's external storage holds its standard folders
+                    Directory.CreateDirectory(Path.Combine((string)directory.Value, "Pictures"));
                     return directory;
                 case "java.io.File.getAbsolutePath":
                     Directory.CreateDirectory((string)Value);
