@@ -103,19 +103,35 @@ namespace Tests.Client
         }
 
         [Fact]
-        public void WinningScoreMovesThePlayerUpTheTable()
+        public void WinningScoreMovesThePlayerUpTheTableAndThePositionScreenShowsTheMove()
         {
-            Leaderboard board = NewBoard(0);
-            Save.Current.m_divisionStartTime = DateTime.Now.AddHours(-3);
-            board.UpdateScores();
-            Assert.Equal(100, board.GetPlayerPosition());
+            Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
+            SaveManager.Save();
 
-            // Position 10 earns 6 gold an hour (x 20,000), position 11 earns 5: 330,000 passes the 11th.
-            board.ApplyPlayerWinnings(330000, 3, 0);
+            using (PlayerHost host = PlayerHost.Start(m_dataFolder, FreePort(), null, false))
+            {
+                Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
+                Leaderboard board = Resources.Load<Leaderboard>("Data/Leaderboard");
+                Save.Current.m_divisionStartTime = DateTime.Now.AddHours(-3);
+                board.UpdateScores();
+                Assert.Equal(100, board.GetPlayerPosition());
+                Assert.Equal(100, Save.Current.m_lastLeaderboardPosition);
 
-            Assert.Equal(11, board.GetPlayerPosition());
-            Assert.Equal(330000, board.GetEntry(10).m_gold);
-            Assert.True(board.GetEntry(9).m_gold > board.GetEntry(10).m_gold && board.GetEntry(10).m_gold > board.GetEntry(11).m_gold);
+                // Position 10 earns 6 gold an hour (x 20,000), position 11 earns 5: 330,000 passes the 11th.
+                board.ApplyPlayerWinnings(330000, 3, 0);
+                Assert.Equal(11, board.GetPlayerPosition());
+                Assert.True(board.GetEntry(9).m_gold > board.GetEntry(10).m_gold && board.GetEntry(10).m_gold > board.GetEntry(11).m_gold);
+
+                ZalnoviaScreenManager.GoToScreen(ScreenNames.LeaderboardPositionUpdatedScreen);
+                host.RunUntilIdle(10f);
+                GameObject rows = PlayerHost.Find(k_screens + "LeaderboardPositionUpdatedScreen(Clone)/Canvas/Rows")[0];
+                Transform player = rows.transform.Find("Player");
+                Assert.Equal("11", player.Find("Rank").GetComponent<ZalnoviaText>().text);
+                Assert.Equal(new[] { "9", "10", "12", "13" }, new[] { "Row1", "Row2", "Row3", "Row4" }.Select(r => rows.transform.Find(r + "/Rank").GetComponent<ZalnoviaText>().text));
+                Assert.True(host.RunUntil(() => player.GetSiblingIndex() == 2, 5f), "the player's row climbs from the bottom to the middle");
+                Assert.Equal(11, Save.Current.m_lastLeaderboardPosition);
+                Assert.Empty(EngineHost.Exceptions);
+            }
         }
 
         [Fact]
