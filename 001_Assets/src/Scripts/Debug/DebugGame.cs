@@ -134,7 +134,7 @@ public class DebugGame : MonoBehaviour
 	
 	private void OnGUI()
 	{
-		if (!m_showPowerLevel)
+		if (!m_showPowerLevel || !ZalnoviaSingleton<Game>.Exists)
 			return;
 
 		TeamLoadout loadout = Game.SeriesList.GetPlayerLoadout();
