@@ -110,7 +110,26 @@ public class FakeServer : MonoBehaviour
     {
         Debug.Log("Race finished");
         MarkOffUsedBoosts();
+        if (Race.IsEasyRace)
+        {
+            ReportEasyRace();
+        }
         Race.OnRaceFinished -= OnRaceFinished;
+    }
+
+    // An easy race's result goes to the backend (BackendAPI.EndEasyRace), as the dedicated server reports a match's
+    private void ReportEasyRace()
+    {
+        ServerCar[] cars = Race.Cars.GetTeamCars(0);
+        string[] boostsEquipped = new string[2];
+        int[] boostsUsed = new int[2];
+        for (int i = 0; i < boostsEquipped.Length; i++)
+        {
+            BoostRaceData boost = i < cars.Length ? cars[i].Boost : null;
+            boostsEquipped[i] = boost != null ? boost.Guid : string.Empty;
+            boostsUsed[i] = boost != null ? boost.Used : 0;
+        }
+        BackendAPI.EndEasyRace(Race.GetWinningTeam() == 0, Race.Cars.GetTeam(0).Score, boostsEquipped, boostsUsed);
     }
 
     private void MarkOffUsedBoosts()
