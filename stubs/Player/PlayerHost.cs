@@ -366,7 +366,7 @@ namespace Zalnovia.Player
                 DescribeTree(screen.transform, text);
             }
             FTUEUI tutorial = UnityEngine.Object.FindObjectOfType<FTUEUI>();
-            if (tutorial != null && Game.FTUE != null && Game.FTUE.IsStepVisible)
+            if (tutorial != null && Game.FTUE != null && Game.FTUE.IsStepVisible && Game.FTUE.IsFTUEInProgress)
             {
                 text.AppendLine(" [tutorial] " + Name(tutorial.gameObject) + " (" + tutorial.GetType().Name + ")");
                 DescribeTree(tutorial.transform, text);
