@@ -1,10 +1,30 @@
-// Stands in for Unity's engine API: Animator, AnimatorStateInfo and RuntimeAnimatorController; no controller plays here, so hasBoundPlayables is false and parameters are only kept.
+// Stands in for Unity's engine API: Animator, AnimatorStateInfo and RuntimeAnimatorController; hasBoundPlayables is false and parameters are only kept; a controller's state entered by a trigger plays its curves on serialized fields.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public class RuntimeAnimatorController : Object
+    public class RuntimeAnimatorController : ScriptableObject
     {
+        [Serializable]
+        public class Curve
+        {
+            public string path = string.Empty;
+            public string component;
+            public string field;
+            public AnimationCurve curve;
+        }
+
+        [Serializable]
+        public class State
+        {
+            public string name;
+            public string trigger;
+            public float length;
+            public Curve[] curves = new Curve[0];
+        }
+
+        public State[] states = new State[0];
     }
 
     public struct AnimatorStateInfo
@@ -48,7 +68,19 @@ namespace UnityEngine
             m_stateName = stateName;
         }
 
-        public void SetTrigger(string name) { m_triggers.Add(name); }
+        public void SetTrigger(string name)
+        {
+            m_triggers.Add(name);
+            RuntimeAnimatorController.State state = runtimeAnimatorController != null ? Array.Find(runtimeAnimatorController.states, s => s.trigger == name) : null;
+            if (state != null)
+            {
+                m_triggers.Remove(name);
+                m_stateName = state.name;
+                AnimatorPlayback playback = GetComponent<AnimatorPlayback>() ?? gameObject.AddComponent<AnimatorPlayback>();
+                playback.Play(this, state);
+            }
+        }
+
         public void ResetTrigger(string name) { m_triggers.Remove(name); }
         public void SetBool(string name, bool value) { m_parameters[name] = value; }
         public void SetFloat(string name, float value) { m_parameters[name] = value; }

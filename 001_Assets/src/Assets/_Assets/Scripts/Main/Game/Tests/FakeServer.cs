@@ -51,6 +51,10 @@ public class FakeServer : MonoBehaviour
         
         var boosts = new BoostRaceData[1][];
         boosts[0] = Game.CardManager.GetAllBoostModifierData();
+        foreach (BoostRaceData boost in boosts[0])
+        {
+            boost.Owned = Game.CardManager.GetCardRecordAmount(boost.Guid);
+        }
 
         var myRaceData = new F1ServerRaceInitializationObject();
         myRaceData.AllowDebugCommands = true;

@@ -1,0 +1,127 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using QuaroLia;
+using UnityEngine;
+using Xunit;
+using Zalnovia.Player;
+
+namespace Tests.Client
+{
+    /// <summary>
+    /// One local race against the in-process server, played through the screens as a player does: mode select, series,
+    /// matchmaking, qualifying with hard starting tyres, a pit stop for soft tyres, the finish.
+    /// </summary>
+    public class LocalRaceRun : IDisposable
+    {
+        private readonly string m_dataFolder = Path.Combine(Path.GetTempPath(), "localrace-" + Guid.NewGuid().ToString("N"));
+        private readonly PlayerHost m_host;
+
+        public ETyreType ServerTyresBeforePit { get; private set; }
+        public ETyreType ServerTyresAfterPit { get; private set; }
+        public int ServerPitStops { get; private set; }
+        public ScreenNames ScreenAtEnd { get; private set; }
+        public int PlayerTeamRank { get; private set; }
+        public string[] FinishedScreenTexts { get; private set; }
+        public string PlayerName { get; private set; }
+        public string Trace { get; private set; }
+
+        public LocalRaceRun()
+        {
+            EngineHost.Reset();
+            EngineHost.PersistentDataPath = m_dataFolder;
+            EllaRiaManager<Save>.Create<SaveManager>();
+            EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
+            Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
+            SaveManager.Save();
+
+            m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            try
+            {
+                Play();
+            }
+            finally
+            {
+                Trace = PlayerHost.DescribeScreen();
+            }
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private void Press(string path)
+        {
+            m_host.Press(path);
+            m_host.RunFor(0.5f);
+        }
+
+        private void Play()
+        {
+            Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());
+            Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/RaceButton");
+            Press("/ZalnoviaUI/GameModeScreen(Clone)/Canvas/LocalMatchButton");
+            Press("/ZalnoviaUI/SeriesScreen(Clone)/Canvas/RaceButton");
+
+            Assert.True(m_host.RunUntil(() => Game.RaceMode == RaceMode.QualifyingEndCountdown, 60f), "qualifying did not end: " + Game.RaceMode);
+            Press("/ZalnoviaUI/QualifyingScreen(Clone)/StartRace/Driver0/Tyres/Hard");
+            Press("/ZalnoviaUI/QualifyingScreen(Clone)/StartRace/ReadyButton/Button - Confirm(Clone)");
+
+            Assert.True(m_host.RunUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.RaceScreen && FakeServer.Race.Mode == RaceMode.Race, 30f), "the race did not start");
+            ServerCar car = FakeServer.Race.Cars.GetCar(Game.Race.PlayerTeamIndex, 0);
+            ServerTyresBeforePit = car.CurrentTyres;
+            Press("/ZalnoviaUI/RaceScreen(Clone)/Drivers/Driver0/PitButton");
+            Press("/ZalnoviaUI/RaceScreen(Clone)/Drivers/Driver0/PitControls/Soft");
+            m_host.RunUntil(() => car.NumPitStops > 0 && !car.PittingThisLap, 120f);
+            ServerTyresAfterPit = car.CurrentTyres;
+            ServerPitStops = car.NumPitStops;
+
+            m_host.RunUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.RaceFinishedScreen && Game.ScreenManager.CurrentScreen.IsOpen, 200f);
+            m_host.RunFor(0.5f);
+            ScreenAtEnd = Game.ScreenManager.CurrentScreen.ScreenName;
+            PlayerTeamRank = Game.Race.Cars.GetTeamRank(Game.Race.PlayerTeamIndex);
+            PlayerName = ZalnoviaSingleton<Game>.Get.PlayerProfile.Current.UserName;
+            UITeamScrollerItem[] rows = Game.ScreenManager.CurrentScreen.GetComponentsInChildren<UITeamScrollerItem>();
+            FinishedScreenTexts = Array.ConvertAll(rows, row => string.Join(" ", Array.ConvertAll(row.GetComponentsInChildren<ZalnoviaText>(), t => t.text)));
+        }
+
+        public void Dispose()
+        {
+            m_host.Dispose();
+            EngineHost.Reset();
+            Directory.Delete(m_dataFolder, true);
+        }
+    }
+
+    public class LocalRaceTests : IClassFixture<LocalRaceRun>
+    {
+        private readonly LocalRaceRun m_run;
+
+        public LocalRaceTests(LocalRaceRun run)
+        {
+            m_run = run;
+        }
+
+        [Fact]
+        public void LocalRaceReachesTheFinishedScreenWithThePlayersPosition()
+        {
+            Assert.True(m_run.ScreenAtEnd == ScreenNames.RaceFinishedScreen, m_run.Trace);
+            Assert.InRange(m_run.PlayerTeamRank, 1, m_run.FinishedScreenTexts.Length);
+            Assert.StartsWith(m_run.PlayerTeamRank + " " + m_run.PlayerName + " ", m_run.FinishedScreenTexts[m_run.PlayerTeamRank - 1]);
+        }
+
+        [Fact]
+        public void PitCommandChangesThePlayersTyresInTheServerRace()
+        {
+            Assert.Equal(ETyreType.Hard, m_run.ServerTyresBeforePit);
+            Assert.Equal(1, m_run.ServerPitStops);
+            Assert.Equal(ETyreType.Soft, m_run.ServerTyresAfterPit);
+        }
+    }
+}
