@@ -838,6 +838,7 @@ namespace Zalnovia.Backend
                 m_state.Matches.Add(match);
             }
             match.Players.Add(player.Id);
+            match.Loadouts.Add(LoadoutStats(player, request.Body["loadout"] as JObject));
             int playerId = match.Players.Count - 1;
             return new JObject
             {
@@ -846,6 +847,31 @@ namespace Zalnovia.Backend
                 ["sessionId"] = match.SessionId,
                 ["serviceId"] = ServerId
             };
+        }
+
+        // Each card of a matchmade loadout (driver1, driver2, frontWing...) with its stats at the player's level, for the race server
+        private JObject LoadoutStats(PlayerState player, JObject loadout)
+        {
+            JObject stats = new JObject();
+            foreach (JProperty slot in loadout?.Properties() ?? Enumerable.Empty<JProperty>())
+            {
+                string cardId = (string)slot.Value;
+                JArray levels = LevelStats(CardDefinition(cardId));
+                JObject card = (JObject)levels[Math.Min(player.Cards.GetValueOrDefault(cardId)?.Level ?? 0, levels.Count - 1)].DeepClone();
+                card["id"] = cardId;
+                stats[slot.Name] = card;
+            }
+            return stats;
+        }
+
+        /// <summary>The loadout stats of player slot of the open match with that session id, or null.</summary>
+        public JObject MatchLoadout(int sessionId, int slot)
+        {
+            lock (m_lock)
+            {
+                MatchState match = m_state.Matches.FirstOrDefault(m => m.SessionId == sessionId && !m.Ended);
+                return match != null && slot < match.Loadouts.Count && match.Loadouts[slot].HasValues ? match.Loadouts[slot] : null;
+            }
         }
 
         private MatchState ServiceMatch(BackendRequest request)

@@ -1,6 +1,7 @@
 // Stands in for the game backend: what it keeps per player, per match and for itself (saved to the state file when one is set).
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 
 namespace Zalnovia.Backend
 {
@@ -52,6 +53,7 @@ namespace Zalnovia.Backend
         public int Series;
         public int Wager;
         public List<string> Players = new List<string>();
+        public List<JObject> Loadouts = new List<JObject>();
         public DateTime Created;
         public bool Started;
         public bool Ended;

@@ -1,5 +1,6 @@
 // Stands in for the game's dedicated race server host: starts the race runners, or hosts a match over UDP on 127.0.0.1.
 using System;
+using Newtonsoft.Json.Linq;
 using QuaroLia;
 
 namespace DedicatedServer
@@ -80,6 +81,57 @@ namespace DedicatedServer
             race.Init();
             race.Start();
             return race;
+        }
+
+        // The players' teams from the loadouts the backend took at matchmaking; a slot no player has taken yet (whom a bot may stand
+        // in for) gets the first player's, so that every team is made of cards the clients know
+        public static F1ServerRaceInitializationObject WithPlayerLoadouts(F1ServerRaceInitializationObject init, Zalnovia.Backend.BackendServer backend, byte sessionId)
+        {
+            for (int slot = 0; slot < init.players.Length; slot++)
+            {
+                JObject loadout = backend.MatchLoadout(sessionId, slot) ?? backend.MatchLoadout(sessionId, 0);
+                if (loadout != null)
+                {
+                    init.players[slot] = new CarStats
+                    {
+                        m_driver1 = Driver(loadout["driver1"]),
+                        m_driver2 = Driver(loadout["driver2"]),
+                        m_frontWing = Component(loadout["frontWing"]),
+                        m_rearWing = Component(loadout["rearWing"]),
+                        m_suspension = Component(loadout["suspension"]),
+                        m_brakes = Component(loadout["brakes"]),
+                        m_engine = Component(loadout["engine"]),
+                        m_gearbox = Component(loadout["gearbox"])
+                    };
+                }
+            }
+            return init;
+        }
+
+        private static DriverStats Driver(JToken card)
+        {
+            return new DriverStats
+            {
+                GUID = (string)card["id"],
+                Overtaking = (int)card["overtaking"],
+                Blocking = (int)card["blocking"],
+                Smoothness = (int)card["smoothness"],
+                FuelUse = (int)card["fuelUse"],
+                TyreUse = (int)card["tyreUse"],
+                WetnessAbility = (int)card["wetWeatherability"]
+            };
+        }
+
+        private static ComponentStats Component(JToken card)
+        {
+            return new ComponentStats
+            {
+                Power = (int)card["power"],
+                Aero = (int)card["aero"],
+                Grip = (int)card["grip"],
+                Reliability = (int)card["reliability"],
+                PitStopTime = (float)card["pitStopTime"]
+            };
         }
 
         private static string Setting(string[] args, string name, string variable)

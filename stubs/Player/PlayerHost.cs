@@ -81,7 +81,7 @@ namespace Zalnovia.Player
         {
             try
             {
-                m_raceHost = new DedicatedServer.RaceHost(port, serverId, id => DedicatedServer.Program.CreateRace(DedicatedServer.Program.CreateMatch(0), id,
+                m_raceHost = new DedicatedServer.RaceHost(port, serverId, id => DedicatedServer.Program.CreateRace(DedicatedServer.Program.WithPlayerLoadouts(DedicatedServer.Program.CreateMatch(0), m_backend, id), id,
                     new[] { MatchKeys.PlayerSecret(matchKey, id, 0), MatchKeys.PlayerSecret(matchKey, id, 1) }, MatchKeys.ServiceToken(matchKey, id)));
             }
             catch (Exception e)
@@ -120,6 +120,14 @@ namespace Zalnovia.Player
                 if (Uri.TryCreate(host, UriKind.Absolute, out Uri uri) && uri.Port != m_backend.Port)
                 {
                     hostField.SetValue(login, new UriBuilder(uri) { Port = m_backend.Port }.Uri.ToString());
+                }
+            }
+            FieldInfo portField = typeof(MatchMakingManager).GetField("m_port", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (MatchMakingManager matchMaking in UnityEngine.Object.FindObjectsOfType(typeof(MatchMakingManager)))
+            {
+                if (m_raceHost != null)
+                {
+                    portField.SetValue(matchMaking, m_raceHost.Port);
                 }
             }
         }

@@ -372,7 +372,7 @@ public class UIRaceScreen : ZalnoviaScreenBase
         }
         
         // if race has finished we can also now proceed.
-        else if (s != null && s.GetState() == SessionInfo.SessionConnectionState.Disconnected)
+        else if (s != null && s.GetState() != SessionInfo.SessionConnectionState.Disconnected)
         {
             GoToScreen(ScreenNames.RaceFinishedScreen, null);
             Game.ScreenManager.CloseAllPopups();

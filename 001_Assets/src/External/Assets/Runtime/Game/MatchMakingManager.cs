@@ -36,6 +36,8 @@ public class MatchMakingManager : MonoBehaviour
     string m_testHost;
     [SerializeField]
     string m_prodHost;
+    [SerializeField]
+    int m_port = 10500;
     string m_remoteAddress;
 
     List<RouterSubscription> m_subscriptions = new List<RouterSubscription>();
@@ -43,7 +45,7 @@ public class MatchMakingManager : MonoBehaviour
     MatchRequest m_matchRequest;
     RaceReady m_raceReadyMessage;
 
-    public bool IsGoodConnection { get; private set; }
+    public bool IsGoodConnection { get; private set; } = true;
     public RaceReady RaceReadyMessage
     {
         get { return m_raceReadyMessage; }
@@ -342,7 +344,7 @@ public class MatchMakingManager : MonoBehaviour
             SessionInfo info = new SessionInfo(ProtocolIds.PID_USER_PACKET_ENUM, 1, sessionId, playerId, true);
             info.updateRequestPerSecond = 5;
             info.SetSecret(matchmakingKey);
-            info.remoteAddress = new IPEndPoint(IPAddress.Parse(m_remoteAddress), 10500);
+            info.remoteAddress = new IPEndPoint(IPAddress.Parse(m_remoteAddress), m_port);
             SessionInfo.serverId = serverId.ToCharArray();
 
             m_matchRequest.m_networkingClient = new ClientToServerNetworking( m_matchRequest.m_matchmakingAwaiter, info );
@@ -427,8 +429,8 @@ public class MatchMakingManager : MonoBehaviour
         NetworkStats debugStats = sessionInfo.debugStats;
         if (debugStats != null)
         {
-            float averagePacketLoss = 0;
-            float averageLatency = 0;
+            float averagePacketLoss = sessionInfo.remoteSequenceNumber > 0 ? debugStats.totalPacketsLost / (float)sessionInfo.remoteSequenceNumber : 0;
+            float averageLatency = debugStats.runningExponentialRTT / 1000f;
 
             bool isGoodConnection = averagePacketLoss < kPoorConnectionMinPacketLoss
                                     && averageLatency < kPoorConnectionMinLatency;

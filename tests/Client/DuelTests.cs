@@ -1,0 +1,145 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading.Tasks;
+using DedicatedServer;
+using Newtonsoft.Json.Linq;
+using QuaroLia;
+using UnityEngine;
+using Xunit;
+using Zalnovia.Backend;
+using Zalnovia.Core.UDP;
+using Zalnovia.Player;
+
+namespace Tests.Client
+{
+    public class DuelTests : IDisposable
+    {
+        private readonly string m_dataFolder = Path.Combine(Path.GetTempPath(), "duel-" + Guid.NewGuid().ToString("N"));
+        private PlayerHost m_host;
+        private RaceHost m_raceHost;
+        private Task m_hosting;
+
+        public void Dispose()
+        {
+            StopRaceServer();
+            m_host?.Dispose();
+            EngineHost.Reset();
+            Directory.Delete(m_dataFolder, true);
+        }
+
+        private static int FreePort()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private void StopRaceServer()
+        {
+            if (m_raceHost != null)
+            {
+                m_raceHost.Stop();
+                m_hosting.Wait();
+                m_raceHost.Dispose();
+                m_raceHost = null;
+            }
+        }
+
+        // A new player skips the tutorial (as -skiptutorial does) and boots again; the race server hosts one-lap matches of the shipped track on a port of the test's choosing,
+        // with the backend's match key and the players' loadouts, as the Player's does; the player presses Race, Duel, and Race in the current series.
+        private void StartDuel()
+        {
+            EngineHost.Reset();
+            EngineHost.PersistentDataPath = m_dataFolder;
+            // The engine's clock starts again at 0 in each test; the button delay kept from an earlier test's clock must go too
+            foreach (string name in new[] { "m_nextButtonPress", "m_nextFrameTimer" })
+            {
+                typeof(GestureController).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
+            }
+
+            m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());
+            Game.FTUE.Skip();
+            string state = Path.Combine(m_host.DataFolder, "backend.json");
+            Assert.True(m_host.RunUntil(() => File.ReadAllText(state).Contains("EasyRace2Reward"), 30f));
+            m_host.Dispose();
+
+            m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            string key = m_host.Backend.MatchKey;
+            m_raceHost = new RaceHost(0, MatchKeys.k_defaultServerId, id =>
+            {
+                F1ServerRaceInitializationObject init = DedicatedServer.Program.WithPlayerLoadouts(DedicatedServer.Program.CreateMatch(0), m_host.Backend, id);
+                init.TrackData.lapcount = 1;
+                return DedicatedServer.Program.CreateRace(init, id, new[] { MatchKeys.PlayerSecret(key, id, 0), MatchKeys.PlayerSecret(key, id, 1) }, MatchKeys.ServiceToken(key, id));
+            });
+            m_hosting = Task.Run(() => m_raceHost.Run(0));
+            Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());
+            Assert.False(Game.FTUE.IsOnEasyRace);
+            typeof(MatchMakingManager).GetField("m_port", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(Game.MatchMaking, m_raceHost.Port);
+            Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/RaceButton", ScreenNames.GameModeScreen);
+            Press("/ZalnoviaUI/GameModeScreen(Clone)/Canvas/DuelButton", ScreenNames.SeriesScreen);
+            Press("/ZalnoviaUI/SeriesScreen(Clone)/Canvas/RaceButton", ScreenNames.MatchmakingScreen);
+        }
+
+        private void Press(string path, ScreenNames next)
+        {
+            Assert.True(m_host.RunUntil(() => IsShown(path), 10f), PlayerHost.DescribeScreen());
+            m_host.Press(path);
+            Assert.True(m_host.RunUntil(() => CurrentScreen == next, 10f), PlayerHost.DescribeScreen());
+        }
+
+        private static ScreenNames CurrentScreen
+        {
+            get { return Game.ScreenManager.CurrentScreen != null ? Game.ScreenManager.CurrentScreen.ScreenName : ScreenNames.None; }
+        }
+
+        private static bool IsShown(string path)
+        {
+            return PlayerHost.Find(path).Exists(go => go.activeInHierarchy);
+        }
+
+        [Fact]
+        public void ADuelAgainstABotRacesToTheFinishedScreenOverUdpAndCollectsWinnings()
+        {
+            StartDuel();
+            const string ready = "/ZalnoviaUI/QualifyingScreen(Clone)/StartRace/ReadyButton/Button - Confirm(Clone)";
+            Assert.True(m_host.RunUntil(() => IsShown(ready), 400f), PlayerHost.DescribeScreen());
+            m_host.Press(ready);
+
+            Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.RaceFinishedScreen, 400f), PlayerHost.DescribeScreen());
+            SessionInfo session = Game.MatchMaking.GetSessionInfo();
+            Assert.Equal(m_raceHost.Port, session.remoteAddress.Port);
+            Assert.Equal(RaceMode.Finished, Game.RaceMode);
+
+            Assert.True(m_host.RunUntil(() => IsShown("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton"), 30f), PlayerHost.DescribeScreen());
+            Assert.Empty(EngineHost.Exceptions);
+            string state = Path.Combine(m_host.DataFolder, "backend.json");
+            Assert.True(m_host.RunUntil(() => (bool)JObject.Parse(File.ReadAllText(state))["Matches"][0]["Ended"], 200f));
+
+            m_host.Press("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton");
+            Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.HomeScreen, 10f), PlayerHost.DescribeScreen());
+            Assert.Null(Game.MatchMaking.GetSessionInfo());
+        }
+
+        [Fact]
+        public void ARaceServerThatStopsAnsweringTakesThePlayerHomeWithTheDisconnectionPopup()
+        {
+            StartDuel();
+            Assert.True(m_host.RunUntil(() => Game.RaceMode == RaceMode.Qualifying, 300f), PlayerHost.DescribeScreen());
+            Assert.True(Game.IsGoodConnection);
+
+            StopRaceServer();
+            Assert.True(m_host.RunUntil(() => Game.Race == null, 200f), PlayerHost.DescribeScreen());
+            m_host.RunUntilIdle(10f);
+
+            Assert.Equal(ScreenNames.HomeScreen, CurrentScreen);
+            Assert.Contains("The connection to the race was lost.", PlayerHost.DescribeScreen());
+            Assert.Null(Game.MatchMaking.GetSessionInfo());
+        }
+    }
+}
