@@ -45,7 +45,7 @@ namespace Tests.Client
 
         private void OpenInfoPopup(int slot)
         {
-            m_game.Host.Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/Crates/CrateSlot" + (slot + 1));
+            m_game.Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/Crates/CrateSlot" + (slot + 1));
             m_game.WaitFor(() => Game.ScreenManager.IsPopupOpen(PopupNames.CrateInfoPopup) && PlayerHost.IsIdle);
         }
 
@@ -57,8 +57,11 @@ namespace Tests.Client
             int coins = Save.Current.SoftCurrency;
             int cash = Save.Current.PremiumCurrency;
 
-            // Before its timer ends and without rushing, the server keeps it locked: nothing is shown or granted
+            // Before its timer ends and without rushing, the server keeps it locked (the game shows its server error popup, whose
+            // only button restarts the game; it is left open): nothing is shown or granted
             CrateManager.Get.OpenCrate(crate, false);
+            m_game.WaitFor(() => Game.ScreenManager.IsPopupOpen(PopupNames.YesNoPopup) && PlayerHost.IsIdle);
+            Assert.Contains("409", UnityEngine.Object.FindObjectOfType<UIYesNoPopup>().transform.Find("Canvas/Body").GetComponent<ZalnoviaText>().text);
             AskServer();
             Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.OpenCratePopup));
             Assert.Same(crate, CrateManager.Get.GetCrateRecordInSlot(slot));
@@ -80,7 +83,7 @@ namespace Tests.Client
                 OpenInfoPopup(slot);
                 int rushCost = crate.RushCost;
                 Assert.Equal(18, rushCost);
-                m_game.Host.Press(k_rushButton);
+                m_game.Press(k_rushButton);
                 m_game.WaitFor(() => shown != null && Game.ScreenManager.IsPopupOpen(PopupNames.OpenCratePopup) && PlayerHost.IsIdle);
 
                 Assert.Null(CrateManager.Get.GetCrateRecordInSlot(slot));
@@ -96,12 +99,12 @@ namespace Tests.Client
                 ZalnoviaTextPro left = popup.transform.Find("Canvas/PrizesLeft").GetComponent<ZalnoviaTextPro>();
                 for (int i = 0; i < shown.Rewards.Length; i++)
                 {
-                    m_game.Host.Press("/ZalnoviaUI/OpenCratePopup(Clone)/Canvas/TapArea");
-                    m_game.Host.RunFor(1f);
-                    Assert.Equal((shown.Rewards.Length - i - 1).ToString(), left.text);
+                    m_game.Press("/ZalnoviaUI/OpenCratePopup(Clone)/Canvas/TapArea");
+                    string expected = (shown.Rewards.Length - i - 1).ToString();
+                    m_game.WaitFor(() => left.text == expected);
                 }
                 Assert.False(finished);
-                m_game.Host.Press("/ZalnoviaUI/OpenCratePopup(Clone)/Canvas/TapArea");
+                m_game.Press("/ZalnoviaUI/OpenCratePopup(Clone)/Canvas/TapArea");
                 m_game.WaitFor(() => !Game.ScreenManager.IsPopupOpen(PopupNames.OpenCratePopup));
                 Assert.True(finished);
             }

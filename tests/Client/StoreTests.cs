@@ -36,9 +36,16 @@ namespace Tests.Client
             Assert.Equal(ScreenNames.HomeScreen, Game.ScreenManager.CurrentScreen.ScreenName);
         }
 
+        // A press once what is open has settled, as the Player's script steps do (input is held for a moment after a screen loads)
+        public void Press(string path)
+        {
+            Host.RunFor(0.5f);
+            Host.Press(path);
+        }
+
         public void WaitFor(Func<bool> condition)
         {
-            Assert.True(Host.RunUntil(condition, 60f), PlayerHost.DescribeScreen());
+            Assert.True(Host.RunUntil(condition, 60f), PlayerHost.DescribeScreen() + string.Join("\n", EngineHost.Exceptions));
         }
 
         // A fresh start of the app: the press timers of another test's clock don't carry over
@@ -71,7 +78,7 @@ namespace Tests.Client
 
         private void OpenStore()
         {
-            m_game.Host.Press("/ZalnoviaUI/BottomBar(Clone)/Canvas/StoreButton");
+            m_game.Press("/ZalnoviaUI/BottomBar(Clone)/Canvas/StoreButton");
             m_game.WaitFor(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.StoreScreen && PlayerHost.IsIdle);
         }
 
@@ -90,7 +97,7 @@ namespace Tests.Client
             Assert.Equal(20, Save.Current.PremiumCurrency);
 
             OpenStore();
-            m_game.Host.Press(k_items + "GoldSection/Gold/Gold - Item 0");
+            m_game.Press(k_items + "GoldSection/Gold/Gold - Item 0");
             m_game.WaitFor(() => Save.Current.SoftCurrency != 500 && !Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
 
             Assert.Equal(1500, Save.Current.SoftCurrency);
@@ -106,7 +113,7 @@ namespace Tests.Client
         public void BuyingWithTooLittleCashOpensTheNotEnoughCurrencyPopupAndChargesNothing()
         {
             OpenStore();
-            m_game.Host.Press(k_items + "GoldSection/Gold/Gold - Item 1");
+            m_game.Press(k_items + "GoldSection/Gold/Gold - Item 1");
             m_game.WaitFor(() => Game.ScreenManager.IsPopupOpen(PopupNames.NotEnoughCurrencyPopup) && PlayerHost.IsIdle);
 
             Assert.False(Game.ScreenManager.IsPopupOpen(PopupNames.LoadingPopup));
