@@ -26,6 +26,7 @@ namespace Tests.Client
         public string[] FinishedScreenTexts { get; private set; }
         public string PlayerName { get; private set; }
         public string Trace { get; private set; }
+        public string[] ScriptExceptions { get; private set; }
 
         public LocalRaceRun()
         {
@@ -89,6 +90,7 @@ namespace Tests.Client
             PlayerName = ZalnoviaSingleton<Game>.Get.PlayerProfile.Current.UserName;
             UITeamScrollerItem[] rows = Game.ScreenManager.CurrentScreen.GetComponentsInChildren<UITeamScrollerItem>();
             FinishedScreenTexts = Array.ConvertAll(rows, row => string.Join(" ", Array.ConvertAll(row.GetComponentsInChildren<ZalnoviaText>(), t => t.text)));
+            ScriptExceptions = EngineHost.Exceptions.ConvertAll(e => e.ToString()).ToArray();
         }
 
         public void Dispose()
@@ -112,6 +114,7 @@ namespace Tests.Client
         public void LocalRaceReachesTheFinishedScreenWithThePlayersPosition()
         {
             Assert.True(m_run.ScreenAtEnd == ScreenNames.RaceFinishedScreen, m_run.Trace);
+            Assert.Empty(m_run.ScriptExceptions);
             Assert.InRange(m_run.PlayerTeamRank, 1, m_run.FinishedScreenTexts.Length);
             Assert.StartsWith(m_run.PlayerTeamRank + " " + m_run.PlayerName + " ", m_run.FinishedScreenTexts[m_run.PlayerTeamRank - 1]);
         }
