@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// After a race (finished or forfeited): the result and the player's drivers' places, then the race round-up from the
-/// server (new crates, boosts) through the matchmaking manager. Continue goes home, where the match is ended.
+/// server (new crates, boosts) through the matchmaking manager; the coins won count in the league. Continue goes home, where
+/// the match is ended.
 /// </summary>
 public class UIRaceWinningsScreen : ZalnoviaScreenBase
 {
@@ -12,6 +13,7 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
     [SerializeField] private ZalnoviaText m_driver2Position = null;
     [SerializeField] private ZalnoviaText m_newCratesLabel = null;
     [SerializeField] private GameObject m_continueButton = null;
+    [SerializeField] private Leaderboard m_leaderboard = null;
 
     public override void OnWillTransitionIn()
     {
@@ -25,6 +27,7 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
             m_resultLabel.text = Game.Race.RaceResult == RaceResult.PlayerWon ? "YOU WON" : "YOU LOST";
             m_driver1Position.text = Game.Race.Cars.GetLocalPlayerCar(0).RaceRankString;
             m_driver2Position.text = Game.Race.Cars.GetLocalPlayerCar(1).RaceRankString;
+            ApplyToLeague(Game.Race.RaceResult == RaceResult.PlayerWon);
         }
 
         Game.MatchMaking.GetWinnings(OnWinningsReceived);
@@ -34,6 +37,16 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
     {
         m_newCratesLabel.text = newCrates.Length.ToString("N0");
         m_continueButton.SetActive(true);
+    }
+
+    // The league's score is the coins won: the winner takes both entry fees
+    private void ApplyToLeague(bool won)
+    {
+        Series series = Game.SeriesList.CurrentSeries;
+        if (series != null)
+        {
+            m_leaderboard.ApplyPlayerWinnings(won ? series.m_wager * 2 : 0, won ? series.m_trophiesGainedOnWin : -series.m_trophiesLostOnLoss, Game.SeriesList.CurrentSeriesIndex);
+        }
     }
 
     public void ClickContinue()
