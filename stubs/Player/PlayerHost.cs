@@ -56,6 +56,9 @@ namespace Zalnovia.Player
         {
             PlayerHost host = new PlayerHost();
             EngineHost.Reset();
+            // The engine's clock starts again from 0: so does the gap GestureController keeps after the last press
+            typeof(GestureController).GetField("m_nextButtonPress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
+            typeof(GestureController).GetField("m_nextFrameTimer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
             EventRouter.Global = new EventRouter();
             EngineHost.PersistentDataPath = dataFolder;
             host.DataFolder = EngineHost.PersistentDataPath;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using QuaroLia;
 using UnityEngine;
 using Xunit;
@@ -30,9 +29,6 @@ namespace Tests.Client
         public CardsTests()
         {
             EngineHost.Reset();
-            // The engine's clock starts again from 0: so does the press gap GestureController timed on the last one
-            typeof(GestureController).GetField("m_nextButtonPress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
-            typeof(GestureController).GetField("m_nextFrameTimer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
             EngineHost.PersistentDataPath = m_dataFolder;
             EllaRiaManager<Save>.Create<SaveManager>();
             EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
@@ -122,6 +118,33 @@ namespace Tests.Client
             Assert.Equal(keller.CardsToUpgrade, Game.CardManager.GetCardRecordAmount(k_keller));
             Assert.Equal(keller.CoinsToUpgrade - 1, Save.Current.SoftCurrency);
             Assert.Equal(1, Game.SeriesList.GetPlayerLoadout().Driver2.Level);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void ABoostPickedInTheEquipBoostPopupGoesOnTheDriversCarInTheServerRace()
+        {
+            BoostCard boost = Game.CardManager.Boosts[0];
+            Assert.True(Game.CardManager.GetCardRecordAmount(boost.GUID) > 0);
+            // A local match from the Home screen, to the end of qualifying where the boosts are picked
+            Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/RaceButton");
+            Press("/ZalnoviaUI/GameModeScreen(Clone)/Canvas/LocalMatchButton");
+            Press("/ZalnoviaUI/SeriesScreen(Clone)/Canvas/RaceButton");
+            Assert.True(m_host.RunUntil(() => FakeServer.Race != null && FakeServer.Race.Mode == RaceMode.QualifyingEndCountdown, 60f), PlayerHost.DescribeScreen());
+
+            // As UIQualifyingDriver.ShowBoostsPopup opens it for its driver
+            EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenPopup, PopupNames.EquipBoostPopup, 1);
+            m_host.RunUntilIdle(20f);
+            Press("/ZalnoviaUI/EquipBoostPopup(Clone)/Canvas/Boosts/Boost(Clone)");
+
+            Assert.Null(OpenPopup<UIEquipBoostPopup>());
+            Assert.Equal(boost.GUID, Game.Race.Cars.GetLocalPlayerCar(1).BoostGuid);
+            ServerCar car = Enumerable.Range(0, FakeServer.Race.Cars.NumCars).Select(i => FakeServer.Race.Cars.GetCar(i))
+                .Single(c => c.Type == ECarType.Player && c.DriverIndex == 1);
+            Assert.True(m_host.RunUntil(() => car.Boost != null, 5f));
+            Assert.Equal(boost.GUID, car.Boost.Guid);
+            Assert.Null(Enumerable.Range(0, FakeServer.Race.Cars.NumCars).Select(i => FakeServer.Race.Cars.GetCar(i))
+                .Single(c => c.Type == ECarType.Player && c.DriverIndex == 0).Boost);
             Assert.Empty(EngineHost.Exceptions);
         }
 
