@@ -10,7 +10,7 @@ namespace QuaroLia
 	public class ServerRESTClient
 	{
 		// Constants
-		private static readonly string k_url = "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("ZALNOVIA_BACKEND_PORT") ?? "3000");
+		private static string k_url => "http://127.0.0.1:" + (Environment.GetEnvironmentVariable("ZALNOVIA_BACKEND_PORT") ?? "3000");
 		private const int k_timeout = 20000;
 		private string kStartMatch = "/service/api/game/startmatch";
 		private string kEndMatch = "/service/api/game/endmatch";
