@@ -111,6 +111,18 @@ namespace Tests.Client
             Assert.True(m_host.RunUntil(() => IsShown(ready), 400f), PlayerHost.DescribeScreen());
             m_host.Press(ready);
 
+            // A round trip of a second or more is a poor connection, which the race screen shows until it is good again
+            const string poor = "/ZalnoviaUI/RaceScreen(Clone)/PoorConnection";
+            Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.RaceScreen, 400f), PlayerHost.DescribeScreen());
+            m_host.RunFor(0.5f);
+            Assert.False(IsShown(poor));
+            NetworkStats stats = Game.MatchMaking.GetSessionInfo().debugStats;
+            stats.runningExponentialRTT = 1500f;
+            Assert.True(m_host.RunUntil(() => IsShown(poor), 1f));
+            Assert.False(Game.IsGoodConnection);
+            stats.runningExponentialRTT = 50f;
+            Assert.True(m_host.RunUntil(() => !IsShown(poor), 1f));
+
             Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.RaceFinishedScreen, 400f), PlayerHost.DescribeScreen());
             SessionInfo session = Game.MatchMaking.GetSessionInfo();
             Assert.Equal(m_raceHost.Port, session.remoteAddress.Port);
