@@ -47,8 +47,8 @@ namespace DedicatedServer
             byte session = byte.Parse(Setting(args, "--session", "ZALNOVIA_RACE_SESSION") ?? "1");
             if (matchKey == null && secrets == null)
             {
-                Console.Error.WriteLine("Give the players' secrets (--secrets S0,S1 or ZALNOVIA_RACE_SECRETS) or the backend's match key (--match-key KEY or ZALNOVIA_MATCH_KEY)");
-                return 2;
+                matchKey = Guid.NewGuid().ToString("N");
+                Console.WriteLine("Match key {0}: start the backend with {1}={0}", matchKey, Zalnovia.Backend.MatchKeys.k_matchKeyVariable);
             }
 
             Func<byte, ServerRace> createRace;
