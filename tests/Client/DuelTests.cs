@@ -134,6 +134,8 @@ namespace Tests.Client
             Assert.True(m_host.RunUntil(() => (bool)JObject.Parse(File.ReadAllText(state))["Matches"][0]["Ended"], 200f));
 
             m_host.Press("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton");
+            Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.LeaderboardPositionUpdatedScreen, 10f), PlayerHost.DescribeScreen());
+            m_host.Press("/ZalnoviaUI/LeaderboardPositionUpdatedScreen(Clone)/Canvas/ContinueButton");
             Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.HomeScreen, 10f), PlayerHost.DescribeScreen());
             Assert.Null(Game.MatchMaking.GetSessionInfo());
         }

@@ -51,6 +51,6 @@ public class UIRaceWinningsScreen : ZalnoviaScreenBase
 
     public void ClickContinue()
     {
-        GoToScreen(ScreenNames.HomeScreen);
+        GoToScreen(Game.FTUE.IsFTUEInProgress ? ScreenNames.HomeScreen : ScreenNames.LeaderboardPositionUpdatedScreen);
     }
 }
