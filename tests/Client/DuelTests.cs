@@ -56,11 +56,6 @@ namespace Tests.Client
         {
             EngineHost.Reset();
             EngineHost.PersistentDataPath = m_dataFolder;
-            // The engine's clock starts again at 0 in each test; the button delay kept from an earlier test's clock must go too
-            foreach (string name in new[] { "m_nextButtonPress", "m_nextFrameTimer" })
-            {
-                typeof(GestureController).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
-            }
 
             m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
             Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());

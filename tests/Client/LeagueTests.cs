@@ -23,9 +23,6 @@ namespace Tests.Client
         public LeagueTests()
         {
             EngineHost.Reset();
-            // The engine's clock starts again from 0: so does the press gap GestureController timed on the last one
-            typeof(GestureController).GetField("m_nextButtonPress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
-            typeof(GestureController).GetField("m_nextFrameTimer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
             EngineHost.PersistentDataPath = m_dataFolder;
             EllaRiaManager<Save>.Create<SaveManager>();
             EllaRiaManager<Save>.ResetLocal(Game.k_saveName);

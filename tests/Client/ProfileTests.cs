@@ -21,7 +21,6 @@ namespace Tests.Client
         public ProfileTests()
         {
             EngineHost.Reset();
-            ResetButtonTimers();
             EngineHost.PersistentDataPath = m_dataFolder;
             EllaRiaManager<Save>.Create<SaveManager>();
             EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
@@ -34,15 +33,6 @@ namespace Tests.Client
             EngineHost.InternetReachable = true;
             EngineHost.Reset();
             try { Directory.Delete(m_dataFolder, true); } catch (IOException) { }
-        }
-
-        // The button-press timers are kept in unscaled time, which starts again with each game the process boots
-        internal static void ResetButtonTimers()
-        {
-            foreach (string field in new[] { "m_nextButtonPress", "m_nextFrameTimer" })
-            {
-                typeof(GestureController).GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
-            }
         }
 
         internal static int FreePort()

@@ -20,7 +20,6 @@ namespace Tests.Client
         public HomeBoot()
         {
             EngineHost.Reset();
-            ResetPressTimers();
             EngineHost.PersistentDataPath = m_dataFolder;
             EllaRiaManager<Save>.Create<SaveManager>();
             EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
@@ -48,18 +47,10 @@ namespace Tests.Client
             Assert.True(Host.RunUntil(condition, 60f), PlayerHost.DescribeScreen() + string.Join("\n", EngineHost.Exceptions));
         }
 
-        // A fresh start of the app: the press timers of another test's clock don't carry over
-        private static void ResetPressTimers()
-        {
-            typeof(GestureController).GetField("m_nextButtonPress", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
-            typeof(GestureController).GetField("m_nextFrameTimer", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, 0f);
-        }
-
         public void Dispose()
         {
             Host.Dispose();
             EngineHost.Reset();
-            ResetPressTimers();
             try { Directory.Delete(m_dataFolder, true); } catch (IOException) { }
         }
     }

@@ -15,7 +15,6 @@ namespace Tests.Client
         public WteTests()
         {
             EngineHost.Reset();
-            ProfileTests.ResetButtonTimers();
             EngineHost.PersistentDataPath = m_dataFolder;
             EllaRiaManager<Save>.Create<SaveManager>();
             EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
