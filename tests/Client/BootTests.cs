@@ -18,15 +18,6 @@ namespace Tests.Client
             Directory.Delete(m_dataFolder, true);
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         [Fact]
         public void ReturningPlayerWithTutorialDoneBootsToHomeScreen()
         {
@@ -37,7 +28,7 @@ namespace Tests.Client
             Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
             SaveManager.Save();
 
-            using (PlayerHost host = PlayerHost.Start(m_dataFolder, FreePort(), null, false))
+            using (PlayerHost host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false))
             {
                 Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
 

@@ -35,10 +35,7 @@ namespace Tests.Client
             Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
             SaveManager.Save();
 
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Loopback.FreePort();
             m_host = PlayerHost.Start(m_dataFolder, port, null, false);
             Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());
         }

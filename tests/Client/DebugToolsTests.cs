@@ -27,7 +27,7 @@ namespace Tests.Client
             Save.Current.m_currentFTUEStep = m_lastStep;
             SaveManager.Save();
 
-            m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            m_host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false);
             Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());
             Assert.Equal(ScreenNames.HomeScreen, Game.ScreenManager.CurrentScreen.ScreenName);
         }
@@ -38,15 +38,6 @@ namespace Tests.Client
             m_host.Dispose();
             EngineHost.Reset();
             try { Directory.Delete(m_dataFolder, true); } catch (IOException) { }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         [Fact]

@@ -30,15 +30,6 @@ namespace Tests.Client
             Directory.Delete(m_dataFolder, true);
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private void StopRaceServer()
         {
             if (m_raceHost != null)
@@ -57,14 +48,14 @@ namespace Tests.Client
             EngineHost.Reset();
             EngineHost.PersistentDataPath = m_dataFolder;
 
-            m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            m_host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false);
             Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());
             Game.FTUE.Skip();
             string state = Path.Combine(m_host.DataFolder, "backend.json");
             Assert.True(m_host.RunUntil(() => File.ReadAllText(state).Contains("EasyRace2Reward"), 30f));
             m_host.Dispose();
 
-            m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            m_host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false);
             string key = m_host.Backend.MatchKey;
             m_raceHost = new RaceHost(0, MatchKeys.k_defaultServerId, id =>
             {

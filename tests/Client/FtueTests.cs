@@ -20,18 +20,9 @@ namespace Tests.Client
             Directory.Delete(m_dataFolder, true);
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private PlayerHost Boot()
         {
-            PlayerHost host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            PlayerHost host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false);
             Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
             // Game.IsLoaded stays set from an earlier boot in this process: wait for the login's FTUE resume too
             Assert.True(host.RunUntil(() => !Game.FTUE.IsFTUEInProgress || Game.FTUE.IsStepVisible, 60f), PlayerHost.DescribeScreen());

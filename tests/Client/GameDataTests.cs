@@ -192,10 +192,7 @@ namespace Tests.Client
 
         private void LogIn()
         {
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Loopback.FreePort();
             m_server = new BackendServer(port, "match-key", statePath: Path.Combine(m_dataPath, "backend-state.json"));
             m_server.Start();
 

@@ -34,15 +34,6 @@ namespace Tests.Client
             try { Directory.Delete(m_dataFolder, true); } catch (IOException) { }
         }
 
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
-
         private static Leaderboard NewBoard(int division)
         {
             Leaderboard board = Resources.Load<Leaderboard>("Data/Leaderboard");
@@ -68,7 +59,7 @@ namespace Tests.Client
             Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
             SaveManager.Save();
 
-            using (PlayerHost host = PlayerHost.Start(m_dataFolder, FreePort(), null, false))
+            using (PlayerHost host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false))
             {
                 Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
                 Assert.Equal(0, Save.Current.m_currentDivision);
@@ -105,7 +96,7 @@ namespace Tests.Client
             Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
             SaveManager.Save();
 
-            using (PlayerHost host = PlayerHost.Start(m_dataFolder, FreePort(), null, false))
+            using (PlayerHost host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false))
             {
                 Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
                 Leaderboard board = Resources.Load<Leaderboard>("Data/Leaderboard");

@@ -37,7 +37,7 @@ namespace Tests.Client
             Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
             SaveManager.Save();
 
-            m_host = PlayerHost.Start(m_dataFolder, FreePort(), null, false);
+            m_host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false);
             try
             {
                 Play();
@@ -46,15 +46,6 @@ namespace Tests.Client
             {
                 Trace = PlayerHost.DescribeScreen();
             }
-        }
-
-        private static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         private void Press(string path)

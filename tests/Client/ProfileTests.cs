@@ -16,7 +16,7 @@ namespace Tests.Client
     public class ProfileTests : IDisposable
     {
         private readonly string m_dataFolder = Path.Combine(Path.GetTempPath(), "profile-" + Guid.NewGuid().ToString("N"));
-        private readonly int m_port = FreePort();
+        private readonly int m_port = Loopback.FreePort();
 
         public ProfileTests()
         {
@@ -33,15 +33,6 @@ namespace Tests.Client
             EngineHost.InternetReachable = true;
             EngineHost.Reset();
             try { Directory.Delete(m_dataFolder, true); } catch (IOException) { }
-        }
-
-        internal static int FreePort()
-        {
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         internal static T Open<T>() where T : Component

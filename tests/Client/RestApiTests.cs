@@ -39,10 +39,7 @@ namespace Tests.Client
         {
             EngineHost.Reset();
             EngineHost.PersistentDataPath = m_dataPath;
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = Loopback.FreePort();
             Host = "http://127.0.0.1:" + port + "/";
             m_listener.Prefixes.Add(Host);
             m_listener.Start();

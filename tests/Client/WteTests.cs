@@ -45,7 +45,7 @@ namespace Tests.Client
         [Fact]
         public void ThePromotionListsItsStagesAndAClaimGrantsTheNextStagesReward()
         {
-            using (PlayerHost host = PlayerHost.Start(m_dataFolder, ProfileTests.FreePort(), null, false))
+            using (PlayerHost host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false))
             {
                 Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
                 host.Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/WTEButton");
@@ -75,7 +75,7 @@ namespace Tests.Client
         [Fact]
         public void AClaimPastThePeriodsCapIsRefused()
         {
-            using (PlayerHost host = PlayerHost.Start(m_dataFolder, ProfileTests.FreePort(), null, false))
+            using (PlayerHost host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false))
             {
                 Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
                 RewardedAdsManager ads = ZalnoviaSingleton<RewardedAdsManager>.Get;
