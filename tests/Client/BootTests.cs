@@ -22,11 +22,7 @@ namespace Tests.Client
         public void ReturningPlayerWithTutorialDoneBootsToHomeScreen()
         {
             EngineHost.Reset();
-            EngineHost.PersistentDataPath = m_dataFolder;
-            EllaRiaManager<Save>.Create<SaveManager>();
-            EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
-            Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
-            SaveManager.Save();
+            ReturningPlayer.SaveWithTutorialDone(m_dataFolder);
 
             using (PlayerHost host = PlayerHost.Start(m_dataFolder, Loopback.FreePort(), null, false))
             {

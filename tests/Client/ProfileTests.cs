@@ -21,11 +21,7 @@ namespace Tests.Client
         public ProfileTests()
         {
             EngineHost.Reset();
-            EngineHost.PersistentDataPath = m_dataFolder;
-            EllaRiaManager<Save>.Create<SaveManager>();
-            EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
-            Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
-            SaveManager.Save();
+            ReturningPlayer.SaveWithTutorialDone(m_dataFolder);
         }
 
         public void Dispose()

@@ -20,11 +20,7 @@ namespace Tests.Client
         public HomeBoot()
         {
             EngineHost.Reset();
-            EngineHost.PersistentDataPath = m_dataFolder;
-            EllaRiaManager<Save>.Create<SaveManager>();
-            EllaRiaManager<Save>.ResetLocal(Game.k_saveName);
-            Save.Current.m_currentFTUEStep = Resources.Load<FTUEConfiguration>("Data/FTUE/FTUEConfiguration").GetLastStep().Id;
-            SaveManager.Save();
+            ReturningPlayer.SaveWithTutorialDone(m_dataFolder);
 
             int port = Loopback.FreePort();
             Host = PlayerHost.Start(m_dataFolder, port, null, false);
