@@ -26,6 +26,7 @@ namespace Zalnovia.Player
         public const string k_bootScene = "Boot";
         public const string k_dataVariable = "UNITY_PERSISTENT_DATA_PATH";
         public const string k_racePortVariable = "ZALNOVIA_RACE_PORT";
+        public const string k_sceneVariable = "ZALNOVIA_PLAYER_SCENE";
         public const float k_frameTime = 1f / 30f;
         private const float k_settleSeconds = 1f;
         private const float k_pressGapSeconds = 0.3f;
@@ -159,7 +160,10 @@ namespace Zalnovia.Player
             get { return !GestureController.WaitingForScreens && (Game.ScreenManager == null || Game.ScreenManager.AllAssetsLoaded); }
         }
 
-        /// <summary>Loads the boot scene and runs frames until the boot reaches its first screen (false: it didn't within maxSeconds).</summary>
+        /// <summary>
+        /// Loads the boot scene and runs frames until the boot reaches its first screen (false: it didn't within maxSeconds).
+        /// Then a work scene named by ZALNOVIA_PLAYER_SCENE (such as TrackTester) opens next to it, as in the editor.
+        /// </summary>
         public bool Boot(float maxSeconds)
         {
             LoadBootScene();
@@ -168,6 +172,12 @@ namespace Zalnovia.Player
                 return false;
             }
             RunUntilIdle(k_idleTimeout);
+            string workScene = Environment.GetEnvironmentVariable(k_sceneVariable);
+            if (!string.IsNullOrEmpty(workScene))
+            {
+                UnityEngine.SceneManagement.SceneManager.LoadSceneAsync(workScene, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+                RunUntilIdle(k_idleTimeout);
+            }
             return true;
         }
 

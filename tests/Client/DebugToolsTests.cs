@@ -2,7 +2,9 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using QuaroLia;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 using Zalnovia.Player;
 
@@ -12,6 +14,7 @@ namespace Tests.Client
     public class DebugToolsTests : IDisposable
     {
         private const string k_raceButton = "/ZalnoviaUI/HomeScreen(Clone)/Canvas/RaceButton";
+        private const string k_raceDebugOverlay = "/ZalnoviaUI/RaceDebugOverlay(Clone)/Canvas/";
 
         private readonly string m_dataFolder = Path.Combine(Path.GetTempPath(), "debugtools-" + Guid.NewGuid().ToString("N"));
         private readonly PlayerHost m_host;
@@ -80,6 +83,38 @@ namespace Tests.Client
             Assert.Contains("\tWhen I press the button with path \"" + k_raceButton + "\"", script);
             AppiumScript saved = AppiumScript.Load(Path.Combine(m_dataFolder, "AppiumTest.feature"));
             Assert.Equal(k_raceButton, Assert.Single(saved.Steps).Path);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
+        public void TheTrackTesterRacesOnTheFakeServerAndTheRaceDebugOverlayPausesStepsAndSpeedsThatRace()
+        {
+            // The work scene opens next to the boot scene, as the Player opens it (ZALNOVIA_PLAYER_SCENE)
+            SceneManager.LoadSceneAsync("TrackTester", LoadSceneMode.Additive);
+            Assert.True(m_host.RunUntil(() => Game.RaceMode == RaceMode.Race && UnityEngine.Object.FindObjectOfType<UIRaceDebugOverlay>() != null, 30f), PlayerHost.DescribeScreen());
+            m_host.RunUntilIdle(10f);
+            Assert.Equal(ScreenNames.RaceScreen, Game.ScreenManager.CurrentScreen.ScreenName);
+            Assert.Contains("Local: Race", PlayerHost.Find(k_raceDebugOverlay + "SessionInfo")[0].GetComponent<ZalnoviaText>().text);
+
+            m_host.Press(k_raceDebugOverlay + "Pause");
+            float paused = FakeServer.Race.ElapsedRealTime;
+            m_host.RunFor(1f);
+            Assert.Equal(paused, FakeServer.Race.ElapsedRealTime);
+            m_host.Press(k_raceDebugOverlay + "Step");
+            float stepped = FakeServer.Race.ElapsedRealTime;
+            Assert.True(stepped > paused);
+            m_host.RunFor(1f);
+            Assert.Equal(stepped, FakeServer.Race.ElapsedRealTime);
+
+            // The next car up the order is followed and described
+            ZalnoviaText carInfo = PlayerHost.Find(k_raceDebugOverlay + "CarInfo")[0].GetComponent<ZalnoviaText>();
+            string player = carInfo.text;
+            m_host.Press(k_raceDebugOverlay + "NextCar");
+            m_host.RunFor(0.5f);
+            Assert.NotEqual(player, carInfo.text);
+
+            m_host.Press(k_raceDebugOverlay + "FastFwd");
+            Assert.True(m_host.RunUntil(() => Game.RaceMode == RaceMode.Finished, 90f), PlayerHost.DescribeScreen());
             Assert.Empty(EngineHost.Exceptions);
         }
     }

@@ -77,6 +77,7 @@ namespace UnityEngine
         {
             GameObject go = new GameObject(source.name, asset, source.m_transform is RectTransform);
             go.m_activeSelf = source.m_activeSelf;
+            go.tag = source.tag;
             map[source] = go;
             map[source.m_transform] = go.m_transform;
             go.m_transform.CopyLocal(source.m_transform);

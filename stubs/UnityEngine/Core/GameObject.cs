@@ -13,6 +13,7 @@ namespace UnityEngine
         internal bool m_isAsset;
         internal bool m_dontDestroyOnLoad;
         internal string m_scene;
+        public string tag = "Untagged";
 
         public GameObject(string name) : this(name, false, false)
         {

@@ -123,6 +123,10 @@ namespace UnityEngine
             {
                 go.m_activeSelf = (bool)node["active"];
             }
+            if (node["tag"] != null)
+            {
+                go.tag = (string)node["tag"];
+            }
             if (parent != null)
             {
                 go.m_transform.AttachRaw(parent);

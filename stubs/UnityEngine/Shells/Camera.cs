@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API: UnityEngine.Camera, a perspective camera that draws nothing but maps points between world, viewport and the fixed screen.
+// Stands in for Unity's engine API: UnityEngine.Camera, a perspective camera that draws nothing but maps points between world, viewport and the fixed screen; Camera.main is the first enabled one tagged MainCamera.
 using System;
 
 namespace UnityEngine
@@ -14,7 +14,7 @@ namespace UnityEngine
                 foreach (Object o in FindObjectsOfType(typeof(Camera)))
                 {
                     Camera camera = (Camera)o;
-                    if (camera.isActiveAndEnabled)
+                    if (camera.isActiveAndEnabled && camera.gameObject.tag == "MainCamera")
                     {
                         return camera;
                     }
