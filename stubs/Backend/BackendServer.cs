@@ -40,6 +40,7 @@ namespace Zalnovia.Backend
         public const string k_stateVariable = "ZALNOVIA_BACKEND_STATE";
         public const int k_defaultPort = 3000;
         private const string k_timeFormat = "yyyy-MM-dd'T'HH:mm:ss.fff'Z'";
+        private static readonly TimeSpan k_tokenLifetime = TimeSpan.FromHours(1);
 
         private readonly object m_lock = new object();
         private readonly Dictionary<string, Func<BackendRequest, JObject>> m_routes = new Dictionary<string, Func<BackendRequest, JObject>>();
@@ -55,7 +56,6 @@ namespace Zalnovia.Backend
         public int Port { get; private set; }
         public string MatchKey { get; private set; }
         public string ServerId { get; private set; }
-        public TimeSpan TokenLifetime { get; set; } = TimeSpan.FromHours(1);
 
         public BackendServer(int port, string matchKey, string serverId = MatchKeys.k_defaultServerId, string statePath = null, string contentPath = null)
         {
@@ -213,7 +213,7 @@ namespace Zalnovia.Backend
                 ["tokenType"] = player.SocialTypes.Count > 0 ? "associate" : "device",
                 ["socialTypes"] = new JArray(player.SocialTypes.ToArray()),
                 ["scope"] = scope,
-                ["exp"] = DateTimeOffset.UtcNow.Add(TokenLifetime).ToUnixTimeMilliseconds()
+                ["exp"] = DateTimeOffset.UtcNow.Add(k_tokenLifetime).ToUnixTimeMilliseconds()
             };
             string head = Base64("{\"alg\":\"HS256\",\"typ\":\"JWT\"}") + "." + Base64(body.ToString(Formatting.None));
             return head + "." + Sign(head);
