@@ -67,6 +67,10 @@ namespace Zalnovia.Backend
             {
                 throw new BackendError(400, "deviceId is required");
             }
+            if (!string.IsNullOrEmpty(MinAppVersion) && Version.Parse((string)request.Body["appVersion"]) < Version.Parse(MinAppVersion))
+            {
+                throw new BackendError(426, "Upgrade required: app version " + request.Body["appVersion"] + " is older than " + MinAppVersion);
+            }
             string userId;
             PlayerState player = m_state.Devices.TryGetValue(deviceId, out userId) ? m_state.Players[userId] : CreatePlayer(deviceId);
             return new JObject { ["registrationToken"] = IssueToken(player, "register") };

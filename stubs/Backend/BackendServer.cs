@@ -38,6 +38,7 @@ namespace Zalnovia.Backend
     {
         public const string k_portVariable = "ZALNOVIA_BACKEND_PORT";
         public const string k_stateVariable = "ZALNOVIA_BACKEND_STATE";
+        public const string k_minAppVersionVariable = "ZALNOVIA_MIN_APP_VERSION";
         public const int k_defaultPort = 3000;
         private const string k_timeFormat = "yyyy-MM-dd'T'HH:mm:ss.fff'Z'";
         private static readonly TimeSpan k_tokenLifetime = TimeSpan.FromHours(1);
@@ -56,6 +57,7 @@ namespace Zalnovia.Backend
         public int Port { get; private set; }
         public string MatchKey { get; private set; }
         public string ServerId { get; private set; }
+        public string MinAppVersion { get; set; } = Environment.GetEnvironmentVariable(k_minAppVersionVariable);
 
         public BackendServer(int port, string matchKey, string serverId = MatchKeys.k_defaultServerId, string statePath = null, string contentPath = null)
         {

@@ -19,14 +19,14 @@ namespace Zalnovia.Backend
             return 0;
         }
 
-        // Settings: --port, --match-key, --server-id, --state (a JSON file the players are kept in), each else from its environment variable.
+        // Settings: --port, --match-key, --server-id, --state (a JSON file the players are kept in), --min-app-version (older registrations get 426), each else from its environment variable.
         public static BackendServer FromSettings(string[] args)
         {
             string port = Setting(args, "--port", BackendServer.k_portVariable);
             string matchKey = Setting(args, "--match-key", MatchKeys.k_matchKeyVariable) ?? Guid.NewGuid().ToString("N");
             string serverId = Setting(args, "--server-id", MatchKeys.k_serverIdVariable) ?? MatchKeys.k_defaultServerId;
             string state = Setting(args, "--state", BackendServer.k_stateVariable);
-            return new BackendServer(port != null ? int.Parse(port) : BackendServer.k_defaultPort, matchKey, serverId, state);
+            return new BackendServer(port != null ? int.Parse(port) : BackendServer.k_defaultPort, matchKey, serverId, state) { MinAppVersion = Setting(args, "--min-app-version", BackendServer.k_minAppVersionVariable) };
         }
 
         private static string Setting(string[] args, string name, string variable)

@@ -141,17 +141,17 @@ namespace Zalnovia.Player
             return name == ScreenNames.None || name == ScreenNames.SplashScreen || name == ScreenNames.BootScreen;
         }
 
-        /// <summary>The boot has reached its first screen: Home (or where the boot sent a returning player), or the tutorial's first step.</summary>
+        /// <summary>The boot has reached its first screen: Home (or where the boot sent a returning player), the tutorial's first step, or the upgrade-required popup of a version the backend refuses.</summary>
         public static bool HasBooted
         {
             get
             {
-                if (!Game.IsLoaded || !ZalnoviaSingleton<Game>.Exists || Game.ScreenManager == null || !IsIdle)
+                if (!ZalnoviaSingleton<Game>.Exists || !(Game.IsLoaded || Game.LoginManager.UpgradeRequired) || Game.ScreenManager == null || !IsIdle)
                 {
                     return false;
                 }
                 ZalnoviaScreenBase current = Game.ScreenManager.CurrentScreen;
-                return (current != null && !IsBootScreen(current.ScreenName)) || (Game.FTUE != null && Game.FTUE.IsFTUEInProgress);
+                return Game.LoginManager.UpgradeRequired || (current != null && !IsBootScreen(current.ScreenName)) || (Game.FTUE != null && Game.FTUE.IsFTUEInProgress);
             }
         }
 

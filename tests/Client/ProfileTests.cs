@@ -1,13 +1,10 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Text;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
+using Zalnovia.Backend;
 using Zalnovia.Player;
 
 namespace Tests.Client
@@ -17,6 +14,7 @@ namespace Tests.Client
     {
         private readonly string m_dataFolder = Path.Combine(Path.GetTempPath(), "profile-" + Guid.NewGuid().ToString("N"));
         private readonly int m_port = Loopback.FreePort();
+        private readonly TextWriter m_console = Console.Out;
 
         public ProfileTests()
         {
@@ -27,6 +25,9 @@ namespace Tests.Client
         public void Dispose()
         {
             EngineHost.InternetReachable = true;
+            Console.SetOut(m_console);
+            Environment.SetEnvironmentVariable("UNITY_APP_VERSION", null);
+            Environment.SetEnvironmentVariable(BackendServer.k_minAppVersionVariable, null);
             EngineHost.Reset();
             try { Directory.Delete(m_dataFolder, true); } catch (IOException) { }
         }
@@ -146,7 +147,7 @@ namespace Tests.Client
         }
 
         [Fact]
-        public void OfflinePopupOpensWithoutTheBackendAndAnUpgradeRequiredAnswerOpensItsPopup()
+        public void OfflinePopupOpensWithoutTheBackendAndClosesBackOnline()
         {
             using (PlayerHost host = PlayerHost.Start(m_dataFolder, m_port, null, false))
             {
@@ -164,37 +165,24 @@ namespace Tests.Client
                 host.RunUntilIdle(10f);
                 Assert.True(Game.IsOnline);
                 Assert.True(offline == null || !offline.IsOpen);
-
-                // Back online, the server answers that this version is too old
-                using (HttpListener listener = new HttpListener())
-                {
-                    listener.Prefixes.Add("http://127.0.0.1:" + m_port + "/");
-                    listener.Start();
-                    new Thread(() => AnswerUpgradeRequired(listener)) { IsBackground = true }.Start();
-                    BackendAPI.GetAdsProgress();
-                    host.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIYesNoPopup>() != null && UnityEngine.Object.FindObjectOfType<UIYesNoPopup>().IsOpen, 10f);
-                    host.RunUntilIdle(10f);
-                    Assert.Equal("UPDATE REQUIRED", TextAt(Open<UIYesNoPopup>(), "Canvas/Title"));
-                }
             }
         }
 
-        private static void AnswerUpgradeRequired(HttpListener listener)
+        [Fact]
+        public void TheBackendRefusesAnOlderAppVersionsRegistrationAndTheUpgradeRequiredPopupsYesOpensTheStorePage()
         {
-            try
+            Environment.SetEnvironmentVariable("UNITY_APP_VERSION", "0.9.0");
+            Environment.SetEnvironmentVariable(BackendServer.k_minAppVersionVariable, "1.0.0");
+            StringWriter output = new StringWriter();
+            using (PlayerHost host = PlayerHost.Start(m_dataFolder, m_port, null, false))
             {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context = listener.GetContext();
-                    byte[] body = Encoding.UTF8.GetBytes("{\"message\":\"Upgrade required\"}");
-                    context.Response.StatusCode = 426;
-                    context.Response.OutputStream.Write(body, 0, body.Length);
-                    context.Response.Close();
-                }
+                Assert.True(host.Boot(60f), PlayerHost.DescribeScreen());
+                Assert.Equal("UPDATE REQUIRED", TextAt(Open<UIYesNoPopup>(), "Canvas/Title"));
+                Console.SetOut(output);
+                host.Press("/ZalnoviaUI/YesNoPopup(Clone)/Canvas/ConfirmButton");
+                host.RunFor(0.5f);
             }
-            catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
-            {
-            }
+            Assert.Contains("[OpenURL] market://details?id=com.example.game", output.ToString());
         }
     }
 }
