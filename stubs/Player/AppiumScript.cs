@@ -1,4 +1,4 @@
-// Stands in for the Unity player's part: reads a test script in the project's Appium format, the one ZalnoviaAppium records.
+// Stands in for the Unity player's part: reads a test script in the project's Appium format, the one ZalnoviaAppium records, with the device's own steps (typing).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,13 +13,16 @@ namespace Zalnovia.Player
         public string Text;
         public string Path;
         public string DebugLabel;
+        public string TypedText;
         public float WaitSeconds;
     }
 
     public class AppiumScript
     {
-        private static readonly Regex k_press = new Regex("^(?:When|And|Then)\\s+I press the button with path \"([^\"]*)\"(?:\\s+and wait\\s+(\\d+(?:\\.\\d+)?)\\s+seconds?)?$");
-        private static readonly Regex k_debugPress = new Regex("^(?:When|And|Then)\\s+I press the debug button \"([^\"]*)\"(?:\\s+and wait\\s+(\\d+(?:\\.\\d+)?)\\s+seconds?)?$");
+        private const string k_wait = "(?:\\s+and wait\\s+(?<wait>\\d+(?:\\.\\d+)?)\\s+seconds?)?$";
+        private static readonly Regex k_press = new Regex("^(?:When|And|Then)\\s+I press the button with path \"([^\"]*)\"" + k_wait);
+        private static readonly Regex k_debugPress = new Regex("^(?:When|And|Then)\\s+I press the debug button \"([^\"]*)\"" + k_wait);
+        private static readonly Regex k_type = new Regex("^(?:When|And|Then)\\s+I type \"([^\"]*)\" into the field with path \"([^\"]*)\"" + k_wait);
         private static readonly Regex k_given = new Regex("^Given I have started the game(?: with (.*))?$");
 
         public readonly List<AppiumStep> Steps = new List<AppiumStep>();
@@ -46,24 +49,28 @@ namespace Zalnovia.Player
                     script.StartArguments.AddRange(given.Groups[1].Value.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries));
                     continue;
                 }
-                Match press = k_press.Match(line);
-                Match debugPress = press.Success ? press : k_debugPress.Match(line);
-                if (!debugPress.Success)
-                {
-                    throw new FormatException("line " + (i + 1) + ": not a step of the Appium format: " + line);
-                }
                 AppiumStep step = new AppiumStep { Line = i + 1, Text = line };
-                if (press.Success)
+                Match match;
+                if ((match = k_press.Match(line)).Success)
                 {
-                    step.Path = press.Groups[1].Value;
+                    step.Path = match.Groups[1].Value;
+                }
+                else if ((match = k_debugPress.Match(line)).Success)
+                {
+                    step.DebugLabel = match.Groups[1].Value;
+                }
+                else if ((match = k_type.Match(line)).Success)
+                {
+                    step.TypedText = match.Groups[1].Value;
+                    step.Path = match.Groups[2].Value;
                 }
                 else
                 {
-                    step.DebugLabel = debugPress.Groups[1].Value;
+                    throw new FormatException("line " + (i + 1) + ": not a step of the Appium format: " + line);
                 }
-                if (debugPress.Groups[2].Success)
+                if (match.Groups["wait"].Success)
                 {
-                    step.WaitSeconds = float.Parse(debugPress.Groups[2].Value, CultureInfo.InvariantCulture);
+                    step.WaitSeconds = float.Parse(match.Groups["wait"].Value, CultureInfo.InvariantCulture);
                 }
                 script.Steps.Add(step);
             }

@@ -2,8 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using HCP.Requests;
 using TMPro;
@@ -32,6 +34,7 @@ namespace Zalnovia.Player
         private const float k_pressGapSeconds = 0.3f;
         private const float k_idleTimeout = 20f;
         private const double k_fastSpeedUp = 10.0;
+        private static readonly Regex k_position = new Regex("^(.*?)(?:\\[(\\d+)\\])?$");
 
         private BackendServer m_backend;
         private DedicatedServer.RaceHost m_raceHost;
@@ -237,6 +240,10 @@ namespace Zalnovia.Player
             {
                 PressDebug(step.DebugLabel);
             }
+            else if (step.TypedText != null)
+            {
+                Type(step.Path, step.TypedText);
+            }
             else
             {
                 Press(step.Path);
@@ -279,6 +286,21 @@ namespace Zalnovia.Player
             }
         }
 
+        /// <summary>Types into the input field at the HCP path as the keyboard does: the first key replaces the text, each key changes it, then the edit ends.</summary>
+        public void Type(string xpath, string typed)
+        {
+            InputField field = Find(xpath).Select(go => go.GetComponent<InputField>()).FirstOrDefault(f => f != null && f.IsActive() && f.IsInteractable());
+            if (field == null)
+            {
+                throw new StepFailedException("no input field that can be typed into at path " + xpath);
+            }
+            for (int i = 1; i <= typed.Length; i++)
+            {
+                field.text = typed.Substring(0, i);
+            }
+            field.onEndEdit.Invoke(field.text);
+        }
+
         /// <summary>Asks the debug panel's IMGUI for a press of the button with that label; fails if no such button is drawn.</summary>
         public void PressDebug(string label)
         {
@@ -289,27 +311,23 @@ namespace Zalnovia.Player
             }
         }
 
+        /// <summary>The objects at the HCP path; a name may end in its XPath position among same-named siblings (Item(Clone)[2], from 1).</summary>
         public static List<GameObject> Find(string xpath)
         {
-            string[] names = xpath.Trim().Trim('/').Split('/');
-            List<GameObject> level = new List<GameObject>();
-            foreach (GameObject root in EngineHost.RootObjects())
+            List<GameObject> level = null;
+            foreach (string step in xpath.Trim().Trim('/').Split('/'))
             {
-                if (root.name == names[0])
-                {
-                    level.Add(root);
-                }
-            }
-            for (int i = 1; i < names.Length && level.Count > 0; i++)
-            {
+                Match named = k_position.Match(step);
+                int position = named.Groups[2].Success ? int.Parse(named.Groups[2].Value) : 0;
                 List<GameObject> next = new List<GameObject>();
-                foreach (GameObject go in level)
+                foreach (IEnumerable<GameObject> siblings in level == null ? new[] { EngineHost.RootObjects() } : level.Select(go => go.transform.Cast<Transform>().Select(t => t.gameObject)))
                 {
-                    foreach (Transform child in go.transform)
+                    int seen = 0;
+                    foreach (GameObject go in siblings)
                     {
-                        if (child.name == names[i])
+                        if (go.name == named.Groups[1].Value && (position == 0 || ++seen == position))
                         {
-                            next.Add(child.gameObject);
+                            next.Add(go);
                         }
                     }
                 }
@@ -418,6 +436,11 @@ namespace Zalnovia.Player
                 if (t.GetComponent<IPointerClickHandler>() != null && PageSourceRequest.IsGameObjectClickable(t.gameObject))
                 {
                     text.AppendLine("     button " + HCP.Element.ConstructXPath(t));
+                }
+                InputField field = t.GetComponent<InputField>();
+                if (field != null && field.IsActive() && field.IsInteractable())
+                {
+                    text.AppendLine("     field " + HCP.Element.ConstructXPath(t) + " \"" + field.text + "\"");
                 }
             }
         }

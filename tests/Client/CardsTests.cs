@@ -117,7 +117,7 @@ namespace Tests.Client
         [Fact]
         public void ABoostPickedInTheEquipBoostPopupGoesOnTheDriversCarInTheServerRace()
         {
-            BoostCard boost = Game.CardManager.Boosts[0];
+            BoostCard boost = Game.CardManager.Boosts[1];
             Assert.True(Game.CardManager.GetCardRecordAmount(boost.GUID) > 0);
             // A local match from the Home screen, to the end of qualifying where the boosts are picked
             Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/RaceButton");
@@ -128,7 +128,7 @@ namespace Tests.Client
             // As UIQualifyingDriver.ShowBoostsPopup opens it for its driver
             EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.OpenPopup, PopupNames.EquipBoostPopup, 1);
             m_host.RunUntilIdle(20f);
-            Press("/ZalnoviaUI/EquipBoostPopup(Clone)/Canvas/Boosts/Boost(Clone)");
+            Press("/ZalnoviaUI/EquipBoostPopup(Clone)/Canvas/Boosts/Boost(Clone)[2]");
 
             Assert.Null(OpenPopup<UIEquipBoostPopup>());
             Assert.Equal(boost.GUID, Game.Race.Cars.GetLocalPlayerCar(1).BoostGuid);

@@ -61,15 +61,15 @@ namespace Tests.Client
                 Assert.Equal("PROFILE", TextAt(popup, "Canvas/Title"));
                 Assert.Equal(Save.Current.m_playerName, TextAt(popup, "Canvas/Info/Name"));
 
-                popup.transform.Find("Canvas/Name").GetComponent<ZalnoviaInputField>().text = "Team Rocket";
+                host.Type("/ZalnoviaUI/PlayerProfilePopup(Clone)/Canvas/Name", "Team Rocket");
                 host.Press("/ZalnoviaUI/PlayerProfilePopup(Clone)/Canvas/SaveNameButton");
-                host.Press("/ZalnoviaUI/PlayerProfilePopup(Clone)/Canvas/Avatars/Template(Clone)");
+                host.Press("/ZalnoviaUI/PlayerProfilePopup(Clone)/Canvas/Avatars/Template(Clone)[3]");
                 host.RunUntilIdle(10f);
 
                 Assert.Equal("Team Rocket", Save.Current.m_playerName);
                 Assert.Equal("Team Rocket", TextAt(bar, "Canvas/TeamName"));
                 Sprite avatar = bar.transform.Find("Canvas/Picture").GetComponent<ZalnoviaImage>().sprite;
-                Assert.Equal("Helmet", avatar.name);
+                Assert.Equal("Flag", avatar.name);
                 Assert.Same(avatar, popup.transform.Find("Canvas/Picture").GetComponent<ZalnoviaImage>().sprite);
                 Assert.Empty(EngineHost.Exceptions);
             }

@@ -1,5 +1,6 @@
-// Stands in for HCP, the Appium automation helper: an object's path is its transform names from the root, and a clickable object is an active, interactable click target.
+// Stands in for HCP, the Appium automation helper: an object's path is its transform names from the root (with its XPath position among same-named siblings), and a clickable object is an active, interactable click target.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -13,7 +14,17 @@ namespace HCP
             List<string> names = new List<string>();
             for (Transform t = transform; t != null; t = t.parent)
             {
-                names.Add(t.name);
+                int count = 0;
+                int position = 0;
+                foreach (GameObject sibling in t.parent != null ? t.parent.Cast<Transform>().Select(c => c.gameObject) : EngineHost.RootObjects())
+                {
+                    if (sibling.name == t.name)
+                    {
+                        count++;
+                        position = sibling == t.gameObject ? count : position;
+                    }
+                }
+                names.Add(count > 1 ? t.name + "[" + position + "]" : t.name);
             }
             names.Reverse();
             return "/" + string.Join("/", names);

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API: UnityEngine.UI's controls (Selectable, Button, Toggle, ToggleGroup, Slider, InputField), which keep their values; a click invokes onClick or flips a toggle.
+// Stands in for Unity's engine API: UnityEngine.UI's controls (Selectable, Button, Toggle, ToggleGroup, Slider, InputField), which keep their values; a click invokes onClick or flips a toggle, a text set raises the field's value-changed event.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -246,13 +246,49 @@ namespace UnityEngine.UI
 
     public class InputField : Selectable
     {
+        [Serializable]
+        public class OnChangeEvent : UnityEvent<string>
+        {
+        }
+
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
+
         [SerializeField]
         private string m_Text = string.Empty;
+
+        [SerializeField]
+        private OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+
+        [SerializeField]
+        private SubmitEvent m_OnEndEdit = new SubmitEvent();
+
+        public OnChangeEvent onValueChanged
+        {
+            get { return m_OnValueChanged; }
+            set { m_OnValueChanged = value; }
+        }
+
+        public SubmitEvent onEndEdit
+        {
+            get { return m_OnEndEdit; }
+            set { m_OnEndEdit = value; }
+        }
 
         public string text
         {
             get { return m_Text; }
-            set { m_Text = value ?? string.Empty; }
+            set
+            {
+                string next = value ?? string.Empty;
+                if (m_Text != next)
+                {
+                    m_Text = next;
+                    m_OnValueChanged.Invoke(m_Text);
+                }
+            }
         }
     }
 }
