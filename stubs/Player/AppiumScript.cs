@@ -1,4 +1,4 @@
-// Stands in for the Unity player's part: reads a test script in the project's Appium format, the one ZalnoviaAppium records, with the device's own steps (typing).
+// Stands in for the Unity player's part: reads a test script in the project's Appium format, the one ZalnoviaAppium records, with the device's own steps (typing, leaving the game, the network).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,6 +15,8 @@ namespace Zalnovia.Player
         public string DebugLabel;
         public string TypedText;
         public float WaitSeconds;
+        public float LeaveSeconds;
+        public bool? Online;
     }
 
     public class AppiumScript
@@ -23,6 +25,8 @@ namespace Zalnovia.Player
         private static readonly Regex k_press = new Regex("^(?:When|And|Then)\\s+I press the button with path \"([^\"]*)\"" + k_wait);
         private static readonly Regex k_debugPress = new Regex("^(?:When|And|Then)\\s+I press the debug button \"([^\"]*)\"" + k_wait);
         private static readonly Regex k_type = new Regex("^(?:When|And|Then)\\s+I type \"([^\"]*)\" into the field with path \"([^\"]*)\"" + k_wait);
+        private static readonly Regex k_leave = new Regex("^(?:When|And|Then)\\s+I leave the game for (\\d+(?:\\.\\d+)?) seconds?$");
+        private static readonly Regex k_network = new Regex("^(?:When|And|Then)\\s+the device goes (offline|online)" + k_wait);
         private static readonly Regex k_given = new Regex("^Given I have started the game(?: with (.*))?$");
 
         public readonly List<AppiumStep> Steps = new List<AppiumStep>();
@@ -63,6 +67,14 @@ namespace Zalnovia.Player
                 {
                     step.TypedText = match.Groups[1].Value;
                     step.Path = match.Groups[2].Value;
+                }
+                else if ((match = k_leave.Match(line)).Success)
+                {
+                    step.LeaveSeconds = float.Parse(match.Groups[1].Value, CultureInfo.InvariantCulture);
+                }
+                else if ((match = k_network.Match(line)).Success)
+                {
+                    step.Online = match.Groups[1].Value == "online";
                 }
                 else
                 {

@@ -35,6 +35,7 @@ namespace Zalnovia.Player
         private const float k_idleTimeout = 20f;
         private const double k_fastSpeedUp = 10.0;
         private static readonly Regex k_position = new Regex("^(.*?)(?:\\[(\\d+)\\])?$");
+        private static readonly List<string> s_notifications = new List<string>();
 
         private BackendServer m_backend;
         private DedicatedServer.RaceHost m_raceHost;
@@ -236,6 +237,7 @@ namespace Zalnovia.Player
 
         public void Play(AppiumStep step)
         {
+            s_notifications.Clear();
             if (step.DebugLabel != null)
             {
                 PressDebug(step.DebugLabel);
@@ -244,9 +246,17 @@ namespace Zalnovia.Player
             {
                 Type(step.Path, step.TypedText);
             }
-            else
+            else if (step.Path != null)
             {
                 Press(step.Path);
+            }
+            else if (step.Online.HasValue)
+            {
+                EngineHost.InternetReachable = step.Online.Value;
+            }
+            else
+            {
+                Leave(step.LeaveSeconds);
             }
             if (step.WaitSeconds > 0f)
             {
@@ -299,6 +309,30 @@ namespace Zalnovia.Player
                 field.text = typed.Substring(0, i);
             }
             field.onEndEdit.Invoke(field.text);
+        }
+
+        /// <summary>
+        /// The player leaves the game: it loses focus and is paused, the clocks run on for that long (the wall clock, which the
+        /// device's notifications and the servers keep, whether the Player runs fast or not), then it has focus again.
+        /// </summary>
+        public void Leave(float seconds)
+        {
+            TextWriter log = Console.Out;
+            StringWriter shown = new StringWriter();
+            Console.SetOut(shown);
+            EngineHost.Pause(true);
+            Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            EngineHost.Pause(false);
+            Console.SetOut(log);
+            log.Write(shown.ToString());
+            foreach (string line in shown.ToString().Split('\n'))
+            {
+                if (line.Contains("[Notifications]"))
+                {
+                    s_notifications.Add(line.Substring(line.IndexOf("[Notifications]")).TrimEnd());
+                }
+            }
+            EngineHost.RunFrame(seconds);
         }
 
         /// <summary>Asks the debug panel's IMGUI for a press of the button with that label; fails if no such button is drawn.</summary>
@@ -409,6 +443,10 @@ namespace Zalnovia.Player
             {
                 text.AppendLine(" [tutorial] " + Name(tutorial.gameObject) + " (" + tutorial.GetType().Name + ")");
                 DescribeTree(tutorial.transform, text);
+            }
+            foreach (string notification in s_notifications)
+            {
+                text.AppendLine(" [device] " + notification);
             }
             if (DebugPanel.IsOpen)
             {

@@ -1,4 +1,4 @@
-// Stands in for Unity's engine API: UnityEngine.WWW, WWWForm, Networking.UnityWebRequest; real HTTP through HttpClient; isDone turns true once the answer is in.
+// Stands in for Unity's engine API: UnityEngine.WWW, WWWForm, Networking.UnityWebRequest; real HTTP through HttpClient (none while the device is offline); isDone turns true once the answer is in.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -82,6 +82,11 @@ namespace UnityEngine
                 if (m_url.StartsWith("file://", StringComparison.OrdinalIgnoreCase))
                 {
                     m_bytes = File.ReadAllBytes(new Uri(m_url).LocalPath);
+                    return;
+                }
+                if (!EngineHost.InternetReachable)
+                {
+                    m_error = "Cannot resolve destination host";
                     return;
                 }
                 HttpRequestMessage request = new HttpRequestMessage(postData != null ? HttpMethod.Post : HttpMethod.Get, m_url);
