@@ -2,8 +2,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using HCP.Requests;
 using TMPro;
@@ -32,6 +34,8 @@ namespace Zalnovia.Player
         private const float k_pressGapSeconds = 0.3f;
         private const float k_idleTimeout = 20f;
         private const double k_fastSpeedUp = 10.0;
+        private static readonly Regex k_position = new Regex("^(.*?)(?:\\[(\\d+)\\])?$");
+        private static readonly List<string> s_notifications = new List<string>();
 
         private BackendServer m_backend;
         private DedicatedServer.RaceHost m_raceHost;
@@ -233,13 +237,26 @@ namespace Zalnovia.Player
 
         public void Play(AppiumStep step)
         {
+            s_notifications.Clear();
             if (step.DebugLabel != null)
             {
                 PressDebug(step.DebugLabel);
             }
-            else
+            else if (step.TypedText != null)
+            {
+                Type(step.Path, step.TypedText);
+            }
+            else if (step.Path != null)
             {
                 Press(step.Path);
+            }
+            else if (step.Online.HasValue)
+            {
+                EngineHost.InternetReachable = step.Online.Value;
+            }
+            else
+            {
+                Leave(step.LeaveSeconds);
             }
             if (step.WaitSeconds > 0f)
             {
@@ -279,6 +296,45 @@ namespace Zalnovia.Player
             }
         }
 
+        /// <summary>Types into the input field at the HCP path as the keyboard does: the first key replaces the text, each key changes it, then the edit ends.</summary>
+        public void Type(string xpath, string typed)
+        {
+            InputField field = Find(xpath).Select(go => go.GetComponent<InputField>()).FirstOrDefault(f => f != null && f.IsActive() && f.IsInteractable());
+            if (field == null)
+            {
+                throw new StepFailedException("no input field that can be typed into at path " + xpath);
+            }
+            for (int i = 1; i <= typed.Length; i++)
+            {
+                field.text = typed.Substring(0, i);
+            }
+            field.onEndEdit.Invoke(field.text);
+        }
+
+        /// <summary>
+        /// The player leaves the game: it loses focus and is paused, the clocks run on for that long (the wall clock, which the
+        /// device's notifications and the servers keep, whether the Player runs fast or not), then it has focus again.
+        /// </summary>
+        public void Leave(float seconds)
+        {
+            TextWriter log = Console.Out;
+            StringWriter shown = new StringWriter();
+            Console.SetOut(shown);
+            EngineHost.Pause(true);
+            Thread.Sleep(TimeSpan.FromSeconds(seconds));
+            EngineHost.Pause(false);
+            Console.SetOut(log);
+            log.Write(shown.ToString());
+            foreach (string line in shown.ToString().Split('\n'))
+            {
+                if (line.Contains("[Notifications]"))
+                {
+                    s_notifications.Add(line.Substring(line.IndexOf("[Notifications]")).TrimEnd());
+                }
+            }
+            EngineHost.RunFrame(seconds);
+        }
+
         /// <summary>Asks the debug panel's IMGUI for a press of the button with that label; fails if no such button is drawn.</summary>
         public void PressDebug(string label)
         {
@@ -289,27 +345,23 @@ namespace Zalnovia.Player
             }
         }
 
+        /// <summary>The objects at the HCP path; a name may end in its XPath position among same-named siblings (Item(Clone)[2], from 1).</summary>
         public static List<GameObject> Find(string xpath)
         {
-            string[] names = xpath.Trim().Trim('/').Split('/');
-            List<GameObject> level = new List<GameObject>();
-            foreach (GameObject root in EngineHost.RootObjects())
+            List<GameObject> level = null;
+            foreach (string step in xpath.Trim().Trim('/').Split('/'))
             {
-                if (root.name == names[0])
-                {
-                    level.Add(root);
-                }
-            }
-            for (int i = 1; i < names.Length && level.Count > 0; i++)
-            {
+                Match named = k_position.Match(step);
+                int position = named.Groups[2].Success ? int.Parse(named.Groups[2].Value) : 0;
                 List<GameObject> next = new List<GameObject>();
-                foreach (GameObject go in level)
+                foreach (IEnumerable<GameObject> siblings in level == null ? new[] { EngineHost.RootObjects() } : level.Select(go => go.transform.Cast<Transform>().Select(t => t.gameObject)))
                 {
-                    foreach (Transform child in go.transform)
+                    int seen = 0;
+                    foreach (GameObject go in siblings)
                     {
-                        if (child.name == names[i])
+                        if (go.name == named.Groups[1].Value && (position == 0 || ++seen == position))
                         {
-                            next.Add(child.gameObject);
+                            next.Add(go);
                         }
                     }
                 }
@@ -392,6 +444,10 @@ namespace Zalnovia.Player
                 text.AppendLine(" [tutorial] " + Name(tutorial.gameObject) + " (" + tutorial.GetType().Name + ")");
                 DescribeTree(tutorial.transform, text);
             }
+            foreach (string notification in s_notifications)
+            {
+                text.AppendLine(" [device] " + notification);
+            }
             if (DebugPanel.IsOpen)
             {
                 text.AppendLine(" [debug panel]");
@@ -418,6 +474,11 @@ namespace Zalnovia.Player
                 if (t.GetComponent<IPointerClickHandler>() != null && PageSourceRequest.IsGameObjectClickable(t.gameObject))
                 {
                     text.AppendLine("     button " + HCP.Element.ConstructXPath(t));
+                }
+                InputField field = t.GetComponent<InputField>();
+                if (field != null && field.IsActive() && field.IsInteractable())
+                {
+                    text.AppendLine("     field " + HCP.Element.ConstructXPath(t) + " \"" + field.text + "\"");
                 }
             }
         }
