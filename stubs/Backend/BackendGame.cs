@@ -51,6 +51,7 @@ namespace Zalnovia.Backend
             Route("api/cloudsave/save/savegame/mainsave", r => { r.Player.SaveGame = r.Raw; return new JObject(); }, "access");
             Route("service/api/game/startmatch", r => { ServiceMatch(r).Started = true; return new JObject(); }, "service");
             Route("service/api/game/endmatch", EndMatch, "service");
+            Route("service/api/game/match", MatchPlayers, "service");
             Route("debug/api/user/updatestats", DebugUpdateStats, "access");
             Route("debug/api/user/adprogress", DebugAdProgress, "access");
             Route("debug/api/content/addcrate", DebugAddCrate, "access");
@@ -839,6 +840,7 @@ namespace Zalnovia.Backend
             }
             match.Players.Add(player.Id);
             match.Loadouts.Add(LoadoutStats(player, request.Body["loadout"] as JObject));
+            match.Names.Add((string)request.Body["name"]);
             int playerId = match.Players.Count - 1;
             return new JObject
             {
@@ -864,14 +866,36 @@ namespace Zalnovia.Backend
             return stats;
         }
 
-        /// <summary>The loadout stats of player slot of the open match with that session id, or null.</summary>
-        public JObject MatchLoadout(int sessionId, int slot)
+        // The race server's match: each player's name, loadout and the boosts they own (with their effects), and whether it still waits
+        // for a second player (within the matchmaking window)
+        private JObject MatchPlayers(BackendRequest request)
         {
-            lock (m_lock)
+            MatchState match = ServiceMatch(request);
+            JArray players = new JArray();
+            for (int slot = 0; slot < match.Players.Count; slot++)
             {
-                MatchState match = m_state.Matches.FirstOrDefault(m => m.SessionId == sessionId && !m.Ended);
-                return match != null && slot < match.Loadouts.Count && match.Loadouts[slot].HasValues ? match.Loadouts[slot] : null;
+                PlayerState player = m_state.Players[match.Players[slot]];
+                players.Add(new JObject
+                {
+                    ["name"] = slot < match.Names.Count ? match.Names[slot] : null,
+                    ["loadout"] = match.Loadouts[slot],
+                    ["boosts"] = new JArray(player.Boosts.Select(b => BoostRaceData(b.Key, b.Value)))
+                });
             }
+            bool waiting = match.Players.Count < 2 && match.Created > DateTime.UtcNow.AddSeconds(-(int)Economy["matchmakingWindowSeconds"]);
+            return new JObject { ["waiting"] = waiting, ["players"] = players };
+        }
+
+        // A boost as the race server takes it: its GUID, the number owned and each effect's modifier for its tier
+        private JObject BoostRaceData(string cardId, int owned)
+        {
+            JToken card = m_content["boosts"].First(b => (string)b["id"] == cardId);
+            JObject boost = new JObject { ["Guid"] = cardId, ["Owned"] = owned };
+            foreach (string effect in new[] { "Overtake", "Block", "Grip", "Speed", "Corners", "Wetness", "TyreUse", "FuelUse" })
+            {
+                boost[effect + "Modifier"] = (int)Economy["boostTierModifiers"][(int)card[char.ToLower(effect[0]) + effect.Substring(1) + "Tier"]] * 0.01f;
+            }
+            return boost;
         }
 
         private MatchState ServiceMatch(BackendRequest request)

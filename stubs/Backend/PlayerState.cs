@@ -54,6 +54,7 @@ namespace Zalnovia.Backend
         public int Wager;
         public List<string> Players = new List<string>();
         public List<JObject> Loadouts = new List<JObject>();
+        public List<string> Names = new List<string>();
         public DateTime Created;
         public bool Started;
         public bool Ended;

@@ -1,5 +1,8 @@
 // Stands in for the game's dedicated race server host: starts the race runners, or hosts a match over UDP on 127.0.0.1.
 using System;
+using System.IO;
+using System.Net.Http;
+using System.Net.Http.Headers;
 using Newtonsoft.Json.Linq;
 using QuaroLia;
 
@@ -8,6 +11,7 @@ namespace DedicatedServer
     public static class Program
     {
         public const string k_trackName = "Stadium";
+        private static readonly HttpClient s_backend = new HttpClient();
 
         public static int Main(string[] args)
         {
@@ -58,9 +62,7 @@ namespace DedicatedServer
             }
             else
             {
-                createRace = id => CreateRace(CreateMatch(0), id,
-                    new[] { Zalnovia.Backend.MatchKeys.PlayerSecret(matchKey, id, 0), Zalnovia.Backend.MatchKeys.PlayerSecret(matchKey, id, 1) },
-                    Zalnovia.Backend.MatchKeys.ServiceToken(matchKey, id));
+                createRace = id => CreateLiveRace(CreateMatch(0), id, matchKey);
             }
             using (RaceHost host = new RaceHost(port, serverId, createRace))
             {
@@ -83,14 +85,53 @@ namespace DedicatedServer
             return race;
         }
 
-        // The players' teams from the loadouts the backend took at matchmaking; a slot no player has taken yet (whom a bot may stand
-        // in for) gets the first player's, so that every team is made of cards the clients know
-        public static F1ServerRaceInitializationObject WithPlayerLoadouts(F1ServerRaceInitializationObject init, Zalnovia.Backend.BackendServer backend, byte sessionId)
+        // The race of a session the backend has matched, once its match no longer waits for a second player (null: not yet, or no open match)
+        public static ServerRace CreateLiveRace(F1ServerRaceInitializationObject init, byte sessionId, string matchKey)
         {
-            for (int slot = 0; slot < init.players.Length; slot++)
+            string token = Zalnovia.Backend.MatchKeys.ServiceToken(matchKey, sessionId);
+            JObject match = FetchMatch(token);
+            if (match == null || (bool)match["waiting"])
             {
-                JObject loadout = backend.MatchLoadout(sessionId, slot) ?? backend.MatchLoadout(sessionId, 0);
-                if (loadout != null)
+                return null;
+            }
+            return CreateRace(WithPlayers(init, match), sessionId,
+                new[] { Zalnovia.Backend.MatchKeys.PlayerSecret(matchKey, sessionId, 0), Zalnovia.Backend.MatchKeys.PlayerSecret(matchKey, sessionId, 1) }, token);
+        }
+
+        // The backend's match for a race instance's service token (service/api/game/match), or null when it has none open
+        private static JObject FetchMatch(string serviceToken)
+        {
+            string port = Environment.GetEnvironmentVariable(Zalnovia.Backend.BackendServer.k_portVariable) ?? Zalnovia.Backend.BackendServer.k_defaultPort.ToString();
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:" + port + "/service/api/game/match");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", serviceToken);
+            try
+            {
+                using (HttpResponseMessage response = s_backend.Send(request))
+                {
+                    return response.IsSuccessStatusCode ? JObject.Parse(new StreamReader(response.Content.ReadAsStream()).ReadToEnd()) : null;
+                }
+            }
+            catch (HttpRequestException e)
+            {
+                Console.WriteLine("No backend at 127.0.0.1:{0}: {1}", port, e.Message);
+                return null;
+            }
+        }
+
+        // The players' names, boosts and teams from the backend's match (the loadouts it took at matchmaking); a slot no player has taken
+        // (whom a bot stands in for) gets the first player's cards, so that every team is made of cards the clients know
+        public static F1ServerRaceInitializationObject WithPlayers(F1ServerRaceInitializationObject init, JObject match)
+        {
+            JArray players = (JArray)match["players"];
+            for (int slot = 0; slot < init.players.Length && players.Count > 0; slot++)
+            {
+                JToken loadout = players[Math.Min(slot, players.Count - 1)]["loadout"];
+                if (slot < players.Count)
+                {
+                    init.PlayerNames[slot] = (string)players[slot]["name"];
+                    init.boosts[slot] = players[slot]["boosts"].ToObject<BoostRaceData[]>();
+                }
+                if (loadout.HasValues)
                 {
                     init.players[slot] = new CarStats
                     {

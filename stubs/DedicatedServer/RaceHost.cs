@@ -14,7 +14,9 @@ namespace DedicatedServer
     {
         private readonly UdpClient m_socket;
         private readonly Func<byte, ServerRace> m_createRace;
+        private const long k_askAgainMs = 1000;
         private readonly Dictionary<byte, ServerRace> m_races = new Dictionary<byte, ServerRace>();
+        private readonly Dictionary<byte, long> m_askAgainAt = new Dictionary<byte, long>();
         private readonly F1UDPMessageFactory m_factory = new F1UDPMessageFactory();
         private readonly ByteArrayReader m_reader = new ByteArrayReader();
         private volatile bool m_stop;
@@ -22,7 +24,8 @@ namespace DedicatedServer
         public int Port { get; }
         public int RacesFinished { get; private set; }
 
-        // createRace returns the race for a session (instance) id, or null to ignore that session
+        // createRace returns the race for a session (instance) id, or null to ignore that session (asked again a second later:
+        // a match that waits for its second player, or has finished)
         public RaceHost(int port, string serverId, Func<byte, ServerRace> createRace)
         {
             SessionInfo.serverId = serverId.ToCharArray();
@@ -104,9 +107,14 @@ namespace DedicatedServer
             ServerRace race;
             if (!m_races.TryGetValue(sessionId, out race))
             {
+                if (Environment.TickCount64 < m_askAgainAt.GetValueOrDefault(sessionId))
+                {
+                    return null;
+                }
                 race = m_createRace(sessionId);
                 if (race == null)
                 {
+                    m_askAgainAt[sessionId] = Environment.TickCount64 + k_askAgainMs;
                     return null;
                 }
                 Console.WriteLine("Hosting race instance {0}", sessionId);

@@ -85,8 +85,7 @@ namespace Zalnovia.Player
         {
             try
             {
-                m_raceHost = new DedicatedServer.RaceHost(port, serverId, id => DedicatedServer.Program.CreateRace(DedicatedServer.Program.WithPlayerLoadouts(DedicatedServer.Program.CreateMatch(0), m_backend, id), id,
-                    new[] { MatchKeys.PlayerSecret(matchKey, id, 0), MatchKeys.PlayerSecret(matchKey, id, 1) }, MatchKeys.ServiceToken(matchKey, id)));
+                m_raceHost = new DedicatedServer.RaceHost(port, serverId, id => DedicatedServer.Program.CreateLiveRace(DedicatedServer.Program.CreateMatch(0), id, matchKey));
             }
             catch (Exception e)
             {

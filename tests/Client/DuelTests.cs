@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -42,7 +43,7 @@ namespace Tests.Client
         }
 
         // A new player skips the tutorial (as -skiptutorial does) and boots again; the race server hosts one-lap matches of the shipped track on a port of the test's choosing,
-        // with the backend's match key and the players' loadouts, as the Player's does; the player presses Race, Duel, and Race in the current series.
+        // with the backend's match key and the players' loadouts and boosts, as the Player's does; the player presses Race, Duel, and Race in the current series.
         private void StartDuel()
         {
             EngineHost.Reset();
@@ -59,9 +60,9 @@ namespace Tests.Client
             string key = m_host.Backend.MatchKey;
             m_raceHost = new RaceHost(0, MatchKeys.k_defaultServerId, id =>
             {
-                F1ServerRaceInitializationObject init = DedicatedServer.Program.WithPlayerLoadouts(DedicatedServer.Program.CreateMatch(0), m_host.Backend, id);
+                F1ServerRaceInitializationObject init = DedicatedServer.Program.CreateMatch(0);
                 init.TrackData.lapcount = 1;
-                return DedicatedServer.Program.CreateRace(init, id, new[] { MatchKeys.PlayerSecret(key, id, 0), MatchKeys.PlayerSecret(key, id, 1) }, MatchKeys.ServiceToken(key, id));
+                return DedicatedServer.Program.CreateLiveRace(init, id, key);
             });
             m_hosting = Task.Run(() => m_raceHost.Run(0));
             Assert.True(m_host.Boot(60f), PlayerHost.DescribeScreen());
@@ -95,6 +96,12 @@ namespace Tests.Client
             StartDuel();
             const string ready = "/ZalnoviaUI/QualifyingScreen(Clone)/StartRace/ReadyButton/Button - Confirm(Clone)";
             Assert.True(m_host.RunUntil(() => IsShown(ready), 400f), PlayerHost.DescribeScreen());
+            string state = Path.Combine(m_host.DataFolder, "backend.json");
+            int boosts = OwnedBoosts(state);
+            m_host.Press("/ZalnoviaUI/QualifyingScreen(Clone)/StartRace/Driver0/EquipBoostButton/Button - Normal(Clone)");
+            Assert.True(m_host.RunUntil(() => IsShown("/ZalnoviaUI/EquipBoostPopup(Clone)/Canvas/Boosts/Boost(Clone)"), 10f), PlayerHost.DescribeScreen());
+            m_host.Press("/ZalnoviaUI/EquipBoostPopup(Clone)/Canvas/Boosts/Boost(Clone)");
+            m_host.RunFor(0.5f);
             m_host.Press(ready);
 
             // A round trip of a second or more is a poor connection, which the race screen shows until it is good again
@@ -116,14 +123,21 @@ namespace Tests.Client
 
             Assert.True(m_host.RunUntil(() => IsShown("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton"), 30f), PlayerHost.DescribeScreen());
             Assert.Empty(EngineHost.Exceptions);
-            string state = Path.Combine(m_host.DataFolder, "backend.json");
             Assert.True(m_host.RunUntil(() => (bool)JObject.Parse(File.ReadAllText(state))["Matches"][0]["Ended"], 200f));
+            Assert.True(OwnedBoosts(state) < boosts);
 
             m_host.Press("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton");
             Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.LeaderboardPositionUpdatedScreen, 10f), PlayerHost.DescribeScreen());
             m_host.Press("/ZalnoviaUI/LeaderboardPositionUpdatedScreen(Clone)/Canvas/ContinueButton");
             Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.HomeScreen, 10f), PlayerHost.DescribeScreen());
             Assert.Null(Game.MatchMaking.GetSessionInfo());
+            // The finished session's late datagrams are dropped, not hosted anew
+            Assert.Empty((System.Collections.IDictionary)typeof(RaceHost).GetField("m_races", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m_raceHost));
+        }
+
+        private static int OwnedBoosts(string state)
+        {
+            return ((JObject)JObject.Parse(File.ReadAllText(state))["Players"].First.First["Boosts"]).Properties().Sum(b => (int)b.Value);
         }
 
         [Fact]

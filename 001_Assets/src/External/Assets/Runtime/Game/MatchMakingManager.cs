@@ -246,6 +246,7 @@ public class MatchMakingManager : MonoBehaviour
     {
         var postData = new Dictionary<string,object>();
         postData.Add("seriesIndex", Game.SeriesList.CurrentSeriesIndex);
+        postData.Add("name", Game.PlayerName);
 
         TeamLoadout loadout = Game.SeriesList.GetPlayerLoadout();
         Dictionary<string,object> loadoutData = loadout.ToGUIDDictionary();
@@ -411,7 +412,7 @@ public class MatchMakingManager : MonoBehaviour
             {
                 // if we were connected to a UDP server and now we're not detect it and manually end the match so 
                 // all the data gets cleared up
-                if (connection.timeLastReceived > 0 && Game.RaceMode != RaceMode.None)
+                if (connection.timeLastReceived > 0 && Game.RaceMode != RaceMode.None && Game.RaceMode != RaceMode.Finished)
                 {
                     // connection died
                     HandleDisconnection();
