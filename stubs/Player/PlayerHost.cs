@@ -35,6 +35,7 @@ namespace Zalnovia.Player
 
         private BackendServer m_backend;
         private DedicatedServer.RaceHost m_raceHost;
+        private int? m_racePort;
         private Thread m_raceThread;
         private float m_lastPressTime = -1f;
         private bool m_realTime;
@@ -50,7 +51,7 @@ namespace Zalnovia.Player
 
         /// <summary>
         /// Sets the data folder, starts the backend stand-in on backendPort (and, when racePort is not null, the dedicated
-        /// race server on it). Frames follow the wall clock when realTime, else they run ten times faster than it (the game's
+        /// race server on it; the game is pointed at those ports, where a backend or race server already there is used). Frames follow the wall clock when realTime, else they run ten times faster than it (the game's
         /// own clock still advances a frame's time per frame, so waits for answers from the servers keep their meaning).
         /// </summary>
         public static PlayerHost Start(string dataFolder, int backendPort, int? racePort, bool realTime)
@@ -71,9 +72,17 @@ namespace Zalnovia.Player
             string matchKey = Environment.GetEnvironmentVariable(MatchKeys.k_matchKeyVariable) ?? Guid.NewGuid().ToString("N");
             string serverId = Environment.GetEnvironmentVariable(MatchKeys.k_serverIdVariable) ?? MatchKeys.k_defaultServerId;
             host.m_backend = new BackendServer(backendPort, matchKey, serverId, statePath);
-            host.m_backend.Start();
+            try
+            {
+                host.m_backend.Start();
+            }
+            catch (System.Net.HttpListenerException e)
+            {
+                Console.Error.WriteLine("[Player] backend not started on http://127.0.0.1:" + backendPort + "/: " + e.Message + "; the game uses the one there");
+            }
             Environment.SetEnvironmentVariable(BackendServer.k_portVariable, backendPort.ToString());
 
+            host.m_racePort = racePort;
             if (racePort.HasValue)
             {
                 host.StartRaceServer(racePort.Value, matchKey, serverId);
@@ -89,7 +98,7 @@ namespace Zalnovia.Player
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine("[Player] race server not started on udp://127.0.0.1:" + port + ": " + e.Message);
+                Console.Error.WriteLine("[Player] race server not started on udp://127.0.0.1:" + port + ": " + e.Message + "; the game uses the one there");
                 return;
             }
             DedicatedServer.RaceHost raceHost = m_raceHost;
@@ -128,9 +137,9 @@ namespace Zalnovia.Player
             FieldInfo portField = typeof(MatchMakingManager).GetField("m_port", BindingFlags.Instance | BindingFlags.NonPublic);
             foreach (MatchMakingManager matchMaking in UnityEngine.Object.FindObjectsOfType(typeof(MatchMakingManager)))
             {
-                if (m_raceHost != null)
+                if (m_racePort.HasValue)
                 {
-                    portField.SetValue(matchMaking, m_raceHost.Port);
+                    portField.SetValue(matchMaking, m_racePort.Value);
                 }
             }
         }
@@ -423,6 +432,10 @@ namespace Zalnovia.Player
 
         public void Dispose()
         {
+            if (ZalnoviaSingleton<Game>.Exists && Game.MatchMaking != null)
+            {
+                Game.MatchMaking.EndMatch();
+            }
             if (m_raceHost != null)
             {
                 m_raceHost.Stop();
