@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using DedicatedServer;
+using Newtonsoft.Json.Linq;
 using QuaroLia;
 using QuaroLia.Messages;
 using Xunit;
@@ -71,19 +73,45 @@ namespace Tests.Simulation
             return condition();
         }
 
-        [Fact]
-        public void TwoPlayersLoadQualifyAndRaceToTheEndOverUdp()
+        // A device's player on the backend asks for a duel under its team name: the backend's answer (key, player id, session id)
+        private static JObject Matchmake(HttpClient http, string deviceId, string name)
         {
-            string[] secrets = { Guid.NewGuid().ToString(), Guid.NewGuid().ToString() };
-            F1ServerRaceInitializationObject init = Program.CreateMatch(0);
-            init.TrackData.lapcount = 1;
-            init.gameRules.RaceStartCountdown = 0f;
-            init.gameRules.TimeAtEndOfRace = 0f;
+            string registration = (string)Call(http, "reg/factory", null, new { appId = "test", appVersion = "1.0", deviceId = deviceId })["registrationToken"];
+            string access = (string)Call(http, "api/game/login_v2", registration, new { })["accessToken"];
+            return Call(http, "api/game/matchmake", access, new { seriesIndex = 0, name = name });
+        }
+
+        private static JObject Call(HttpClient http, string path, string token, object body)
+        {
+            HttpRequestMessage request = new HttpRequestMessage(HttpMethod.Post, path) { Content = new StringContent(JObject.FromObject(body).ToString()) };
+            request.Headers.Add("Authorization", "Bearer " + token);
+            return JObject.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void TwoMatchmadePlayersRaceEachOtherToTheEndOverUdp()
+        {
+            int port = Tests.Client.Loopback.FreePort();
+            Environment.SetEnvironmentVariable(Zalnovia.Backend.BackendServer.k_portVariable, port.ToString());
             ServerRace race = null;
-            using (RaceHost host = new RaceHost(0, "TESTSRV1", id => id == 7 ? race = Program.CreateRace(init, id, secrets, null) : null))
+            using (Zalnovia.Backend.BackendServer backend = new Zalnovia.Backend.BackendServer(port, "test-match-key"))
+            using (HttpClient http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port + "/") })
+            using (RaceHost host = new RaceHost(0, "TESTSRV1", id =>
             {
+                F1ServerRaceInitializationObject init = Program.CreateMatch(0);
+                init.TrackData.lapcount = 1;
+                init.gameRules.RaceStartCountdown = 0f;
+                init.gameRules.TimeAtEndOfRace = 0f;
+                return race = Program.CreateLiveRace(init, id, backend.MatchKey);
+            }))
+            {
+                backend.Start();
+                // Both ask within the matchmaking window: one session, hosted with both team names
+                JObject[] matches = { Matchmake(http, "device-a", "Team A"), Matchmake(http, "device-b", "Team B") };
+                byte session = (byte)matches[1]["sessionId"];
+                Assert.Equal(session, (byte)matches[0]["sessionId"]);
                 Task hosting = Task.Run(() => host.Run(1));
-                Player[] players = { new Player(host.Port, 7, 0, secrets[0]), new Player(host.Port, 7, 1, secrets[1]) };
+                Player[] players = { new Player(host.Port, session, 0, (string)matches[0]["key"]), new Player(host.Port, session, 1, (string)matches[1]["key"]) };
                 try
                 {
                     Assert.True(PumpUntil(() => players.All(p => p.Got<RaceFinished>()), 60, players), "mode " + race?.Mode);
@@ -101,6 +129,7 @@ namespace Tests.Simulation
                 for (int p = 0; p < 2; p++)
                 {
                     Assert.Equal(p, players[p].Received.OfType<RaceReady>().First().PlayerTeamIndex);
+                    Assert.Equal(p == 0 ? "Team B" : "Team A", players[p].Received.OfType<RaceReady>().First().OpponentName);
                     Assert.True(players[p].Got<QualifyingResults>());
                     Assert.True(players[p].Got<RaceStarted>());
                     Assert.True(players[p].Got<ServerTick>());
