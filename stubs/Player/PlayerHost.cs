@@ -51,8 +51,9 @@ namespace Zalnovia.Player
 
         /// <summary>
         /// Sets the data folder, starts the backend stand-in on backendPort (and, when racePort is not null, the dedicated
-        /// race server on it; the game is pointed at those ports, where a backend or race server already there is used). Frames follow the wall clock when realTime, else they run ten times faster than it (the game's
-        /// own clock still advances a frame's time per frame, so waits for answers from the servers keep their meaning).
+        /// race server on it; the game is pointed at those ports, where a backend or race server already there is used). Frames
+        /// follow the wall clock when realTime, else they run ten times faster than it (the game's own clock still advances a
+        /// frame's time per frame, so waits for answers from the servers keep their meaning).
         /// </summary>
         public static PlayerHost Start(string dataFolder, int backendPort, int? racePort, bool realTime)
         {
