@@ -39,6 +39,7 @@ namespace Zalnovia.Player
 
         private BackendServer m_backend;
         private DedicatedServer.RaceHost m_raceHost;
+        private int? m_racePort;
         private Thread m_raceThread;
         private float m_lastPressTime = -1f;
         private bool m_realTime;
@@ -54,8 +55,9 @@ namespace Zalnovia.Player
 
         /// <summary>
         /// Sets the data folder, starts the backend stand-in on backendPort (and, when racePort is not null, the dedicated
-        /// race server on it). Frames follow the wall clock when realTime, else they run ten times faster than it (the game's
-        /// own clock still advances a frame's time per frame, so waits for answers from the servers keep their meaning).
+        /// race server on it; the game is pointed at those ports, where a backend or race server already there is used). Frames
+        /// follow the wall clock when realTime, else they run ten times faster than it (the game's own clock still advances a
+        /// frame's time per frame, so waits for answers from the servers keep their meaning).
         /// </summary>
         public static PlayerHost Start(string dataFolder, int backendPort, int? racePort, bool realTime)
         {
@@ -75,9 +77,17 @@ namespace Zalnovia.Player
             string matchKey = Environment.GetEnvironmentVariable(MatchKeys.k_matchKeyVariable) ?? Guid.NewGuid().ToString("N");
             string serverId = Environment.GetEnvironmentVariable(MatchKeys.k_serverIdVariable) ?? MatchKeys.k_defaultServerId;
             host.m_backend = new BackendServer(backendPort, matchKey, serverId, statePath);
-            host.m_backend.Start();
+            try
+            {
+                host.m_backend.Start();
+            }
+            catch (System.Net.HttpListenerException e)
+            {
+                Console.Error.WriteLine("[Player] backend not started on http://127.0.0.1:" + backendPort + "/: " + e.Message + "; the game uses the one there");
+            }
             Environment.SetEnvironmentVariable(BackendServer.k_portVariable, backendPort.ToString());
 
+            host.m_racePort = racePort;
             if (racePort.HasValue)
             {
                 host.StartRaceServer(racePort.Value, matchKey, serverId);
@@ -89,12 +99,11 @@ namespace Zalnovia.Player
         {
             try
             {
-                m_raceHost = new DedicatedServer.RaceHost(port, serverId, id => DedicatedServer.Program.CreateRace(DedicatedServer.Program.WithPlayerLoadouts(DedicatedServer.Program.CreateMatch(0), m_backend, id), id,
-                    new[] { MatchKeys.PlayerSecret(matchKey, id, 0), MatchKeys.PlayerSecret(matchKey, id, 1) }, MatchKeys.ServiceToken(matchKey, id)));
+                m_raceHost = new DedicatedServer.RaceHost(port, serverId, id => DedicatedServer.Program.CreateLiveRace(DedicatedServer.Program.CreateMatch(0), id, matchKey));
             }
             catch (Exception e)
             {
-                Console.Error.WriteLine("[Player] race server not started on udp://127.0.0.1:" + port + ": " + e.Message);
+                Console.Error.WriteLine("[Player] race server not started on udp://127.0.0.1:" + port + ": " + e.Message + "; the game uses the one there");
                 return;
             }
             DedicatedServer.RaceHost raceHost = m_raceHost;
@@ -133,9 +142,9 @@ namespace Zalnovia.Player
             FieldInfo portField = typeof(MatchMakingManager).GetField("m_port", BindingFlags.Instance | BindingFlags.NonPublic);
             foreach (MatchMakingManager matchMaking in UnityEngine.Object.FindObjectsOfType(typeof(MatchMakingManager)))
             {
-                if (m_raceHost != null)
+                if (m_racePort.HasValue)
                 {
-                    portField.SetValue(matchMaking, m_raceHost.Port);
+                    portField.SetValue(matchMaking, m_racePort.Value);
                 }
             }
         }
@@ -485,6 +494,10 @@ namespace Zalnovia.Player
 
         public void Dispose()
         {
+            if (ZalnoviaSingleton<Game>.Exists && Game.MatchMaking != null)
+            {
+                Game.MatchMaking.EndMatch();
+            }
             if (m_raceHost != null)
             {
                 m_raceHost.Stop();
