@@ -193,7 +193,7 @@ namespace QuaroLia
 
         public ClientRace(GameRules rules, RaceReady msg, global::F1TrackData trackData)
         {
-            RaceMode = RaceMode.Matchmaking;
+            RaceMode = RaceMode.None;
             Rules = rules;
             m_raceSetupInfo = msg;
             PlayerTeamIndex = msg.PlayerTeamIndex;
@@ -362,6 +362,7 @@ namespace QuaroLia
                 Cars.RegisterCar(car);
             }
             Cars.SetUpTeams();
+            RaceMode = RaceMode.Matchmaking;
 
             Debug.Log("ClientRace cars set up");
         }
