@@ -11,7 +11,8 @@ namespace Tests.Client
 {
     /// <summary>
     /// One local race against the in-process server, played through the screens as a player does: mode select, series,
-    /// matchmaking, qualifying with hard starting tyres, a pit stop for soft tyres, the finish.
+    /// matchmaking, qualifying with hard starting tyres, a pit stop for soft tyres and one taken back with NO PIT, the finish;
+    /// then home and a second race in the same session.
     /// </summary>
     public class LocalRaceRun : IDisposable
     {
@@ -21,12 +22,15 @@ namespace Tests.Client
         public ETyreType ServerTyresBeforePit { get; private set; }
         public ETyreType ServerTyresAfterPit { get; private set; }
         public int ServerPitStops { get; private set; }
+        public int ServerPitStopsTakenBack { get; private set; }
         public ScreenNames ScreenAtEnd { get; private set; }
         public int PlayerTeamRank { get; private set; }
         public string[] FinishedScreenTexts { get; private set; }
         public string PlayerName { get; private set; }
         public string Trace { get; private set; }
         public string[] ScriptExceptions { get; private set; }
+        public string[] SecondRaceRankings { get; private set; }
+        public string[] SecondRaceExceptions { get; private set; }
 
         public LocalRaceRun()
         {
@@ -66,6 +70,10 @@ namespace Tests.Client
             ServerTyresBeforePit = car.CurrentTyres;
             Press("/ZalnoviaUI/RaceScreen(Clone)/Drivers/Driver0/PitButton");
             Press("/ZalnoviaUI/RaceScreen(Clone)/Drivers/Driver0/PitControls/Soft");
+            Press("/ZalnoviaUI/RaceScreen(Clone)/Drivers/Driver1/PitButton");
+            Press("/ZalnoviaUI/RaceScreen(Clone)/Drivers/Driver1/PitControls/Soft");
+            Press("/ZalnoviaUI/RaceScreen(Clone)/Drivers/Driver1/PitButton");
+            Press("/ZalnoviaUI/RaceScreen(Clone)/Drivers/Driver1/PitControls/Cancel/CancelButton");
             m_host.RunUntil(() => car.NumPitStops > 0 && !car.PittingThisLap, 120f);
             ServerTyresAfterPit = car.CurrentTyres;
             ServerPitStops = car.NumPitStops;
@@ -78,6 +86,25 @@ namespace Tests.Client
             UITeamScrollerItem[] rows = Game.ScreenManager.CurrentScreen.GetComponentsInChildren<UITeamScrollerItem>();
             FinishedScreenTexts = Array.ConvertAll(rows, row => string.Join(" ", Array.ConvertAll(row.GetComponentsInChildren<ZalnoviaText>(), t => t.text)));
             ScriptExceptions = EngineHost.Exceptions.ConvertAll(e => e.ToString()).ToArray();
+            ServerPitStopsTakenBack = FakeServer.Race.Cars.GetCar(Game.Race.PlayerTeamIndex, 1).NumPitStops;
+
+            m_host.RunUntil(() => PlayerHost.Find("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton").Exists(o => o.activeInHierarchy), 30f);
+            Press("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton");
+            Press("/ZalnoviaUI/LeaderboardPositionUpdatedScreen(Clone)/Canvas/ContinueButton");
+            int exceptionsBefore = EngineHost.Exceptions.Count;
+            Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/RaceButton");
+            Press("/ZalnoviaUI/GameModeScreen(Clone)/Canvas/LocalMatchButton");
+            Press("/ZalnoviaUI/SeriesScreen(Clone)/Canvas/RaceButton");
+            Assert.True(m_host.RunUntil(() => Game.RaceMode == RaceMode.QualifyingEndCountdown, 60f), "the second qualifying did not end: " + Game.RaceMode);
+            Press("/ZalnoviaUI/QualifyingScreen(Clone)/StartRace/ReadyButton/Button - Confirm(Clone)");
+            Assert.True(m_host.RunUntil(() => Game.RaceMode == RaceMode.Race, 30f), "the second race did not start");
+            SecondRaceRankings = new string[2];
+            for (int i = 0; i < 2; i++)
+            {
+                m_host.RunFor(3f);
+                SecondRaceRankings[i] = string.Join(" ", Array.ConvertAll(UnityEngine.Object.FindObjectOfType<UILiveRankings>().GetComponentsInChildren<ZalnoviaText>(), t => t.text));
+            }
+            SecondRaceExceptions = EngineHost.Exceptions.GetRange(exceptionsBefore, EngineHost.Exceptions.Count - exceptionsBefore).ConvertAll(e => e.ToString()).ToArray();
         }
 
         public void Dispose()
@@ -112,6 +139,15 @@ namespace Tests.Client
             Assert.Equal(ETyreType.Hard, m_run.ServerTyresBeforePit);
             Assert.Equal(1, m_run.ServerPitStops);
             Assert.Equal(ETyreType.Soft, m_run.ServerTyresAfterPit);
+            Assert.Equal(0, m_run.ServerPitStopsTakenBack);
+        }
+
+        [Fact]
+        public void SecondRaceOfTheSessionHasLiveRankings()
+        {
+            Assert.True(m_run.SecondRaceRankings != null, m_run.Trace);
+            Assert.Empty(m_run.SecondRaceExceptions);
+            Assert.NotEqual(m_run.SecondRaceRankings[0], m_run.SecondRaceRankings[1]);
         }
     }
 }
