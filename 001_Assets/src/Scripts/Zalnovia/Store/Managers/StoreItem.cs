@@ -76,6 +76,11 @@ public class StoreItem
         CurrencyPercentageDiscount = entry.GetFloat("currencyPercentageDiscount", 0f);
         CardRarity = ParseEnum(entry, "cardRarity", Rarity.Common);
         Tag = entry.GetString("tag", string.Empty);
+
+        if (!IsIAP)
+        {
+            FormattedPrice = Price.ToString("N0");
+        }
     }
 
     private static T ParseEnum<T>(ResponseHelper entry, string key, T def) where T : struct
