@@ -87,6 +87,22 @@ namespace Tests.Client
         }
 
         [Fact]
+        public void RatingTheGameFromTheRatePopupClaimsTheRatingReward()
+        {
+            int cash = Save.Current.PremiumCurrency;
+            m_host.PressDebug("Debug");
+            m_host.PressDebug("Show Rate Game Popup");
+            m_host.RunUntilIdle(10f);
+            m_host.Press("/ZalnoviaUI/RateTheGamePopup(Clone)/Canvas/RateButton");
+
+            // The backend grants the content's ratingRewardHardCurrency (10) and the save no longer offers the popup
+            Assert.True(m_host.RunUntil(() => Save.Current.PremiumCurrency != cash, 10f), PlayerHost.DescribeScreen());
+            Assert.Equal(cash + 10, Save.Current.PremiumCurrency);
+            Assert.True(Save.Current.m_didGetRatePopupReward);
+            Assert.Empty(EngineHost.Exceptions);
+        }
+
+        [Fact]
         public void TheTrackTesterRacesOnTheFakeServerAndTheRaceDebugOverlayPausesStepsAndSpeedsThatRace()
         {
             // The work scene opens next to the boot scene, as the Player opens it (ZALNOVIA_PLAYER_SCENE)
