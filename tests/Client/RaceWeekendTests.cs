@@ -80,7 +80,19 @@ namespace Tests.Client
             Assert.Equal(ScreenNames.MatchmakingScreen, Game.ScreenManager.CurrentScreen.ScreenName);
             Assert.True(m_host.RunUntil(() => Save.Current.m_raceWeekendRacesInRound == 1, 10f));
             Assert.Equal(ERaceWeekendRound.Qualifying1, Game.RaceWeekend.CurrentRound);
+            Assert.True(m_host.RunUntil(() => Game.ScreenManager.CurrentScreen.ScreenName == ScreenNames.QualifyingScreen, 30f));
+            Assert.True(PlayerHost.Find(k_screens + "QualifyingScreen(Clone)/Header/RaceWeekend")[0].activeSelf);
             Assert.Empty(EngineHost.Exceptions);
+
+            // Home ends the weekend's race (its cars meet the race gone in their last Update): a local match after it is not counted in the weekend
+            ZalnoviaScreenManager.GoToScreen(ScreenNames.HomeScreen);
+            m_host.RunUntilIdle(10f);
+            Press("HomeScreen(Clone)/Canvas/RaceButton");
+            Press("GameModeScreen(Clone)/Canvas/LocalMatchButton");
+            Press("SeriesScreen(Clone)/Canvas/RaceButton");
+            Assert.True(m_host.RunUntil(() => UIMatchmakingScreen.FoundMatch, 30f));
+            Assert.False(Game.SeriesList.IsRaceWeeekend);
+            Assert.Equal(1, Save.Current.m_raceWeekendRacesInRound);
         }
 
         [Fact]

@@ -61,9 +61,9 @@ public class SeriesList : ScriptableObject
         return current > EllaRiaManager<Save>.Current.m_seenSeries ? current : 0;
     }
 
-    public void SetAsRaceWeekend()
+    public void SetAsRaceWeekend(bool isRaceWeekend = true)
     {
-        m_isRaceWeekend = true;
+        m_isRaceWeekend = isRaceWeekend;
     }
 
     public F1TrackData GetTrackByGUID(string guid)

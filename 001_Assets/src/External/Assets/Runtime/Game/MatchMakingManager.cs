@@ -495,5 +495,6 @@ public class MatchMakingManager : MonoBehaviour
 
         m_matchRequest?.m_networkingClient?.Stop();
         m_matchRequest = null;
+        Game.SeriesList.SetAsRaceWeekend(false);
     }
 }
