@@ -46,7 +46,7 @@ namespace Zalnovia.Backend
             Route("api/game/startftuematch", StartFtueMatch, "access");
             Route("api/game/endftuematch", EndFtueMatch, "access");
             Route("api/game/matchmake", Matchmake, "access");
-            Route("api/game/raceroundup", r => CrateAnswer(r.Player, new JObject { ["boosts"] = new JObject { ["boosts"] = BoostRecords(r.Player) } }), "access");
+            Route("api/game/raceroundup", RaceRoundUp, "access");
             Route("api/cloudsave/load/savegame/mainsave", r => new JObject { ["data"] = r.Player.SaveGame }, "access");
             Route("api/cloudsave/save/savegame/mainsave", r => { r.Player.SaveGame = r.Raw; return new JObject(); }, "access");
             Route("service/api/game/startmatch", r => { ServiceMatch(r).Started = true; return new JObject(); }, "service");
@@ -616,6 +616,18 @@ namespace Zalnovia.Backend
             return CrateAnswer(player, answer);
         }
 
+        // The tutorial crate comes with the training race's round-up: the first round-up while the starter cards are unclaimed (the tutorial claims them once it is opened)
+        private JObject RaceRoundUp(BackendRequest request)
+        {
+            PlayerState player = request.Player;
+            string ftueCrateId = (string)Economy["ftueCrateId"];
+            if (player.FtueFlags.GetValueOrDefault(k_starterCardsFlag) != k_flagCompleted && player.Crates.All(c => c.CrateId != ftueCrateId))
+            {
+                AddCrate(player, ftueCrateId);
+            }
+            return CrateAnswer(player, new JObject { ["boosts"] = new JObject { ["boosts"] = BoostRecords(player) } });
+        }
+
         private JObject OpenRaceCrate(BackendRequest request)
         {
             int required = (int)Economy["raceCratePointsNeeded"];
@@ -771,7 +783,7 @@ namespace Zalnovia.Backend
             }
             SetFlag(player, flag, k_flagCompleted);
             UseBoosts(player, request.Body["boostsEquipped"], request.Body["boostsUsed"]);
-            AddRaceResult(player, player.CurrentSeries, (int?)request.Body["score"] ?? 0, (bool?)request.Body["won"] ?? false, (string)Economy["ftueCrateId"]);
+            AddRaceResult(player, player.CurrentSeries, (int?)request.Body["score"] ?? 0, (bool?)request.Body["won"] ?? false);
             return CrateAnswer(player, new JObject { ["ftueProgress"] = FtueProgress(player), ["cardRecords"] = BoostRecords(player) });
         }
 
@@ -793,7 +805,7 @@ namespace Zalnovia.Backend
 
         // A race's score goes to the race points and the race crate points; the series' flags go up by its win flags or down by its loss
         // flags (within 0..maxFlags), and open each series whose requirement they meet; a win puts the next crate of the cycle in a free slot.
-        private void AddRaceResult(PlayerState player, int series, int score, bool won, string crateId = null)
+        private void AddRaceResult(PlayerState player, int series, int score, bool won)
         {
             JToken seriesData = m_content["series"][series];
             player.RacePoints += score;
@@ -812,7 +824,7 @@ namespace Zalnovia.Backend
                 return;
             }
             JArray cycle = (JArray)Economy["winCrateCycle"];
-            if (AddCrate(player, crateId ?? (string)cycle[player.WinCrateIndex % cycle.Count]) != null && crateId == null)
+            if (AddCrate(player, (string)cycle[player.WinCrateIndex % cycle.Count]) != null)
             {
                 player.WinCrateIndex++;
             }

@@ -89,7 +89,7 @@ namespace Tests.Client
         }
 
         [Fact]
-        public void BackFromTheTrainingRaceEquipsTheDefaultCardsAndTheTestDriversAndAddsTheTutorialCrate()
+        public void BackFromTheTrainingRaceEquipsTheDefaultCardsAndTheTestDriversAndOpensTheBackendsTutorialCrate()
         {
             EngineHost.Reset();
             EngineHost.PersistentDataPath = m_dataFolder;
@@ -114,6 +114,19 @@ namespace Tests.Client
                 }
                 CrateManager crates = ZalnoviaSingleton<CrateManager>.Get;
                 Assert.Contains(new[] { 0, 1, 2, 3 }, slot => crates.GetCrateRecordInSlot(slot) != null && crates.GetCrateRecordInSlot(slot).IsFTUECrate);
+
+                // The training race's round-up brings the backend's tutorial crate, which unlocks and opens into its prizes; the free crate is untouched
+                Game.MatchMaking.GetWinnings(newCrates => { });
+                Assert.True(host.RunUntil(() => crates.GetCrateRecordInSlot(0).Id != null, 10f));
+                Assert.True(crates.GetCrateRecordInSlot(0).IsFTUECrate);
+                CrateReward prize = crates.GetCrateRecordInSlot(0).Crate.GuaranteedPrizes[0];
+                int owned = Game.CardManager.GetCardRecordAmount(prize.ItemGuid);
+                crates.UnlockCrate(crates.GetCrateRecordInSlot(0));
+                Assert.True(host.RunUntil(() => crates.GetCrateRecordInSlot(0).Unlocked, 60f));
+                crates.OpenCrate(crates.GetCrateRecordInSlot(0));
+                Assert.True(host.RunUntil(() => crates.GetCrateRecordInSlot(0) == null, 10f));
+                Assert.True(Game.CardManager.GetCardRecordAmount(prize.ItemGuid) >= owned + prize.Amount);
+                Assert.True(crates.IsFreeCrateAvailable);
                 Assert.Empty(EngineHost.Exceptions);
             }
         }
