@@ -119,13 +119,16 @@ namespace Tests.Client
                 Game.MatchMaking.GetWinnings(newCrates => { });
                 Assert.True(host.RunUntil(() => crates.GetCrateRecordInSlot(0).Id != null, 10f));
                 Assert.True(crates.GetCrateRecordInSlot(0).IsFTUECrate);
-                CrateReward prize = crates.GetCrateRecordInSlot(0).Crate.GuaranteedPrizes[0];
-                int owned = Game.CardManager.GetCardRecordAmount(prize.ItemGuid);
+                CrateReward[] prizes = crates.GetCrateRecordInSlot(0).Crate.GuaranteedPrizes;
+                int[] owned = Array.ConvertAll(prizes, prize => Game.CardManager.GetCardRecordAmount(prize.ItemGuid));
                 crates.UnlockCrate(crates.GetCrateRecordInSlot(0));
                 Assert.True(host.RunUntil(() => crates.GetCrateRecordInSlot(0).Unlocked, 60f));
                 crates.OpenCrate(crates.GetCrateRecordInSlot(0));
                 Assert.True(host.RunUntil(() => crates.GetCrateRecordInSlot(0) == null, 10f));
-                Assert.True(Game.CardManager.GetCardRecordAmount(prize.ItemGuid) >= owned + prize.Amount);
+                for (int i = 0; i < prizes.Length; i++)
+                {
+                    Assert.True(Game.CardManager.GetCardRecordAmount(prizes[i].ItemGuid) >= owned[i] + prizes[i].Amount, prizes[i].ItemGuid);
+                }
                 Assert.True(crates.IsFreeCrateAvailable);
                 Assert.Empty(EngineHost.Exceptions);
             }
