@@ -277,7 +277,7 @@ namespace Zalnovia.Player
             }
         }
 
-        /// <summary>Finds the object at the HCP path, checks it is active and clickable, and clicks it.</summary>
+        /// <summary>Finds the object at the HCP path, checks it is active and clickable, and clicks it in the next frame.</summary>
         public void Press(string xpath)
         {
             if (m_lastPressTime >= 0f && Time.unscaledTime < m_lastPressTime + k_pressGapSeconds)
@@ -296,13 +296,15 @@ namespace Zalnovia.Player
                 throw new StepFailedException(xpath + (first.activeInHierarchy ? " is not clickable" : " is not active"));
             }
             m_lastPressTime = Time.unscaledTime;
-            EngineHost.PressPointer(target);
-            Frame();
-            PointerEventData pointer = new PointerEventData(EventSystem.current);
-            foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
+            EngineHost.PressPointer(target, () =>
             {
-                handler.OnPointerClick(pointer);
-            }
+                PointerEventData pointer = new PointerEventData(EventSystem.current);
+                foreach (IPointerClickHandler handler in target.GetComponents<IPointerClickHandler>())
+                {
+                    handler.OnPointerClick(pointer);
+                }
+            });
+            Frame();
         }
 
         /// <summary>Types into the input field at the HCP path as the keyboard does: the first key replaces the text, each key changes it, then the edit ends.</summary>

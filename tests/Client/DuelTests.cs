@@ -130,6 +130,8 @@ namespace Tests.Client
             Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.LeaderboardPositionUpdatedScreen, 10f), PlayerHost.DescribeScreen());
             m_host.Press("/ZalnoviaUI/LeaderboardPositionUpdatedScreen(Clone)/Canvas/ContinueButton");
             Assert.True(m_host.RunUntil(() => CurrentScreen == ScreenNames.HomeScreen, 10f), PlayerHost.DescribeScreen());
+            m_host.RunFor(0.5f);
+            Assert.Empty(EngineHost.Exceptions);
             Assert.Null(Game.MatchMaking.GetSessionInfo());
             // The finished session's late datagrams are dropped, not hosted anew
             Assert.Empty((System.Collections.IDictionary)typeof(RaceHost).GetField("m_races", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(m_raceHost));

@@ -30,7 +30,7 @@ namespace Tests.Client
         public string Trace { get; private set; }
         public string[] ScriptExceptions { get; private set; }
         public string[] SecondRaceRankings { get; private set; }
-        public string[] SecondRaceExceptions { get; private set; }
+        public string[] RunExceptions { get; private set; }
 
         public LocalRaceRun()
         {
@@ -91,7 +91,6 @@ namespace Tests.Client
             m_host.RunUntil(() => PlayerHost.Find("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton").Exists(o => o.activeInHierarchy), 30f);
             Press("/ZalnoviaUI/RaceWinningsScreen(Clone)/Canvas/ContinueButton");
             Press("/ZalnoviaUI/LeaderboardPositionUpdatedScreen(Clone)/Canvas/ContinueButton");
-            int exceptionsBefore = EngineHost.Exceptions.Count;
             Press("/ZalnoviaUI/HomeScreen(Clone)/Canvas/RaceButton");
             Press("/ZalnoviaUI/GameModeScreen(Clone)/Canvas/LocalMatchButton");
             Press("/ZalnoviaUI/SeriesScreen(Clone)/Canvas/RaceButton");
@@ -104,7 +103,7 @@ namespace Tests.Client
                 m_host.RunFor(3f);
                 SecondRaceRankings[i] = string.Join(" ", Array.ConvertAll(UnityEngine.Object.FindObjectOfType<UILiveRankings>().GetComponentsInChildren<ZalnoviaText>(), t => t.text));
             }
-            SecondRaceExceptions = EngineHost.Exceptions.GetRange(exceptionsBefore, EngineHost.Exceptions.Count - exceptionsBefore).ConvertAll(e => e.ToString()).ToArray();
+            RunExceptions = EngineHost.Exceptions.ConvertAll(e => e.ToString()).ToArray();
         }
 
         public void Dispose()
@@ -146,7 +145,7 @@ namespace Tests.Client
         public void SecondRaceOfTheSessionHasLiveRankings()
         {
             Assert.True(m_run.SecondRaceRankings != null, m_run.Trace);
-            Assert.Empty(m_run.SecondRaceExceptions);
+            Assert.Empty(m_run.RunExceptions);
             Assert.NotEqual(m_run.SecondRaceRankings[0], m_run.SecondRaceRankings[1]);
         }
     }

@@ -22,6 +22,7 @@ namespace UnityEngine
         private static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
         private static readonly List<(MonoBehaviour owner, string method, float time)> s_invokes = new List<(MonoBehaviour, string, float)>();
         private static readonly List<Action> s_endOfFrameActions = new List<Action>();
+        private static readonly List<Action> s_clicks = new List<Action>();
         internal static int s_fixedStepCount;
         private static string s_resourcesFolder;
         private static string s_persistentDataPath;
@@ -154,7 +155,7 @@ namespace UnityEngine
                 Time.s_fixedTime += Time.fixedDeltaTime;
                 s_fixedStepCount++;
                 Time.s_inFixedStep = true;
-                foreach (MonoBehaviour mb in s_behaviours.ToArray())
+                foreach (MonoBehaviour mb in UpdateOrder())
                 {
                     Action a = Updatable(mb) ? Messages.For(mb).FixedUpdate : null;
                     if (a != null)
@@ -166,7 +167,7 @@ namespace UnityEngine
                 Time.s_inFixedStep = false;
             }
 
-            foreach (MonoBehaviour mb in s_behaviours.ToArray())
+            foreach (MonoBehaviour mb in UpdateOrder())
             {
                 Action a = Updatable(mb) ? Messages.For(mb).Update : null;
                 if (a != null)
@@ -174,11 +175,16 @@ namespace UnityEngine
                     Messages.Run(a);
                 }
             }
+            foreach (Action click in s_clicks.ToArray())
+            {
+                s_clicks.Remove(click);
+                Messages.Run(click);
+            }
 
             RunInvokes();
             ResumeCoroutines(Coroutine.Wait.Frame);
 
-            foreach (MonoBehaviour mb in s_behaviours.ToArray())
+            foreach (MonoBehaviour mb in UpdateOrder())
             {
                 Action a = Updatable(mb) ? Messages.For(mb).LateUpdate : null;
                 if (a != null)
@@ -250,6 +256,7 @@ namespace UnityEngine
             s_coroutines.Clear();
             s_invokes.Clear();
             s_endOfFrameActions.Clear();
+            s_clicks.Clear();
             Exceptions.Clear();
             BuildScenes.Clear();
             s_fixedStepCount = 0;
@@ -268,16 +275,32 @@ namespace UnityEngine
             ExceptionThrown?.Invoke(e);
         }
 
-        /// <summary>The player's finger goes down on target in the next frame: Input.GetMouseButtonDown(0) is true in that frame and EventSystem.RaycastAll hits target.</summary>
-        public static void PressPointer(GameObject target)
+        /// <summary>
+        /// The player's finger goes down on target in the next frame: Input.GetMouseButtonDown(0) is true in that frame and
+        /// EventSystem.RaycastAll hits target; click, if given, runs in that frame after the scripts' Update, as the event system
+        /// handles a tap inside a frame, so what it destroys is gone at that frame's end.
+        /// </summary>
+        public static void PressPointer(GameObject target, Action click = null)
         {
             Input.s_pointerTarget = target;
             Input.s_pointerDownFrame = Time.frameCount + 1;
+            if (click != null)
+            {
+                s_clicks.Add(click);
+            }
         }
 
         internal static void AtEndOfFrame(Action action)
         {
             s_endOfFrameActions.Add(action);
+        }
+
+        // Unity leaves the order of scripts' updates open: here the newest scripts update first
+        private static MonoBehaviour[] UpdateOrder()
+        {
+            MonoBehaviour[] order = s_behaviours.ToArray();
+            Array.Reverse(order);
+            return order;
         }
 
         private static bool Updatable(MonoBehaviour mb)
