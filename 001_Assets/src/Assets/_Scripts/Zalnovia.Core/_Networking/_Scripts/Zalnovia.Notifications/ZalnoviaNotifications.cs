@@ -1,6 +1,7 @@
-// Stands in for the device's local notification service: notifications are scheduled, cancelled and, once due, received and printed.
+// Stands in for the device's local notification service: notifications are scheduled, cancelled and, once due, received and printed, with the game in front or left.
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using UnityEngine;
 
 public class ZalnoviaNotifications : ZalnoviaSingleton<ZalnoviaNotifications>
@@ -18,10 +19,11 @@ public class ZalnoviaNotifications : ZalnoviaSingleton<ZalnoviaNotifications>
     {
         public string m_title;
         public string m_body;
-        public DateTime m_fireTime;
+        public Timer m_timer;
     }
 
     private static readonly List<Scheduled> s_scheduled = new List<Scheduled>();
+    private static readonly List<Scheduled> s_received = new List<Scheduled>();
 
     public static void AddLocalNotification(ZalnoviaNotificationDef def)
     {
@@ -34,36 +36,51 @@ public class ZalnoviaNotifications : ZalnoviaSingleton<ZalnoviaNotifications>
         {
             m_title = sTitle,
             m_body = sBody,
-            m_fireTime = DateTime.UtcNow.AddSeconds(Math.Max(0, nFireSecondsFromNow)),
         };
-        s_scheduled.Add(notification);
+        lock (s_scheduled)
+        {
+            s_scheduled.Add(notification);
+            notification.m_timer = new Timer(_ => Receive(notification), null, TimeSpan.FromSeconds(Math.Max(0, nFireSecondsFromNow)), Timeout.InfiniteTimeSpan);
+        }
         Debug.Log(string.Format("[Notifications] Scheduled \"{0}\" in {1}s (badge {2})", sTitle, nFireSecondsFromNow, nBadgeNumber));
+    }
+
+    // The device shows a notification when it is due, whether the game is in front or not
+    private static void Receive(Scheduled notification)
+    {
+        lock (s_scheduled)
+        {
+            if (!s_scheduled.Remove(notification))
+            {
+                return;
+            }
+            s_received.Add(notification);
+        }
+        Debug.Log(string.Format("[Notifications] Received \"{0}\": {1}", notification.m_title, notification.m_body));
     }
 
     public static void RemoveAllLocalNotifications()
     {
-        if (s_scheduled.Count > 0)
+        lock (s_scheduled)
         {
-            Debug.Log("[Notifications] Cancelled " + s_scheduled.Count + " scheduled notification(s)");
+            if (s_scheduled.Count > 0)
+            {
+                Debug.Log("[Notifications] Cancelled " + s_scheduled.Count + " scheduled notification(s)");
+            }
+            foreach (Scheduled notification in s_scheduled)
+            {
+                notification.m_timer.Dispose();
+            }
+            s_scheduled.Clear();
         }
-        s_scheduled.Clear();
     }
 
+    // The game takes the notifications the device received since it last asked
     public static void ProcessReceivedNotifications()
     {
-        DateTime now = DateTime.UtcNow;
-        for (int i = 0; i < s_scheduled.Count; )
+        lock (s_scheduled)
         {
-            Scheduled notification = s_scheduled[i];
-            if (notification.m_fireTime <= now)
-            {
-                s_scheduled.RemoveAt(i);
-                Debug.Log(string.Format("[Notifications] Received \"{0}\": {1}", notification.m_title, notification.m_body));
-            }
-            else
-            {
-                ++i;
-            }
+            s_received.Clear();
         }
     }
 }
