@@ -201,7 +201,9 @@ namespace Zalnovia.Backend
         {
             if (m_statePath != null)
             {
-                File.WriteAllText(m_statePath, JsonConvert.SerializeObject(m_state, Formatting.Indented));
+                string written = m_statePath + ".new";
+                File.WriteAllText(written, JsonConvert.SerializeObject(m_state, Formatting.Indented));
+                File.Move(written, m_statePath, true);
             }
         }
 

@@ -229,6 +229,32 @@ namespace Zalnovia.Player
             }
         }
 
+        /// <summary>The game's REST client has a request queued or waiting for its answer.</summary>
+        private static bool HasBackendRequestInFlight
+        {
+            get
+            {
+                if (!ZalnoviaSingleton<ZalnoviaBackend>.Exists)
+                {
+                    return false;
+                }
+                const BindingFlags k_private = BindingFlags.Instance | BindingFlags.NonPublic;
+                object client = typeof(ZalnoviaBackend).GetField("m_backend", k_private).GetValue(ZalnoviaSingleton<ZalnoviaBackend>.Get);
+                if (!(client is ZalnoviaBackend_RESTAPI))
+                {
+                    return false;
+                }
+                return typeof(ZalnoviaBackend_RESTAPI).GetField("activeRequest", k_private).GetValue(client) != null
+                    || ((System.Collections.ICollection)typeof(ZalnoviaBackend_RESTAPI).GetField("requests", k_private).GetValue(client)).Count > 0;
+            }
+        }
+
+        /// <summary>Runs frames until the game has no backend request in flight, as a device's game runs on until its requests are answered (false: one is still open after maxSeconds).</summary>
+        public bool RunUntilBackendAnswered(float maxSeconds)
+        {
+            return RunUntil(() => !HasBackendRequestInFlight, maxSeconds);
+        }
+
         /// <summary>Runs frames until no screen is loading and what is open has not changed for a second.</summary>
         public void RunUntilIdle(float maxSeconds)
         {

@@ -12,6 +12,7 @@ namespace Zalnovia.Player
         public const string k_logVariable = "ZALNOVIA_PLAYER_LOG";
         public const string k_fastVariable = "ZALNOVIA_PLAYER_FAST";
         private const float k_bootTimeout = 120f;
+        private const float k_requestTimeout = 30f;
 
         // dotnet run --project stubs/Player [-- SCRIPT] [player args]: the player args reach the game through ZalnoviaCore.GetCommandLineArgs
         public static int Main(string[] args)
@@ -89,6 +90,10 @@ namespace Zalnovia.Player
                             }
                             stdout.Write(PlayerHost.DescribeScreen());
                         }
+                    }
+                    if (!host.RunUntilBackendAnswered(k_requestTimeout))
+                    {
+                        stdout.WriteLine("Player: a backend request is still open after " + k_requestTimeout + " s");
                     }
                     Application.Quit();
                     return Finish(stdout, 0);
