@@ -1,4 +1,4 @@
-// Stands in for the Unity player's part: reads a test script in the project's Appium format, the one ZalnoviaAppium records, with the device's own steps (typing, leaving the game, the network).
+// Stands in for the Unity player's part: reads a test script in the project's Appium format, the one ZalnoviaAppium records, with the device's own steps (typing, system alerts, leaving the game, the network).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,6 +13,7 @@ namespace Zalnovia.Player
         public string Text;
         public string Path;
         public string DebugLabel;
+        public string AlertLabel;
         public string TypedText;
         public float WaitSeconds;
         public float LeaveSeconds;
@@ -24,6 +25,7 @@ namespace Zalnovia.Player
         private const string k_wait = "(?:\\s+and wait\\s+(?<wait>\\d+(?:\\.\\d+)?)\\s+seconds?)?$";
         private static readonly Regex k_press = new Regex("^(?:When|And|Then)\\s+I press the button with path \"([^\"]*)\"" + k_wait);
         private static readonly Regex k_debugPress = new Regex("^(?:When|And|Then)\\s+I press the debug button \"([^\"]*)\"" + k_wait);
+        private static readonly Regex k_alertPress = new Regex("^(?:When|And|Then)\\s+I press the alert button \"([^\"]*)\"" + k_wait);
         private static readonly Regex k_type = new Regex("^(?:When|And|Then)\\s+I type \"([^\"]*)\" into the field with path \"([^\"]*)\"" + k_wait);
         private static readonly Regex k_leave = new Regex("^(?:When|And|Then)\\s+I leave the game for (\\d+(?:\\.\\d+)?) seconds?$");
         private static readonly Regex k_network = new Regex("^(?:When|And|Then)\\s+the device goes (offline|online)" + k_wait);
@@ -62,6 +64,10 @@ namespace Zalnovia.Player
                 else if ((match = k_debugPress.Match(line)).Success)
                 {
                     step.DebugLabel = match.Groups[1].Value;
+                }
+                else if ((match = k_alertPress.Match(line)).Success)
+                {
+                    step.AlertLabel = match.Groups[1].Value;
                 }
                 else if ((match = k_type.Match(line)).Success)
                 {

@@ -277,6 +277,13 @@ namespace Zalnovia.Player
             {
                 PressDebug(step.DebugLabel);
             }
+            else if (step.AlertLabel != null)
+            {
+                if (!Prime31.EtceteraAndroid.PressAlertButton(step.AlertLabel))
+                {
+                    throw new StepFailedException("no alert button \"" + step.AlertLabel + "\" is shown");
+                }
+            }
             else if (step.TypedText != null)
             {
                 Type(step.Path, step.TypedText);
@@ -480,6 +487,10 @@ namespace Zalnovia.Player
             {
                 text.AppendLine(" [tutorial] " + Name(tutorial.gameObject) + " (" + tutorial.GetType().Name + ")");
                 DescribeTree(tutorial.transform, text);
+            }
+            if (Prime31.EtceteraAndroid.ShownAlert != null)
+            {
+                text.AppendLine(" [alert] " + Prime31.EtceteraAndroid.ShownAlert);
             }
             foreach (string notification in s_notifications)
             {

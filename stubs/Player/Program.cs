@@ -95,6 +95,10 @@ namespace Zalnovia.Player
                     {
                         stdout.WriteLine("Player: a backend request is still open after " + k_requestTimeout + " s");
                     }
+                    if (Prime31.EtceteraAndroid.ShownAlert != null)
+                    {
+                        stdout.WriteLine("Player: the run ends with an alert open: " + Prime31.EtceteraAndroid.ShownAlert);
+                    }
                     Application.Quit();
                     return Finish(stdout, 0);
                 }
