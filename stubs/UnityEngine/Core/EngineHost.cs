@@ -277,17 +277,14 @@ namespace UnityEngine
 
         /// <summary>
         /// The player's finger goes down on target in the next frame: Input.GetMouseButtonDown(0) is true in that frame and
-        /// EventSystem.RaycastAll hits target; click, if given, runs in that frame after the scripts' Update, as the event system
-        /// handles a tap inside a frame, so what it destroys is gone at that frame's end.
+        /// EventSystem.RaycastAll hits target; click runs in that frame after the scripts' Update, as the event system handles a
+        /// tap inside a frame, so what it destroys is gone at that frame's end.
         /// </summary>
-        public static void PressPointer(GameObject target, Action click = null)
+        public static void PressPointer(GameObject target, Action click)
         {
             Input.s_pointerTarget = target;
             Input.s_pointerDownFrame = Time.frameCount + 1;
-            if (click != null)
-            {
-                s_clicks.Add(click);
-            }
+            s_clicks.Add(click);
         }
 
         internal static void AtEndOfFrame(Action action)
