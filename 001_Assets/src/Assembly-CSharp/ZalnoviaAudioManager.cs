@@ -446,9 +446,9 @@ public class ZalnoviaAudioManager : EventSubscriber
             object[] array = (object[])parameter;
             if (array.Length > 0)
             {
-                if (array[0] is SoundClipNames)
+                if (array[0] is Enum)
                 {
-                    eventParams.m_id = ((SoundClipNames)array[0]).ToString();
+                    eventParams.m_id = array[0].ToString();
                 }
                 else
                 {
