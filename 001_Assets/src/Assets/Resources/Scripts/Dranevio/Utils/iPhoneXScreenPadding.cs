@@ -19,10 +19,10 @@ public class iPhoneXScreenPadding : MonoBehaviour
         Vector2 newPosition = Vector2.zero; //min
         Vector2 newSize = Vector2.zero; //max
 
-        newSize.x = -safeArea.x;
+        newSize.x = -(Screen.width - safeArea.width - safeArea.x);
         newSize.y = -safeArea.y;
 
-        newPosition.x = Screen.width - safeArea.width + safeArea.x;
+        newPosition.x = safeArea.x;
         newPosition.y = Screen.height - safeArea.height - safeArea.y;
 
         // Set bottom left and top right
