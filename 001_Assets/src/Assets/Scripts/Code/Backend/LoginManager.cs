@@ -257,6 +257,8 @@ public class LoginManager : MonoBehaviour
         if (accessToken != null || ZalnoviaSingleton<ZalnoviaSocial>.Get.IsLoggedIn(provider))
         {
             Log("Associating " + provider);
+            ZalnoviaSingleton<ZalnoviaBackend>.Get.AssociateSuccess -= OnAssociateSuccess;
+            ZalnoviaSingleton<ZalnoviaBackend>.Get.AssociateFail -= OnAssociateFail;
             ZalnoviaSingleton<ZalnoviaBackend>.Get.AssociateSuccess += OnAssociateSuccess;
             ZalnoviaSingleton<ZalnoviaBackend>.Get.AssociateFail += OnAssociateFail;
 
