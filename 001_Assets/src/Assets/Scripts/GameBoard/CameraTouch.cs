@@ -59,7 +59,7 @@ public class CameraTouch : MonoBehaviour
         ZoomVel = 0.0f;
 
         ZoomFactor = (ZoomDefault - ZoomMin) / (ZoomMax - ZoomMin);
-        YawFactor = YawDefault / 180.0f;
+        YawFactor = (YawDefault + 180.0f) / 360.0f;
         PitchFactor = (PitchDefault - PitchMin) / (PitchMax - PitchMin);
 
         GameUpdate(true);
