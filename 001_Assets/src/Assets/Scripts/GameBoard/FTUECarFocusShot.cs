@@ -61,7 +61,7 @@ public class FTUECarFocusShot : MonoBehaviour
         }
 
         Vector3 medianPosition = Vector3.Lerp(car1.transform.position, car2.transform.position, 0.5f);
-        float medianYAngle = Mathf.Lerp(car1.transform.eulerAngles.y, car2.transform.eulerAngles.y, 0.5f);
+        float medianYAngle = Mathf.LerpAngle(car1.transform.eulerAngles.y, car2.transform.eulerAngles.y, 0.5f);
         this.transform.position = medianPosition;
         this.transform.eulerAngles = new Vector3(0f, medianYAngle, 0f);
 
