@@ -69,7 +69,9 @@ public class ZalnoviaAnimatedUI : MonoBehaviour
             if (m_animatorSleepSoon)
             {
                 if (m_callback != null) {
-                    m_callback();
+                    Action callback = m_callback;
+                    m_callback = null;
+                    callback();
                 }
                 SleepAnimator();
             }
