@@ -43,7 +43,7 @@ public class UILeagueResultsPlayerScrollerItem : ZalnoviaScrollerItem
         var zalnoviaUser = ZalnoviaSingleton<ZalnoviaSocial>.Get.GetUser(userId);
         if (zalnoviaUser != null && userId == m_currentUserId)
         {
-            Game.LoginManager.FetchFacebookProfilePicture(zalnoviaUser.FacebookID, (texture) => GotPlayerPicture(m_currentUserId, texture));
+            Game.LoginManager.FetchFacebookProfilePicture(zalnoviaUser.FacebookID, (texture) => GotPlayerPicture(userId, texture));
         }
     }
 
