@@ -1128,9 +1128,9 @@ public class ZalnoviaScrollRect : UIBehaviour
   /// </summary>
   private void StopDrag()
   {
-    if(m_isDragging || !m_contentGroup.blocksRaycasts)
+    if(m_isDragging || (m_contentGroup != null && !m_contentGroup.blocksRaycasts))
     {
-      if(!m_isAutoScrolling)
+      if(!m_isAutoScrolling && m_contentGroup != null)
         m_contentGroup.blocksRaycasts = true;
       m_isDragging = false;
     }
@@ -1223,7 +1223,7 @@ public class ZalnoviaScrollRect : UIBehaviour
       m_totalDragDistance += Mathf.Abs(drag);
 
       // Allow buttons to be pressed normally in places where the player only touches the scroller, but scroll the content if they pull it a long way.
-      if(m_contentGroup.blocksRaycasts && m_totalDragDistance > m_advanced.m_dragDisableThreshold)
+      if(m_contentGroup != null && m_contentGroup.blocksRaycasts && m_totalDragDistance > m_advanced.m_dragDisableThreshold)
         m_contentGroup.blocksRaycasts = false;
 
       Drag(drag);
