@@ -394,13 +394,13 @@ public class CameraController : MonoBehaviour {
 
         ClientCar car = RaceManager.HasInstance ? RaceManager.GetSelectedCar() : null;
         if(car == null) {
-            if (!IsEntireTrackCameraActive)
+            if (m_currentCamera != m_raceFinishCamera && !IsEntireTrackCameraActive)
                 switchCamera(m_raceFinishCamera);
             return;
         }
 
         if (car.FinishedRace) {
-            if (!IsEntireTrackCameraActive)
+            if (m_currentCamera != m_raceFinishCamera && !IsEntireTrackCameraActive)
                 switchCamera(m_raceFinishCamera);
         }
         else if (car.InPitLane) {
