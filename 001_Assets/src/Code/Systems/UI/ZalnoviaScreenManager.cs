@@ -836,7 +836,19 @@ public class ZalnoviaScreenManager : EventSubscriber, ICloneAndDeprecate
 		if (m_dict.ContainsKey(request.m_resourceIndex) == true)
 		{
 			if (m_dict[request.m_resourceIndex].LoadRequested == true)
-				return;
+			{
+				if (!request.m_openOnLoad)
+					return;
+
+				int loadingIndex = m_loadingQueue.FindIndex(r => r.m_resourceIndex == request.m_resourceIndex);
+				if (loadingIndex >= 0)
+				{
+					request.SetAsyncType(Resources.LoadAsync<UnityEngine.Object>(request.m_path));
+					m_loadingQueue[loadingIndex] = request;
+					GestureController.WaitingForScreens = true;
+					return;
+				}
+			}
 			else
 				m_dict[request.m_resourceIndex].LoadRequested = true;
 		}
