@@ -1041,6 +1041,7 @@ public class ZalnoviaAds : ZalnoviaSingleton<ZalnoviaAds> {
 		if( zone.m_adType == IronSourceAdType.k_banner ) {
 			IronSource.Agent.hideBanner();
 			IronSource.Agent.destroyBanner();
+			m_ironSourceBannerAvailable = false;
 			m_bShowingAd = false;
 			if( AdClosed != null ) {
 				AdClosed();
@@ -1195,6 +1196,7 @@ public class ZalnoviaAds : ZalnoviaSingleton<ZalnoviaAds> {
     //Invoked when the interstitial ad closed and the user goes back to the application screen.
 	private void OnISInterstitialAdClosedEvent() {
 		m_bShowingAd = false;
+		m_ironSourceInterstitialAvailable = false;
 		if( AdClosed != null ) {
 			AdClosed();
 		}
