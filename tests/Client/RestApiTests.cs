@@ -184,6 +184,17 @@ namespace Tests.Client
         }
 
         [Fact]
+        public void AnAccessTokenInUrlSafeBase64IsRead()
+        {
+            // A token's body is base64url: here a '_' stands where base64 has '/'.
+            string body = Convert.ToBase64String(Encoding.UTF8.GetBytes("{\"userId\":\"user>>?\",\"tokenType\":\"access\",\"deviceId\":\"device-1\"}")).TrimEnd('=').Replace('/', '_');
+            ZalnoviaBackend backend = StartBackend("header." + body + ".signature");
+
+            Assert.True(backend.IsLoggedIn);
+            Assert.Equal("user>>?", backend.UserId);
+        }
+
+        [Fact]
         public void UpgradeRequiredStatusRaisesUpgradeRequired()
         {
             m_answer = request => (426, "{\"message\":\"Upgrade required\"}");

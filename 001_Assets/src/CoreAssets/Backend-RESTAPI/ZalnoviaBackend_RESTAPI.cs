@@ -961,7 +961,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 									{
 										activeRequest.SuccessCallback(decoded);
 									}
-									else
+									else if (activeRequest.SuccessCallback != null)
 									{
 										activeRequest.SuccessCallback(new Dictionary<string, object>());
 									}
@@ -1052,6 +1052,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 				else
 				{
 					// Too many retries, remove request
+					activeRequest.FailureCallback(0, "Too many retries");
 					activeRequest = null;
 				}
 			}
@@ -1327,10 +1328,10 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 			{
 				string tokenKey = string.Format(PrefsTokenKey, hostTypeNames[i]);
 				string tokenTypeKey = string.Format(PrefsTokenTypeKey, hostTypeNames[i]);
-				string token = ReadTokenForKey(tokenKey);
+				string token = ZalnoviaPlayerPrefs.GetString(tokenKey, string.Empty, true);
 				if (!string.IsNullOrEmpty(token) && token != EmptyKeychainString)
 				{
-					int tokenType = ReadTokenTypeForKey(tokenTypeKey);
+					int tokenType = ZalnoviaPlayerPrefs.GetInt(tokenTypeKey, 0, true);
 					tokenPrefs.SetString(tokenKey, token);
 					tokenPrefs.SetInt(tokenTypeKey, tokenType);
 				}
@@ -1408,7 +1409,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 		}
 
 		tokenBody = parts[1];
-		var p1 = System.Convert.FromBase64String(tokenBody);
+		var p1 = System.Convert.FromBase64String(tokenBody.Replace('-', '+').Replace('_', '/'));
 		var p2 = System.Text.Encoding.UTF8.GetString(p1);
 
 		ZalnoviaCore.Log("Parsed token body " + p2);
