@@ -110,7 +110,7 @@ public class RaceWeekendData
             if (time >= AllOutRound.StartDate && time < AllOutRound.EndDate)
                 return ERaceWeekendRound.AllOut;
             
-            return ERaceWeekendRound.Qualifying1;
+            return ERaceWeekendRound.None;
         }
     }
 
