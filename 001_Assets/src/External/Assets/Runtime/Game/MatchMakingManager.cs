@@ -72,7 +72,14 @@ public class MatchMakingManager : MonoBehaviour
     private void OnPlatformInitialized()
     {
         m_remoteAddress = m_prodHost;
-        m_remoteAddress = Dns.GetHostAddresses(m_remoteAddress)[0].ToString();
+        try
+        {
+            m_remoteAddress = Dns.GetHostAddresses(m_remoteAddress)[0].ToString();
+        }
+        catch (Exception e)
+        {
+            Debug.LogWarning(e);
+        }
     }
 
     public void CreateFTUEMatch(LocalRaceConfig raceConfig)
@@ -244,6 +251,10 @@ public class MatchMakingManager : MonoBehaviour
 
     void makeMatchRequest( Action<bool> OnComplete )
     {
+        IPAddress parsedAddress;
+        if (!IPAddress.TryParse(m_remoteAddress, out parsedAddress))
+            m_remoteAddress = Dns.GetHostAddresses(m_prodHost)[0].ToString();
+
         var postData = new Dictionary<string,object>();
         postData.Add("seriesIndex", Game.SeriesList.CurrentSeriesIndex);
         postData.Add("name", Game.PlayerName);
@@ -368,6 +379,10 @@ public class MatchMakingManager : MonoBehaviour
             if (m_matchRequest.TrackData == null)
             {
                 Debug.LogErrorFormat("Couldn't find track prefab with the GUID or name: {0}", m_raceReadyMessage.TrackGUID);
+                Action<bool> onComplete = m_matchRequest.OnComplete;
+                EndMatch();
+                onComplete(false);
+                return;
             }
         }
 
