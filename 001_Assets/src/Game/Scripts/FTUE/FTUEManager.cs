@@ -567,6 +567,11 @@ public class FTUEManager : MonoBehaviour
 	{
 		m_eventSubscription.Dispose();
 
+		if (m_currentStep == null)
+		{
+			return;
+		}
+
 		Next();
 
 		if (IsCurrentStepFlagged(EFTUELocalFlag.WaitForCrateToUnlock))
@@ -574,6 +579,7 @@ public class FTUEManager : MonoBehaviour
 			CrateRecord record = ZalnoviaSingleton<CrateManager>.Get.GetCrateRecordInSlot(0);
 			if (record != null && record.Unlocked)
 			{
+				m_eventSubscription.Dispose();
 				Next();
 			}
 		}
