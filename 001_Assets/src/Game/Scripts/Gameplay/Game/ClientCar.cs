@@ -232,9 +232,10 @@ public partial class ClientCar : MonoBehaviour, ICar {
 
     public float GetBestSectorTime( int sector ) {
         float best = 0;
-        foreach( var s in m_perLapSectorTimes ) {
-            if( s[sector] < best || best == 0 ) {
-                best = s[sector];
+        for( int lap = 0; lap < m_perLapSectorTimes.Count; ++lap ) {
+            float t = GetSectorTime( lap, sector );
+            if( t > 0 && ( t < best || best == 0 ) ) {
+                best = t;
             }
         }
         return best;
@@ -464,7 +465,7 @@ public partial class ClientCar : MonoBehaviour, ICar {
             DrivingStyle = EDrivingStyle.Conserve;
         }
 
-        if ( Game.RaceMode == RaceMode.Finished ) {
+        if ( Game.RaceMode != RaceMode.Finished && Game.RaceMode != RaceMode.Qualifying ) {
             UpdateDriverFeedback();
         }
     }
