@@ -154,6 +154,10 @@ public class ClientTrack : MonoBehaviour {
                 var car = SpawnCar(teams[i], rules, d, i == Game.Race.PlayerTeamIndex);
                 if(rivalTeamIndex >= 0 && car.TeamIndex == rivalTeamIndex) {
                     car.IsRival = true;
+                    if (Game.FTUE.IsFTUEInPracticeRace) {
+                        // Really don't want it spawning all the effects and stuff, so it just won't even spawn
+                        car.gameObject.SetActive(false);
+                    }
                 }
                 cars.Add(car);
 
