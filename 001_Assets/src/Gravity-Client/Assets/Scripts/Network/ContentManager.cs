@@ -158,7 +158,7 @@ public class ContentManager : MonoBehaviour
         yield return StartCoroutine(m_networkInterface.getLatestContent(null, response));
 
         ResponseHelper responseData = new ResponseHelper(response);
-        bool hasError = responseData.ContainsKey("errorCode");
+        bool hasError = responseData.ContainsKey("errorCode") || response.Count == 0;
         if(hasError)
         {
             OnFailure?.Invoke();
