@@ -714,7 +714,7 @@ public partial class ZalnoviaStore
 
 		float fGrossUSD = fGrossCurrency * fCurrencyExchangeRate;
 		fGrossUSD = (float)System.Math.Round(fGrossUSD, 2);
-		string NetRevenueConvertedValue = string.Format("{0:C}", fGrossUSD);
+		string NetRevenueConvertedValue = string.Format((sTargetCurrencyCode == "USD") ? new CultureInfo("en-US") : new CultureInfo("en-GB"), "{0:C}", fGrossUSD);
 		return NetRevenueConvertedValue;
 	}
 
