@@ -66,7 +66,7 @@ public static class ShaderLods {
 	public static void SetLod(int lod) {
 		Lod = lod;
 		
-		for(int i = LowLod; i <= LowLod; i++) {
+		for(int i = LowLod; i <= HighLod; i++) {
 			string keyword = GetLodKeyword(i);
 			if(i == lod) {
 				Shader.EnableKeyword(keyword);
