@@ -93,6 +93,7 @@ public class TranslationTable : ScriptableObject
     /// <summary>
     /// Internal class representing a single translation line.
     /// </summary>
+    [System.Serializable]
     public class Translation
     {
         public string key;
