@@ -158,7 +158,7 @@ public class UINoNetworkPopup : ZalnoviaPopupBase<UINoNetworkPopup.Data>
         if (!isInternet)
         {
             m_retryButton.interactable = false;
-            m_cancelButton.interactable = false;
+            if (m_cancelButton) m_cancelButton.interactable = false;
 
             IEnumerator enumerator = WaitForInternet();
 
@@ -212,6 +212,6 @@ public class UINoNetworkPopup : ZalnoviaPopupBase<UINoNetworkPopup.Data>
         }
 
         m_retryButton.interactable = true;
-        m_cancelButton.interactable = true;
+        if (m_cancelButton) m_cancelButton.interactable = true;
     }
 }
