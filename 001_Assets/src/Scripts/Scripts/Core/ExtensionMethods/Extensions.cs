@@ -101,16 +101,16 @@ namespace ExtensionMethods
 			
 			for (int i = 0; i < N; ++i)
 			{
-				p = (i * 1.0f/(N - 1)) * (n-1);
+				p = (N > 1) ? (i * 1.0f/(N - 1)) * (n-1) : 0.0f;
 				k = Mathf.FloorToInt(p);
 				
 				if (k > (n-2))
 				{
-					k = (n-2);
+					k = Mathf.Max(n-2, 0);
 				}
 				
 				t = p - k;
-				resampledArray[i] = Mathf.Lerp(x[k], x[k+1], t);
+				resampledArray[i] = Mathf.Lerp(x[k], x[Mathf.Min(k+1, n-1)], t);
 			}
 			
 			return resampledArray;
