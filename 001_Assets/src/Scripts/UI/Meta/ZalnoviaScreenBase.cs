@@ -299,6 +299,7 @@ public class ZalnoviaScreenBase : MonoBehaviour, IScreenEventListener, IRapidAct
         {
             m_isOpen = true;
             m_canvasGroup.alpha = 1.0f;
+            m_canvasGroup.blocksRaycasts = true;
             EnableCanvas(true);
         }
 
@@ -488,7 +489,7 @@ public class ZalnoviaScreenBase : MonoBehaviour, IScreenEventListener, IRapidAct
                     }
                     break;
                 case BackActionType.PreviousScreen:
-                    if (m_source != ScreenNames.None || m_sourceObj != null)
+                    if (Source != ScreenNames.None || m_sourceObj != null)
                     {
                         Close();
                         EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.Back);
