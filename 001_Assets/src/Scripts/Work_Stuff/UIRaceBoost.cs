@@ -75,7 +75,8 @@ public class UIRaceBoost : MonoBehaviour
             // the boost was used.
             if (previousRemainingUsed > remaining)
             {
-                OnBoostApplied.Invoke();
+                if (previousRemainingUsed != int.MaxValue)
+                    OnBoostApplied.Invoke();
                 previousRemainingUsed = remaining;
             }
 
