@@ -232,11 +232,13 @@ namespace UnityEngine.UI
         public virtual float value
         {
             get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
-            set
-            {
-                float clamped = Mathf.Clamp(value, m_MinValue, m_MaxValue);
-                m_Value = m_WholeNumbers ? Mathf.Round(clamped) : clamped;
-            }
+            set { Set(value); }
+        }
+
+        protected virtual void Set(float input, bool sendCallback = true)
+        {
+            float clamped = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+            m_Value = m_WholeNumbers ? Mathf.Round(clamped) : clamped;
         }
 
         public virtual void OnDrag(PointerEventData eventData)

@@ -69,6 +69,19 @@ public class ZalnoviaSlider : Slider
         }
     }
 
+    protected override void Set(float input, bool sendCallback)
+    {
+        base.Set(input, sendCallback);
+        if (m_hasText)
+        {
+            m_text.text = value.ToString(m_precision);
+        }
+        else if (m_hasTextPro)
+        {
+            m_textPro.text = value.ToString(m_precision);
+        }
+    }
+
     public override void OnDrag(PointerEventData eventData)
     {
         base.OnDrag(eventData);
