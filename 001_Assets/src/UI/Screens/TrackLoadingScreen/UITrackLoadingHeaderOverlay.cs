@@ -90,7 +90,8 @@ public class UITrackLoadingHeaderOverlay : ZalnoviaScreenBase
 		// Update Series info
 		if (series != null)
 		{
-			m_seriesName.text = series.m_seriesDifficulty;
+			m_seriesName.text = series.m_seriesTitle;
+			m_seriesDifficulty.text = series.m_seriesDifficulty;
 			m_seriesImage.sprite = series.m_seriesPreviewImage;
 		}
 
