@@ -182,7 +182,7 @@ public class UIHomeScreen : ZalnoviaScreenBase
 			return;
 		}
 
-		var timeleft = TimeSpan.FromSeconds(14400d);
+		var timeleft = ZalnoviaSingleton<CrateManager>.Get.NextFreeCrateDate - DateTime.Now;
 		UIYesNoPopup.Show(m_noFreeCratePopup.FormatContent(timeleft.Hours.ToString()), null, null);
 	}
 
