@@ -306,6 +306,7 @@ public class ZalnoviaRapidActionButton : ZalnoviaEventTrigger, ICloneAndDeprecat
 		{
 			m_parentScreen = null ;
 			FindParentScreen();
+			m_hasParentScreen = m_parentScreen != null;
 		}
 	}
 
@@ -345,7 +346,7 @@ public class ZalnoviaRapidActionButton : ZalnoviaEventTrigger, ICloneAndDeprecat
 	public override void OnPointerEnter( PointerEventData eventData )
 	{
 		//Auto-healing in case a pointer up event is not received!
-		if ( Input.GetMouseButton( 0 ) && GestureController.CanDrag )
+		if ( m_interactable && Input.GetMouseButton( 0 ) && GestureController.CanDrag )
 		{
 			SetPressed( true );
 		}
