@@ -73,6 +73,10 @@ namespace Tests.Client
 
             Assert.True(EllaRiaManager<Save>.HasSave(k_saveName));
             Assert.False(EllaRiaManager<Save>.LoadlLocal(k_saveName));
+
+            // An empty save.dat (a write that never finished) deserializes to nothing: a new save is made.
+            File.WriteAllText(Path.Combine(m_dataFolder, "save.dat"), "");
+            Assert.False(EllaRiaManager<Save>.LoadlLocal(k_saveName));
         }
     }
 }

@@ -552,6 +552,8 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
 			Debug.LogError("EllaRia: exception loading local save '" + name + "': " + ex.Message);
 			return false;
 		}
+        if (m_current == null)
+            return false;
         m_current.PostLoad();
         m_localName = name;
 		return true;
@@ -671,7 +673,7 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
 		Serialize ();
 		SaveToDisk ();
 
-		return true;
+		return !ms_lastSaveFailed;
 	}
 
 	/// <summary>
@@ -709,6 +711,7 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
 		m_current.PreSave ();
 
 		Serialize ();
+		m_pendingJson = SnapshotJson ();
 		m_event.Set ();
 
 		return true;
@@ -722,6 +725,7 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
 	{
 		var filename = m_localName + ".dat";
 		var path = Path.Combine (LocalSavePath, filename);
+		ms_lastSaveFailed = false;
 
         if (m_serializerType == SerializerType.Json)
         {
@@ -738,12 +742,25 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
 			using(StreamWriter sw = new StreamWriter(path))
 			using(JsonTextWriter writer = new JsonTextWriter(sw))
 			{
-				serializer.Serialize(writer, m_current);
+				if (Thread.CurrentThread == m_saveThread)
+					writer.WriteRaw(m_pendingJson);
+				else
+					serializer.Serialize(writer, m_current);
 			}
 		}
 		catch (Exception ex)
 		{
+			ms_lastSaveFailed = true;
 			ZalnoviaCore.Log("EllaRia: ERROR unable to open/create JSON file " + path + " message=" + ex.Message);
+		}
+	}
+
+	private string SnapshotJson()
+	{
+		using (StringWriter sw = new StringWriter())
+		{
+			new JsonSerializer().Serialize(sw, m_current);
+			return sw.ToString();
 		}
 	}
 
@@ -757,11 +774,12 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
         {
 			m_event.WaitOne();
 			SaveToDisk();
+			bool saved = !ms_lastSaveFailed;
 
 			m_asyncInProgress = false;
             if (AsyncSaveComplete != null)
             {
-                ExecuteOnMainThread(() => AsyncSaveComplete(true));
+                ExecuteOnMainThread(() => AsyncSaveComplete(saved));
             }
 		}
 	}
@@ -826,6 +844,8 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
     private byte[] m_saveHash;
 
     private static Thread m_saveThread;
+    private string m_pendingJson;
+    [ThreadStatic] private static bool ms_lastSaveFailed;
     private static volatile bool m_asyncInProgress;
     private static AutoResetEvent m_event;
 
