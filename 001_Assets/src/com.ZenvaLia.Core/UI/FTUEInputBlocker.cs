@@ -183,6 +183,11 @@ public class FTUEInputBlocker : UIBehaviour, ITagSearcher
 		m_isFadingIn = true;
 		m_fadeStart = Time.unscaledTime;
 		UpdateFade();
+		if (!m_hasRect)
+		{
+			m_rect = GetComponent<RectTransform>();
+			m_hasRect = true;
+		}
 		m_rect.anchorMin = Vector2.one * 0.5f;
 		m_rect.anchorMax = Vector2.one * 0.5f;
 		m_rect.offsetMin = Vector2.zero;
