@@ -21,9 +21,16 @@ public sealed class UIUtils
 	public static bool IsPointerDoubleClick(PointerEventData pointerEventData)
 	{
 		int pointerId = pointerEventData.pointerId;
-		if (pointerId >= 0 && Input.touches[pointerId].tapCount == 2)
+		if (pointerId >= 0)
 		{
-			return true;
+			Touch[] touches = Input.touches;
+			for (int i = 0; i < touches.Length; i++)
+			{
+				if (touches[i].fingerId == pointerId && touches[i].tapCount == 2)
+				{
+					return true;
+				}
+			}
 		}
 		return false;
 	}
