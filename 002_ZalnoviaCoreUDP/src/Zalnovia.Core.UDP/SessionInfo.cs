@@ -168,16 +168,16 @@ namespace Zalnovia.Core.UDP
                 remoteSequenceNumber = header.sequence;
                 remoteSequenceHistory = header.ackHistory;
 
-                uint bitField = uint.MaxValue ^ (uint.MaxValue >> diff);
+                uint bitField = diff >= 32 ? uint.MaxValue : uint.MaxValue ^ (uint.MaxValue >> diff);
                 if (keepDebugStats)
                 {
                     if (header.sequence > 32)
                         debugStats.totalPacketsLost += (int)(ByteHelpers.Bitcount(bitField) - ByteHelpers.Bitcount(remoteSequenceHistory & bitField));
                 }
-                localSequenceHistory <<= diff; //Shift them to indicate we missed some packets
+                localSequenceHistory = diff >= 32 ? 0 : localSequenceHistory << diff; //Shift them to indicate we missed some packets
                 localSequenceHistory |= 1; //Make sure we record the current one.
             }
-            else if (diff > 32)
+            else if (diff < 0 && diff > -32)
             {
                 uint onMask = (uint)(1 << Math.Abs(diff));
                 localSequenceHistory |= onMask;
