@@ -233,7 +233,7 @@ namespace QuaroLia
 
         public bool IsRaining => PrevFactor >= k_factorCloudy;
 
-        public float PercentageChanceOfRain => HMathf.Clamp((k_maxWeather * (MinWeatherFactor - k_factorCloudy) / (MinWeatherFactor - MaxWeatherFactor)), 0, k_maxWeather);
+        public float PercentageChanceOfRain => HMathf.Clamp((k_maxWeather * (MaxWeatherFactor - k_factorCloudy) / (MaxWeatherFactor - MinWeatherFactor)), 0, k_maxWeather);
 
         public WeatherType GetWeather() => GetWeatherTypeForFactor(PrevFactor);
         public WeatherType GetWeather(int weatherIndex = 0) => GetWeatherTypeForFactor(GetFactor(weatherIndex));
