@@ -678,8 +678,8 @@ namespace QuaroLia
 
 			startIndex++;
 
-			AITrackPoint p0 = TrackPoints[ startIndex ];
-			AITrackPoint p1 = TrackPoints[ startIndex + 1 ];
+			AITrackPoint p0 = TrackPoints[ startIndex - 1 ];
+			AITrackPoint p1 = TrackPoints[ startIndex ];
 			currentDistance = HVector3.Distance( p1.Position, p0.Position );
 			while( distance > currentDistance )
 			{
@@ -713,8 +713,8 @@ namespace QuaroLia
 
 			startIndex++;
 
-			AITrackPoint p0 = TrackPoints[ startIndex ];
-			AITrackPoint p1 = TrackPoints[ startIndex + 1 ];
+			AITrackPoint p0 = TrackPoints[ startIndex - 1 ];
+			AITrackPoint p1 = TrackPoints[ startIndex ];
 			currentDistance = HVector3.Distance( p1.Position, p0.Position );
 			while( distance > currentDistance )
 			{
