@@ -34,6 +34,17 @@ namespace Tests.Simulation
         }
 
         [Fact]
+        public void AQualifyingMessageThatComesLateLeavesTheRaceRunning()
+        {
+            SimulationRace sim = new SimulationRace(11);
+            Assert.True(sim.TickUntil(() => sim.Race.Mode == RaceMode.Race, 500));
+
+            sim.Send(0, new QualifyingPlayerLoaded());
+            sim.Send(1, new QualifyingPlayerFinishedAnim());
+            Assert.Equal(RaceMode.Race, sim.Race.Mode);
+        }
+
+        [Fact]
         public void TyresWearAndFuelBurnsWithDistanceStyleAndTyre()
         {
             SimulationRace sim = new SimulationRace(3);

@@ -931,7 +931,8 @@ namespace QuaroLia
 
 			for (int i = steps-1; i >= 0 ; --i)
 			{
-				ElapsedRealTime += (deltaTime / m_raceTimeScale);
+				if (m_qualifyingTimeScale > 0)
+					ElapsedRealTime += (deltaTime / m_qualifyingTimeScale);
 
 				// Qualifying logic
 				qualifyingFixedUpdate(deltaTime);
@@ -1013,7 +1014,8 @@ namespace QuaroLia
 					while (overlapping != 0)
 					{
 						ServerCar overlapCar = Cars.GetCar(v);
-						car.CollideWithCar(overlapCar);
+						if ((overlapping & 1) != 0)
+							car.CollideWithCar(overlapCar);
 						overlapping >>= 1;
 						++v;
 					}
@@ -1100,7 +1102,7 @@ namespace QuaroLia
 			if (!isValidPlayerIndex(msg.Header.playerId))
 				return;
 			Cars.GetTeam(msg.Header.playerId).m_readyToStartQualifying = true;
-			if (Cars.Teams.All(t => t.m_readyToStartQualifying))
+			if ((m_raceMode == RaceMode.None || m_raceMode == RaceMode.WaitingForConnection) && Cars.Teams.All(t => t.m_readyToStartQualifying))
 			{
 				ChangeMode(RaceMode.Qualifying);
 			}
@@ -1112,7 +1114,7 @@ namespace QuaroLia
 			if (!isValidPlayerIndex(msg.Header.playerId))
 				return;
 			Cars.GetTeam(msg.Header.playerId).m_readyToStartQualifyingCountdown = true;
-			if (Cars.Teams.All(t => t.m_readyToStartQualifyingCountdown))
+			if (m_raceMode == RaceMode.Qualifying && Cars.Teams.All(t => t.m_readyToStartQualifyingCountdown))
 			{
 				ChangeMode(RaceMode.QualifyingEndCountdown);
 			}
