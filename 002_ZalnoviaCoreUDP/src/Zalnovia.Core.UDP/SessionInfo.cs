@@ -188,9 +188,9 @@ namespace Zalnovia.Core.UDP
 
             if (sentMessages.ContainsKey(header.ackSequence))
             {
-                var tsdf = sentMessages[header.ackSequence];
+                var sentMessage = sentMessages[header.ackSequence];
 
-                uint msgTime = (uint)(time - tsdf.timeSent);
+                uint msgTime = (uint)(time - sentMessage.timeSent);
 
                 if (keepDebugStats)
                 {
@@ -206,9 +206,9 @@ namespace Zalnovia.Core.UDP
                 {
                     if (sentMessages.ContainsKey(header.ackSequence - bitCount))
                     {
-                        var tsdf = sentMessages[header.ackSequence - bitCount];
+                        var sentMessage = sentMessages[header.ackSequence - bitCount];
 
-                        uint msgTime = (uint)(time - tsdf.timeSent);
+                        uint msgTime = (uint)(time - sentMessage.timeSent);
                         if (keepDebugStats)
                         {
                             debugStats.runningExponentialRTT = debugStats.runningTotalAlpha * msgTime + (1 - debugStats.runningTotalAlpha) * debugStats.runningExponentialRTT;

@@ -2110,7 +2110,7 @@ namespace QuaroLia
                 for (int i = firstBlockedSpan; i < m_racingLine.Length; i++)
                 {
                     RacingSpan span = m_racingLine[i];
-                    float dt60 = dt / 0.033f;
+                    float dt60 = dt / ServerRace.k_tickRate;
                     span.Line += (bestLine - span.Line) * GetDriverSmoothness() * dt60;
                     m_racingLine[i] = span;
                 }
@@ -2175,11 +2175,11 @@ namespace QuaroLia
             var spinfo = m_racingLine[firstBlockedSpan].Blocked;
             for (int i = 0; i < spinfo.Count; i++)
             {
-                int kj = spinfo[i];
+                int otherCarIndex = spinfo[i];
 
-                if (kj >= 0)
+                if (otherCarIndex >= 0)
                 {
-                    var otherCar = m_race.Cars.GetCar(kj);
+                    var otherCar = m_race.Cars.GetCar(otherCarIndex);
 
                     if (otherCar.TyreCondition <= 0f)
                         continue;
@@ -2208,11 +2208,11 @@ namespace QuaroLia
 
             for (int i = 0; i < spinfo.Count; i++)
             {
-                int kj = spinfo[i];
+                int otherCarIndex = spinfo[i];
 
-                if (kj >= 0)
+                if (otherCarIndex >= 0)
                 {
-                    var otherCar = m_race.Cars.GetCar(kj);
+                    var otherCar = m_race.Cars.GetCar(otherCarIndex);
 
                     float othercarTime = 1.0f, maxBrake = 0.0f;
                     float speed = GetMaxSpeedToOtherCar(otherCar, ref othercarTime, ref maxBrake);
@@ -2399,9 +2399,9 @@ namespace QuaroLia
 
         public Vector3 TrackTargetPos()
         {
-            var ttp = GetSteeringTargetPos( m_velocity.Length() * kSteeringLookAheadScale );
+            var targetPos = GetSteeringTargetPos( m_velocity.Length() * kSteeringLookAheadScale );
 
-            return new Vector3( ttp.x, 1f, ttp.y );
+            return new Vector3( targetPos.x, 1f, targetPos.y );
         }
 
         public Vector3 BlockingPositionInSpan()

@@ -597,7 +597,7 @@ public class ZalnoviaScrollRect : UIBehaviour
     RebuildScroller(unclipped, frontClipped, backClipped);
 
     //Position the content so that the focused item is in place.
-    float xxx = 0.0f;
+    float contentOffset = 0.0f;
     if(focusItem == 0)
     {
       m_components.m_content.anchoredPosition = m_anchoredPosition;
@@ -607,15 +607,15 @@ public class ZalnoviaScrollRect : UIBehaviour
     {
       if(m_isHorizontal)
       {
-        xxx = (m_components.m_viewport.rect.width / 2.0f) - (unclipped[0].RectTransform.rect.width * (0.5f + focusRecess));
+        contentOffset = (m_components.m_viewport.rect.width / 2.0f) - (unclipped[0].RectTransform.rect.width * (0.5f + focusRecess));
 
-        m_components.m_content.anchoredPosition = new Vector2(xxx, m_anchoredPosition.y);
+        m_components.m_content.anchoredPosition = new Vector2(contentOffset, m_anchoredPosition.y);
       }
       else
       {
-        xxx = (-m_components.m_viewport.rect.height / 2.0f) + (unclipped[0].RectTransform.rect.height * (0.5f + focusRecess));
+        contentOffset = (-m_components.m_viewport.rect.height / 2.0f) + (unclipped[0].RectTransform.rect.height * (0.5f + focusRecess));
 
-        m_components.m_content.anchoredPosition = new Vector2(m_anchoredPosition.x, xxx);
+        m_components.m_content.anchoredPosition = new Vector2(m_anchoredPosition.x, contentOffset);
       }
     }
 

@@ -145,8 +145,8 @@ public class UICardStatsPopup : UICardInfoPopup<UICardStatsPopup.Data>
 	private bool CanUpgrade(Card card)
 	{
 		int numOwned = Game.CardManager.GetCardRecordAmount(card.GUID);
-		int roves = card.CardsToUpgrade;
-		bool canUpgrade = roves > 0 && numOwned >= roves;
+		int cardsToUpgrade = card.CardsToUpgrade;
+		bool canUpgrade = cardsToUpgrade > 0 && numOwned >= cardsToUpgrade;
 		return canUpgrade;
 	}
 
@@ -187,11 +187,11 @@ public class UICardStatsPopup : UICardInfoPopup<UICardStatsPopup.Data>
 		string [] splitName = card.FirstLastNames();
 		int level = card.Level;
 		int numOwned = cardManager.GetCardRecordAmount(card.GUID);
-		int roves = card.CardsToUpgrade;
+		int cardsToUpgrade = card.CardsToUpgrade;
 		int coins = card.CoinsToUpgrade;
 		Rarity rarity = card.Rarity;
 
-		bool canUpgrade = roves > 0 && numOwned >= roves;
+		bool canUpgrade = cardsToUpgrade > 0 && numOwned >= cardsToUpgrade;
 
 		if(m_animatorCardInfo.isActiveAndEnabled)
 		{
@@ -209,15 +209,15 @@ public class UICardStatsPopup : UICardInfoPopup<UICardStatsPopup.Data>
 		m_cardName.text = string.Format(m_nameFormat, splitName[0], splitName[1]);
 		m_cardLevel.text = level.ToString();
 
-		if(roves == 0)
+		if(cardsToUpgrade == 0)
 		{
 			m_cardOwned.text = ZalnoviaText.Localise(LocalisationKeys.POPUP_CARD_MAX);
 			m_cardUpgradeProgress.fillAmount = 1;
 		}
 		else
 		{
-			m_cardOwned.text = string.Format("<b>{0}</b>/{1}", numOwned, roves);
-			m_cardUpgradeProgress.fillAmount = ((float) numOwned) / ((float) roves);
+			m_cardOwned.text = string.Format("<b>{0}</b>/{1}", numOwned, cardsToUpgrade);
+			m_cardUpgradeProgress.fillAmount = ((float) numOwned) / ((float) cardsToUpgrade);
 		}
 
 		m_cardRarityName.text = Game.Palette.GetRarityName(rarity);
@@ -233,7 +233,7 @@ public class UICardStatsPopup : UICardInfoPopup<UICardStatsPopup.Data>
 			m_buttonAssigned.Button.interactable = isEquipped;
 		}
 
-		UpdateUpgradeButton(level, numOwned, roves, coins);
+		UpdateUpgradeButton(level, numOwned, cardsToUpgrade, coins);
 	}
 
 	private void UpdateUpgradeButton(int level, int ownedCards, int cardsToUpgrade, int coinsToUpgrade)

@@ -122,16 +122,16 @@ public class UICrateInfoPopup : ZalnoviaPopupBase<UICrateInfoPopup.Data>
 	private void refreshCardNumbers()
 	{
 		int totalCards = (m_crate == null) ? 2 : m_crate.TotalCards;
-		int numGuares = (m_crate == null) ? 0 : m_crate.GuaranteedRares;
-		int numGuaepics = (m_crate == null) ? 0 : m_crate.GuaranteedEpics;
+		int numGuaranteedRares = (m_crate == null) ? 0 : m_crate.GuaranteedRares;
+		int numGuaranteedEpics = (m_crate == null) ? 0 : m_crate.GuaranteedEpics;
 
 		m_numberOfTotalCards.text = string.Format("x{0}", totalCards);
-		m_numberOfRareCards.text = string.Format("{0} RARE", numGuares);
-		m_numberOfEpicCards.text = string.Format("{0} EPIC", numGuaepics);
+		m_numberOfRareCards.text = string.Format("{0} RARE", numGuaranteedRares);
+		m_numberOfEpicCards.text = string.Format("{0} EPIC", numGuaranteedEpics);
 
-		m_rareParent.SetActive(numGuares > 0);
-		m_epicParent.SetActive(numGuaepics > 0);
-		m_guaranteedParent.SetActive(numGuares > 0 || numGuaepics > 0);
+		m_rareParent.SetActive(numGuaranteedRares > 0);
+		m_epicParent.SetActive(numGuaranteedEpics > 0);
+		m_guaranteedParent.SetActive(numGuaranteedRares > 0 || numGuaranteedEpics > 0);
 	}
 
 	private void refreshUnlockButtons()
