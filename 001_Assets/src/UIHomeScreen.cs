@@ -87,9 +87,9 @@ public class UIHomeScreen : ZalnoviaScreenBase
 		m_freeCrateAnimator.SetBool("SecondCrate", cratemanager.AreTwoFreeCratesAvailable);
 
 		// race crate progress
-		m_raceCrateProgress.maxValue = 100f;
+		m_raceCrateProgress.maxValue = CrateManager.k_raceCratePointsNeeded;
 		m_raceCrateProgress.value = cratemanager.RaceCrateProgress;
-		m_raceCrateProgressLabel.text = string.Format("{0} / {1}Pts", cratemanager.RaceCrateProgress, 100);
+		m_raceCrateProgressLabel.text = string.Format("{0} / {1}Pts", cratemanager.RaceCrateProgress, CrateManager.k_raceCratePointsNeeded);
 		m_raceCrateAnimator.SetBool("On", cratemanager.IsRaceCrateAvailable);
 	}
 

@@ -80,7 +80,7 @@ namespace QuaroLia
                 m_race.Weather.MaxTemperature = Temperature;
 
                 m_race.UpdateTick();
-                time += 0.033f;
+                time += ServerRace.k_tickRate;
 
                 if (m_race.Mode == RaceMode.WaitingForConnection || m_race.Mode == RaceMode.Qualifying)
                 {

@@ -1614,15 +1614,15 @@ public class ZalnoviaScrollRect : UIBehaviour
       if(m_isHorizontal)
       {
         if(m_components.m_content.anchoredPosition.x > k_rezeroThreshold)
-          RezeroTranslate(new Vector3(-32768.0f, 0.0f, 0.0f));
-        else if(m_components.m_content.anchoredPosition.x < -32768.0f)
+          RezeroTranslate(new Vector3(-k_rezeroThreshold, 0.0f, 0.0f));
+        else if(m_components.m_content.anchoredPosition.x < -k_rezeroThreshold)
           RezeroTranslate(new Vector3(k_rezeroThreshold, 0.0f, 0.0f));
       }
       else
       {
         if(m_components.m_content.anchoredPosition.y > k_rezeroThreshold)
-          RezeroTranslate(new Vector3(0.0f, -32768.0f, 0.0f));
-        else if(m_components.m_content.anchoredPosition.y < -32768.0f)
+          RezeroTranslate(new Vector3(0.0f, -k_rezeroThreshold, 0.0f));
+        else if(m_components.m_content.anchoredPosition.y < -k_rezeroThreshold)
           RezeroTranslate(new Vector3(0.0f, k_rezeroThreshold, 0.0f));
       }
     }
