@@ -100,7 +100,7 @@ public class EllaRiaManager<T> : MonoBehaviour where T : EllaRiaRoot, new()
     {
         GameObject go = new GameObject ("SaveManager");
         DontDestroyOnLoad (go);
-        U inst = go.AddComponent<U>() as U;
+        U inst = go.AddComponent<U>();
         inst.Init ();
     }
 

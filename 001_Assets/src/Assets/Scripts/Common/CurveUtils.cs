@@ -144,12 +144,12 @@ public sealed class CurveUtils
 
         if (t < (8 / 11.0f))
         {
-            return (363 / ((float)40.0f) * t * t) - (99 / 10.0f * t) + (17 / 5.0f);
+            return (363 / 40.0f * t * t) - (99 / 10.0f * t) + (17 / 5.0f);
         }
 
         if (t < (9 / 10.0f))
         {
-            return (4356 / ((float)361.0f) * t * t) - (35442 / ((float)1805.0f) * t) + (16061 / ((float)1805.0f));
+            return (4356 / 361.0f * t * t) - (35442 / 1805.0f * t) + (16061 / 1805.0f);
         }
 
         return (54 / 5.0f * t * t) - (513 / 25.0f * t) + (268 / 25.0f);

@@ -30,8 +30,8 @@ public class FTUECarFocusShot : MonoBehaviour
         var driver1 = Game.CardManager.GetDriverCard(car1.DriverGUID, 1);
         var driver2 = Game.CardManager.GetDriverCard(car2.DriverGUID, 1);
 
-        UILootCard card1 = Instantiate<UILootCard>(m_cardPrefab, m_driver1Parent) as UILootCard;
-        UILootCard card2 = Instantiate<UILootCard>(m_cardPrefab, m_driver2Parent) as UILootCard;
+        UILootCard card1 = Instantiate<UILootCard>(m_cardPrefab, m_driver1Parent);
+        UILootCard card2 = Instantiate<UILootCard>(m_cardPrefab, m_driver2Parent);
 
         RectTransform rectTrans1 = card1.GetComponent<RectTransform>();
         RectTransform rectTrans2 = card2.GetComponent<RectTransform>();
