@@ -748,7 +748,6 @@ public class MeshTrack : MonoBehaviour {
             }
         }
 
-        verticesTriangles = leftVerticesTriangles;
         return leftUniqueIndexes;
     }
 
