@@ -109,7 +109,8 @@ public class UIStrategyOverlay : ZalnoviaScreenBase
 
     public void ClickConfirm()
     {
-        Game.Race.CmdSetPitState(RaceManager.SelectedDriver, tyreType);
+        Game.Race.CmdSetPitState(RaceManager.SelectedDriver, pitStatus ? tyreType : ETyreType.None);
+        Game.Race.CmdSetDrivingStyle(RaceManager.SelectedDriver, drivingStyle);
         EventRouter.Global.RouteEvent(ZalnoviaUIEventCode.GoToScreen, ScreenNames.RaceScreen);
     }
 
