@@ -242,5 +242,24 @@ namespace Tests.Client
             Assert.True(ZalnoviaSingleton<ZalnoviaBackend>.Get.IsLoggedIn);
             Assert.Equal("user-2", ZalnoviaSingleton<ZalnoviaBackend>.Get.UserId);
         }
+
+        [Fact]
+        public void AFacebookLoginWithNoTokenYetRegistersThenLogsInWithTheFacebookToken()
+        {
+            m_answer = request => request.Path == "/reg/factory"
+                ? (200, "{\"registrationToken\":\"" + MakeToken("user-3") + "\"}")
+                : (200, "{\"accessToken\":\"" + MakeToken("user-3") + "\"}");
+            m_owner = new GameObject("Backend");
+            ZalnoviaBackend backend = m_owner.AddComponent<ZalnoviaBackend>();
+            backend.Init(new ZalnoviaBackend_RESTAPI(ZalnoviaBackend.HostType.Prod, Host, new List<IOfflineRequestCache>(), null));
+
+            backend.LogInWithFacebook("facebook-token-3");
+            RunUntil(() => backend.IsLoggedIn);
+
+            Assert.Equal(new[] { "/reg/factory", "/api/game/login_v2" }, m_received.ConvertAll(r => r.Path));
+            JObject body = JObject.Parse(m_received[1].Body);
+            Assert.Equal("facebook", (string)body["socialType"]);
+            Assert.Equal("facebook-token-3", (string)body["socialAccessToken"]);
+        }
     }
 }

@@ -47,6 +47,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 	private LinkedList<RESTAPIRequest> requests = new LinkedList<RESTAPIRequest>();
 
 	private bool upgradeRequired = false;
+	private IDictionary<string, object> socialLoginPayload;
 
 	private float[] backoffStrategy = { 0.2f, 1f, 2f, 3f, 5f, 10f, 30f };
 
@@ -146,6 +147,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 		if (state != RESTAPIConnectionState.Access)
 		{
 			state = RESTAPIConnectionState.Factory;
+			socialLoginPayload = null;
 		}
 		else
 		{
@@ -159,6 +161,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 		if (state != RESTAPIConnectionState.Access)
 		{
 			state = RESTAPIConnectionState.Factory;
+			socialLoginPayload = CreateSocialLoginPayload("facebook", accessToken);
 		}
 		else
 		{
@@ -172,6 +175,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 		if (state != RESTAPIConnectionState.Access)
 		{
 			state = RESTAPIConnectionState.Factory;
+			socialLoginPayload = CreateSocialLoginPayload("googleplay", accessToken);
 		}
 		else
 		{
@@ -657,7 +661,7 @@ public class ZalnoviaBackend_RESTAPI : ZalnoviaBackend.IBackend
 
 					if (!upgradeRequired)
 					{
-						CreateLoginFlowRequest(RESTAPIConnectionState.Login, "api/game/login_v2", RESTAPIConnectionState.Access, "accessToken", token, new Dictionary<string, object>());
+						CreateLoginFlowRequest(RESTAPIConnectionState.Login, "api/game/login_v2", RESTAPIConnectionState.Access, "accessToken", token, socialLoginPayload ?? new Dictionary<string, object>());
 					}
 					break;
 				case RESTAPIConnectionState.Unknown:
