@@ -66,6 +66,7 @@ public class UIWTEPopup : ZalnoviaScreenBase
         {
             return;
         }
+        ZalnoviaAds.IncentivePerformed -= OnIncentivePerformed;
         ZalnoviaAds.IncentivePerformed += OnIncentivePerformed;
         ZalnoviaSingleton<ZalnoviaAds>.Get.ShowVideoIncentive();
     }
