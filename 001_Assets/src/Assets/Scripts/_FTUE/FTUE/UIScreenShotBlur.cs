@@ -48,6 +48,17 @@ public class UIScreenShotBlur : MonoBehaviour
             m_capture = new Texture2D(width, height);
         }
 
+        Texture2D screen = new Texture2D(Screen.width, Screen.height);
+        screen.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0, false);
+        Color[] pixels = new Color[width * height];
+        for (int i = 0; i < pixels.Length; i++)
+        {
+            pixels[i] = screen.GetPixelBilinear((i % width + 0.5f) / width, (i / width + 0.5f) / height);
+        }
+        m_capture.SetPixels(pixels);
+        m_capture.Apply();
+        Destroy(screen);
+
         if (m_target != null)
         {
             m_target.texture = m_capture;
